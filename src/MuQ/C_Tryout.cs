@@ -1,0 +1,15 @@
+using Grasshopper.Kernel;
+using Grasshopper.Kernel.Attributes;
+using System.Drawing.Drawing2D;
+using System.Windows.Forms;
+using Grasshopper.GUI;
+using Grasshopper.GUI.Canvas;
+using Grasshopper.GUI.Gradient;
+using Grasshopper.Kernel.Expressions;
+using Grasshopper.Kernel.Graphs;
+using Grasshopper.Kernel.Parameters;
+using Grasshopper.Kernel.Types;
+
+namespace MuQ
+{
+}

@@ -1,0 +1,14 @@
+namespace MuQ
+{
+    /// <summary>
+    /// How a patch was unrolled; ToString marks Revising with "*", Flat with "▫" and Failed with
+    /// "#".
+    /// </summary>
+    public enum UnroleApproach
+    {
+        Flat,
+        Normal,
+        Revising,
+        Failed
+    }
+}
