@@ -1,3 +1,4 @@
+using MelriTo;
 using System;
 using System.Collections.Generic;
 using System.Linq;

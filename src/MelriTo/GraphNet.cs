@@ -11,6 +11,7 @@ using Grasshopper.Kernel.Geometry.Delaunay;
 using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Types;
 using Heteroptera;
+using HyperindexGoo = Heteroptera.HyperindexGoo<MelriTo.GraphNet.ComplexNode>;
 using Rhino;
 using Rhino.Collections;
 using Rhino.Geometry;
@@ -1823,7 +1824,7 @@ namespace MelriTo
                 {
                     // The last two path indices are taken as (localId, level), with YoLo[0] the
                     // local id.
-                    var YoLo = gH_Path.Indices.Reverse().Take(2).ToArray();
+                    var YoLo = gH_Path.Indices.AsEnumerable().Reverse().Take(2).ToArray();
                     var origin = dic[YoLo[1]][YoLo[0]];
                     var list = pit.EnsurePath(gH_Path).Select(u => u.Value).ToList();
                     var real = list.Select(i => dic[i.Level][i.LocalID]).ToList();
@@ -2503,7 +2504,7 @@ namespace MelriTo
         public class ComplexNode : IComparable
         {
             private GH_Path _path = new(0);
-            private Heteroptera.HyperindexGoo _goo;
+            private HyperindexGoo _goo;
 
             public int GlobalID;
 
@@ -2536,7 +2537,7 @@ namespace MelriTo
 
             public ComplexNode(GH_Path path)
             {
-                var l = path.Indices.Reverse().Take(2).ToArray();
+                var l = path.Indices.AsEnumerable().Reverse().Take(2).ToArray();
                 Level = l[1];
                 LocalID = l[0];
                 Path = path.CullElement();

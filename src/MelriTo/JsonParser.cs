@@ -57,9 +57,9 @@ namespace MelriTo
 
         }
 
-        public Mres toResponse()
+        public Response toResponse()
         {
-            var e = new Mres();
+            var e = new Response();
             try
             {
                 // A missing "res" or "data" key throws and yields null.

@@ -1,6 +1,5 @@
 using Eto.Drawing;
 using Eto.Forms;
-using Rhino.UI;
 using System.Windows.Forms.Design;
 
 namespace MuQ

@@ -4,7 +4,6 @@ using System.Linq;
 
 
 using Grasshopper.Kernel;
-using Grasshopper.Kernel.Parameters.Hints;
 using Rhino.Collections;
 using Rhino.Geometry;
 

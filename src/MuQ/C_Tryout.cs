@@ -5,8 +5,6 @@ using System.Windows.Forms;
 using Grasshopper.GUI;
 using Grasshopper.GUI.Canvas;
 using Grasshopper.GUI.Gradient;
-using Grasshopper.Kernel.Expressions;
-using Grasshopper.Kernel.Graphs;
 using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Types;
 

@@ -1,7 +1,5 @@
 using Grasshopper.Kernel.Geometry;
 using Grasshopper.Kernel.Types;
-using match2D_refine;
-using RealCurvesNest;
 using Rhino;
 using Rhino.Geometry;
 using System;

@@ -1,10 +1,10 @@
+using MelriTo;
 using Grasshopper;
 using Grasshopper.Kernel.Special;
 using Rhino;
 using Rhino.Collections;
 using Rhino.Geometry;
 using Rhino.Geometry.Intersect;
-using Rhino.UI.Gumball;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,9 +1,9 @@
-using GH_IO.Serialization;
+using MelriTo;
+using Heteroptera;
 using Grasshopper;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Special;
-using Heteroptera;
 using Rhino;
 using Rhino.Display;
 using Rhino.Geometry;

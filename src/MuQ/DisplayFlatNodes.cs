@@ -9,7 +9,6 @@ using static MuQ.MuQ;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using Rhino.UI;
 
 namespace MuQ
 {

@@ -4,9 +4,9 @@ using System.Linq;
 
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
-using Grasshopper.Kernel.Geometry.Voronoi;
 using Rhino.Geometry;
-using GraphNet;
+using MelriTo;
+using static MelriTo.GraphNet;
 namespace MuQ
 {
     public class F_UnrolExpander : MuQ_Component

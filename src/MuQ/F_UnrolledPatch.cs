@@ -14,7 +14,8 @@ using Rhino;
 using Rhino.Geometry;
 using Rhino.Display;
 using Rhino.Collections;
-using GraphNet;
+using MelriTo;
+using static MelriTo.GraphNet;
 using Grasshopper.GUI;
 using Grasshopper.GUI.Canvas;
 using Rhino.DocObjects.Tables;
@@ -256,6 +257,12 @@ namespace MuQ
             }).ToList();
 
             FlatPatches.Update(pcks.Select(i => (i == null || !i.IsValid) ? null : new G_Unroll(i)));
+            // What BakeGeometry puts in the document: each valid piece's cut curves and centre,
+            // and the lattice edge centres.
+            var baked = pcks.Where(i => i != null && i.IsValid).ToList();
+            cncset = baked.Select(i => (GH_GeometryGroup)i.GetPackage().Objects[0]).ToList();
+            Flatcenters = baked.Select(i => i.Center).ToList();
+            edgecenters = centersOfEdges;
 
             return data.Value;
         }
@@ -350,6 +357,20 @@ namespace MuQ
         public override Guid ComponentGuid
         {
             get { return new Guid("{39DFEEA5-E7A2-4624-8C22-62B8F325393C}"); }
+        }
+    }
+    /// <summary>
+    /// A flattened border curve paired with the chain entry it belongs to.
+    /// </summary>
+    class aa<TCurve, TChain>
+    {
+        public TCurve Crv;
+        public TChain Chn;
+
+        public aa(TCurve crv, TChain chn)
+        {
+            Crv = crv;
+            Chn = chn;
         }
     }
 }

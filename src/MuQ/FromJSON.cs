@@ -4,7 +4,8 @@ using System.Linq;
 
 using Grasshopper.Kernel;
 using Rhino.Geometry;
-using GraphNet;
+using MelriTo;
+using static MelriTo.GraphNet;
 using S = MuQ.MuQLite;
 namespace MuQ
 {

@@ -6,9 +6,9 @@ using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
 using Rhino;
 using Rhino.Geometry;
-using Grasshopper.Kernel.Graphs;
 using Rhino.Display;
-using GraphNet;
+using MelriTo;
+using static MelriTo.GraphNet;
 
 namespace MuQ
 {

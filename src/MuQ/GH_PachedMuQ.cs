@@ -2,6 +2,7 @@ using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
 using System.Collections.Generic;
 using System.Linq;
+using static MuQ.MuQ;
 
 namespace MuQ
 {

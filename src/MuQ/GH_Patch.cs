@@ -5,7 +5,9 @@ using Rhino;
 using Rhino.Geometry;
 using System.Collections.Generic;
 using MuQ;
-using GraphNet;
+using MelriTo;
+using static MuQ.MuQ;
+using static MelriTo.GraphNet;
 using System.Linq;
 
 namespace MuQ

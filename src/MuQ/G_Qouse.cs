@@ -1,3 +1,4 @@
+using MelriTo;
 using Grasshopper.Kernel.Types;
 using Rhino.Geometry;
 using Rhino.Runtime;

@@ -4,7 +4,8 @@ using System.Linq;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Geometry;
 using Grasshopper.Kernel.Geometry.Delaunay;
-using GraphNet;
+using MelriTo;
+using static MelriTo.GraphNet;
 using Rhino.Geometry;
 
 namespace MuQ
@@ -105,7 +106,7 @@ namespace MuQ
             var Voro = Solver.Solve_Connectivity(nodes, 0, false);
             var cons = new List<List<int>>();
             for (int i = 0; i < Voro.Count; i++) cons.Add(Voro.GetConnections(i));
-            var voroNet = new GraphNet.GraphNet(cons);
+            var voroNet = new GraphNet(cons);
 
             // A MaxLength of zero or less, including the case where it is never supplied, keeps
             // every connection.
@@ -116,7 +117,7 @@ namespace MuQ
                 var shorties = voroNet.GetLine2(pts.Select(i => i.Node).ToList()).Where(i => i.Edge.Length() <= length).Cast<TCon>().ToList();
                 // The point count is passed so the net still holds isolated nodes that lost all
                 // their edges.
-                voroNet = new GraphNet.GraphNet(shorties, pts.Count);
+                voroNet = new GraphNet(shorties, pts.Count);
             }
 
 

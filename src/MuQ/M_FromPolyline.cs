@@ -4,7 +4,8 @@ using System.Linq;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Geometry;
 using Grasshopper.Kernel.Geometry.Delaunay;
-using GraphNet;
+using MelriTo;
+using static MelriTo.GraphNet;
 using Rhino.Geometry;
 using Rhino.Geometry.Collections;
 
@@ -124,7 +125,7 @@ namespace MuQ
                 bridges.AddRange(ls.Select(w => new TCon(cc++, i, w)));
             }
 
-            var gn = new GraphNet.GraphNet(tiers.Concat(bridges));
+            var gn = new GraphNet(tiers.Concat(bridges));
             var hndx = gn.ToInterNet(height_index);
 
             // The length filter runs after the graph is built, so long bridges still feed the net

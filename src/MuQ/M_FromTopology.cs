@@ -4,7 +4,8 @@ using System.Linq;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
-using GraphNet;
+using MelriTo;
+using static MelriTo.GraphNet;
 using Rhino.Geometry;
 
 namespace MuQ
@@ -73,9 +74,9 @@ namespace MuQ
             var mode = GetValue("CP", false);
             Message = "From " + (mode ? "CP" : "PP");
             var para = qouse.Value;
-            var cons = mode ? GraphNet.GraphNet.C2P(tree) :  GraphNet.GraphNet.P2P(tree);
+            var cons = mode ? GraphNet.C2P(tree) :  GraphNet.P2P(tree);
 
-            GraphNet.GraphNet.From_PP(tree);
+            GraphNet.From_PP(tree);
             var muqi = MuQ.FromTopology(pts, cons, para, 0.1);
 
             Re_Muq.Update(new GH_MuQ(muqi ));

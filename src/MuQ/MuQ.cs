@@ -7,7 +7,8 @@ using Grasshopper;
 using Rhino.Geometry;
 using Rhino.Geometry.Collections;
 using Rhino.Geometry.Intersect;
-using static GraphNet.LevelModes;
+using MelriTo;
+using static MelriTo.GraphNet.LevelModes;
 
 namespace MuQ
 {
@@ -478,7 +479,7 @@ namespace MuQ
             if (Math.Abs(l.Direction.Z) < tol) return Flat;
             return Math.Abs(l.Direction.X) < tol & Math.Abs(l.Direction.Y) < tol ? I : Bridge;
         }
-        public enum RModes { Planar, Topologic, Hybrid }
+        public enum RModes { Planar, Topological, Hybrid }
         private MPatch Patcher(GraphNet.TRegion t_region)
         {
             // Regions of fewer than two nodes become NA patches with no face.
@@ -515,7 +516,7 @@ namespace MuQ
                                     : stands => Brep.CreatePatch(stands, 6, 6, tol);
             // Topologic mode limits loops to four links. Hybrid adds planar loops of more than
             // four nodes, and the HashSet drops regions found by both methods.
-            List<GraphNet.TRegion> regions = mod == RModes.Topologic ? Net.RegionTopolic(4) :
+            List<GraphNet.TRegion> regions = mod == RModes.Topological ? Net.RegionTopolic(4) :
                                              mod == RModes.Planar ?  GetplanarRegion()
                                                                      : GetHybridRegion() ;
             return regions.Select(Patcher).ToList();

@@ -1,3 +1,4 @@
+using MelriTo;
 using Grasshopper.Kernel.Geometry;
 using System;
 using System.Collections.Generic;

@@ -1,3 +1,4 @@
+using MelriTo;
 using Grasshopper.Kernel;
 using System;
 using System.Collections.Concurrent;

@@ -5,7 +5,6 @@ using Grasshopper.Kernel.Special;
 using Rhino.Geometry;
 using System.Drawing;
 using System.Drawing.Drawing2D;
-using GH_IO.Serialization;
 using System.Security;
 
 namespace MuQ

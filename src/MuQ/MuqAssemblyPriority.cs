@@ -1,4 +1,4 @@
-using Grasshopper.Instances;
+using static Grasshopper.Instances;
 using Grasshopper.Kernel;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;

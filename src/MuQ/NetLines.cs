@@ -1,3 +1,4 @@
+using MelriTo;
 using Grasshopper;
 using Rhino.Collections;
 using Rhino.Geometry;

@@ -1,4 +1,5 @@
-using GraphNet;
+using MelriTo;
+using static MelriTo.GraphNet;
 using Grasshopper.Kernel.Geometry;
 using Rhino.Geometry;
 using System.Collections.Generic;

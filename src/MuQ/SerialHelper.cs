@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Grasshopper.Kernel.Geometry;
-using MuQLite;
+using static MuQ.MuQLite;
 using Rhino.Geometry;
 
 namespace MuQ

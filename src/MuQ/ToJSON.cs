@@ -1,5 +1,5 @@
 using Grasshopper.Kernel;
-using MuQLite;
+using static MuQ.MuQLite;
 using System;
 
 namespace MuQ
@@ -26,7 +26,7 @@ namespace MuQ
 
             // A missing, null or node-less MuQ produces no output.
             if (!DA.GetData(0, ref muq) || muq == null || muq.Nodes.Count == 0) return;
-            var ML = new MuQLite.MuQLite(muq);
+            var ML = new MuQLite(muq);
             DA.SetData(0, ML.ToJson());
         }
         public override Guid ComponentGuid => new Guid("bf7e0a77-6898-4413-a690-963504be5060");
