@@ -76,7 +76,6 @@ namespace MuQ
             var para = qouse.Value;
             var cons = mode ? GraphNet.C2P(tree) :  GraphNet.P2P(tree);
 
-            GraphNet.From_PP(tree);
             var muqi = MuQ.FromTopology(pts, cons, para, 0.1);
 
             Re_Muq.Update(new GH_MuQ(muqi ));
