@@ -27,6 +27,7 @@ namespace GallaVan
             pManager.AddNumberParameter("Tolerance", "T", "Connectivity tolerance", GH_ParamAccess.item, .1);
             pManager.AddParameter(new P_Qouse());
             pManager[1].Optional = true;
+            pManager[2].Optional = true;
         }
 
         protected override void RegisterOutputParams(GH_OutputParamManager pManager)
