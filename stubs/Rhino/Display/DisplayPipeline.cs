@@ -68,7 +68,7 @@ namespace Rhino.Display
         void Record(string method, object geometry, Color colour, string text = null) =>
             Drawn.Add(new DrawnItem { Method = method, Geometry = geometry, Colour = colour, Text = text });
 
-        PointF Screen(Point3d p) =>
+        PointF Screen(Point3d p) => target == null ? PointF.Empty :
             new PointF((float)(offX + (p.X - view.Min.X) * scale), (float)(target.Height - offY - (p.Y - view.Min.Y) * scale));
 
         void Paint(Action<Graphics> draw)
