@@ -64,7 +64,7 @@ namespace MuQ
         /// Tried in order: point (plane origin), plane, integer (Index), curve (Frame), and
         /// anything else falls back to the surface cast.
         /// </summary>
-        public virtual bool CastTo<TQ>(ref TQ target)
+        public override bool CastTo<TQ>(ref TQ target)
         {
             object ptr;
             if (typeof(TQ).IsAssignableFrom(typeof(GH_Point)))
