@@ -127,22 +127,22 @@ namespace MuQ
             }
             GloDots = globalTags;
             Func<TRegion, List<TextDot>> tagFunc;
+            // "P" numbers are the neighbour's position in the patch list, as on the global patch
+            // dots; a border with no neighbouring patch gets none.
+            int? PatchNo(HalfCon c) => c.Pair.Region == null ? (int?)null : patches.FindIndex(p => p.Treg == c.Pair.Region);
             switch (tagmethod)
             {
                 case 0:
-                    // The "E" number is the position in the patch's own connection list, not the
-                    // global edge index used for the dot location.
-                    tagFunc = (t) => t.TCons.Select((i, n) => new TextDot(string.Format("E {0:00}", n), centersOfEdges[i])).ToList();
+                    // The "E" number is the global edge index, as on the global edge dots.
+                    tagFunc = (t) => t.TCons.Select((i, n) => new TextDot(string.Format("E {0:00}", i), centersOfEdges[i])).ToList();
                     break;
                 case 1:
-                    // A border with no neighbouring patch yields a null ID, so its tag shows no
-                    // number after "P".
-                    tagFunc = (t) => t.Chain.Select((c) => new TextDot(string.Format("P {0:00}", c.Pair.Region?.ID), centersOfEdges[c.Con])).ToList();
+                    tagFunc = (t) => t.Chain.Select((c) => new TextDot(string.Format("P {0:00}", PatchNo(c)), centersOfEdges[c.Con])).ToList();
                     break;
                 default:
                     // Zip stops at the shorter of Chain and TCons, so any extra borders on the
                     // longer list get no tag.
-                    tagFunc = (t) => t.Chain.Zip(t.TCons, (c, a) => new TextDot(string.Format("E{0:00}/ P{1:00}", a, c.Pair.Region?.ID), centersOfEdges[c.Con])).ToList();
+                    tagFunc = (t) => t.Chain.Zip(t.TCons, (c, a) => new TextDot(string.Format("E{0:00}/ P{1:00}", a, PatchNo(c)), centersOfEdges[c.Con])).ToList();
                     break;
             }
             Hidden = false;
@@ -222,15 +222,15 @@ namespace MuQ
                     // Bounding box is measured in the patch plane, so its minimum corner gives
                     // in-plane offsets.
                     curves.ForEach(i => box.Union(i.GetBoundingBox(patch.Plane)));
-                    var t = Plane.WorldXY;
+                    var t = patch.Plane;
                     var p = box.Min;
-                    // Origin at (box.Min.X, box.Min.Y) in WorldXY; mapping that plane to WorldXY
-                    // moves geometry by minus that offset, e.g. a minimum of (3,5) shifts pieces
-                    // by (-3,-5).
+                    // Origin at the box's minimum corner in the patch plane; mapping that plane to
+                    // WorldXY lays the piece flat with that corner at the world origin.
                     t.Origin = t.PointAt(p.X, p.Y);
                     var smart = Transform.PlaneToPlane(t, Plane.WorldXY);
-                    // This transforms the curves and dots in place; nothing is projected to XY, so
-                    // only the translation applies.
+                    // This transforms the curves, dots and a copy of the face in place.
+                    unrolls = new[] { patch.Face.DuplicateBrep() };
+                    unrolls[0].Transform(smart);
                     foreach (var dot in tags)
                     {
                         dot.Transform(smart);
@@ -251,8 +251,7 @@ namespace MuQ
                 // of their connection are reversed so shared edges run opposite ways on the two
                 // pieces.
                 flattenCurves.Zip(chain, (v, n) => new aa<Curve, HalfCon>(v, n)).Where(i => !i.Chn.IsMain).ToList().ForEach(i => i.Crv.Reverse());
-                // A planar patch leaves unrolls empty, so it gets an empty pack even though its
-                // curves were moved.
+                // A patch that could not be unrolled gets an empty pack.
                 return unrolls.Length == 0 ? new C_UnrolePack() : new C_UnrolePack(index, patch, flattenCurves, flattenDots, approach, unrolls.First());
             }).ToList();
 
