@@ -102,7 +102,7 @@ namespace MuQ
             var rnds = SerialHelper.ToRealNodes(nds, Convert.FromBase64String(obj["R"]));
             var connections = SerialHelper.ToEdges(rnds, Convert.FromBase64String(obj["E"]));
             var q = SerialHelper.ToQouse(Convert.ToInt32(obj["D"]), Convert.FromBase64String(obj["Q"]));
-            var scale = SerialHelper.ToDouble(Convert.FromBase64String(obj["S"]));
+            var scale = BitConverter.ToDouble(Convert.FromBase64String(obj["S"]), 0);
             return new MuQLite(nds, lvs, rnds, connections, q) { Scale = scale };
         }
         public MuQ ToMuQ(bool realscale)
