@@ -69,7 +69,7 @@ namespace Rhino.Display
             Drawn.Add(new DrawnItem { Method = method, Geometry = geometry, Colour = colour, Text = text });
 
         PointF Screen(Point3d p) =>
-            new PointF((float)(offX + (p.X - view.Min.X) * scale), (float)(target.Height - offY - (p.Y - view.Min.Y) * scale));
+            new PointF((float)(offX + (p.X - view.Min.X) * scale), (float)((target?.Height ?? 0) - offY - (p.Y - view.Min.Y) * scale));
 
         void Paint(Action<Graphics> draw)
         {
