@@ -7,6 +7,10 @@ using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
 
+// The tests share the program's static state (Settings.Default and its user.config file, the
+// preview colours, the active canvas): they run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace MuQ.Tests
 {
     /// <summary>
