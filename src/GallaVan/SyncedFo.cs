@@ -117,7 +117,7 @@ namespace GallaVan
             // and sets no output.
             if ( (DA.GetData(0,ref First) && First )) return;
           
-                string response = HttpHelper.Get($"https://muq.sync.example/auth/{MuQ_Component.Mac}/0");
+                string response = HttpHelper.Get($"https://muq.sync.example/auth/{MuQ_Component.Mac.SafeValue}/0");
            
             Response = response;
             DA.SetData(0, Response);
