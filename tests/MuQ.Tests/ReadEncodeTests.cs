@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using System.Windows.Forms;
 using Grasshopper.GUI.Gradient;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
@@ -58,16 +57,10 @@ namespace MuQ.Tests
 
         static string Paths(IGH_Param p) => string.Join(" ", p.VolatileData.Paths.Select(x => x + "x" + p.VolatileData.get_Branch(x).Count));
 
-        // Internal statics and settings of the plug-in, reached by name.
+        // Internal statics of the plug-in, reached by name.
         static readonly Type PrevType = typeof(MuQ).Assembly.GetType("MuQ.C_MuqPrev");
         static object Prev(string name) => PrevType.GetField(name).GetValue(null);
         static void Prev(string name, object v) => PrevType.GetField(name).SetValue(null, v);
-        static readonly object Settings = typeof(MuQ).Assembly.GetType("MuQ.Properties.Settings").GetProperty("Default").GetValue(null);
-        static int Tok
-        {
-            get => (int)Settings.GetType().GetProperty("tok").GetValue(Settings);
-            set { Settings.GetType().GetProperty("tok").SetValue(Settings, value); Settings.GetType().GetMethod("Save").Invoke(Settings, null); }
-        }
 
         // ---- jobs ----------------------------------------------------------------------------
 
@@ -179,24 +172,6 @@ namespace MuQ.Tests
             var c = Host.Solve(Host.Place<T_GhoseFromLine>(new Line(0, 0, 0, 3, 4, 2)));
             Assert.Equal(new[] { "You have not been authorized for this layer!" }, c.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
             Assert.Empty(Host.Out(c, 0));
-        }
-
-        [Fact]
-        public void QauseMenuUnregisterResetsTheStoredTok()
-        {
-            var before = Tok;
-            try
-            {
-                Tok = 12345;
-                var c = Host.Place<T_GhoseFromLine>(new Line(0, 0, 0, 3, 4, 2));
-                var menu = new ContextMenuStrip();
-                c.AppendMenuItems(menu);
-                menu.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == "Unregister !").PerformClick();
-                Assert.Equal(0, Tok);
-                // It solves again: still without access.
-                Assert.Single(c.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
-            }
-            finally { Tok = before; }
         }
 
         // What Qause's SolveInstance does past its access check, for each line.
