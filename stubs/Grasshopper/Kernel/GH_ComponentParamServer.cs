@@ -32,7 +32,6 @@ namespace Grasshopper.Kernel
             return true;
         }
 
-        public IGH_Param Input_(int index) => Input[index];
 
         public int IndexOfInputParam(string name)
         {

@@ -109,8 +109,6 @@ namespace Grasshopper.Kernel
 
         public int Iteration { get; }
 
-        /// <summary>How many iterations the component's solution has with its current input data.</summary>
-        public int IterationCount => m_plan.Count;
 
         private IGH_Param Input(int index) =>
             index >= 0 && index < m_component.Params.Input.Count ? m_component.Params.Input[index] : null;

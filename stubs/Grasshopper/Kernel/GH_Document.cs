@@ -19,13 +19,9 @@ namespace Grasshopper.Kernel
         /// <summary>True when a solution was asked for that has not run yet.</summary>
         public bool SolutionPending => m_pending;
 
-        public Guid DocumentID { get; } = Guid.NewGuid();
 
         public IList<IGH_DocumentObject> Objects => m_objects.AsReadOnly();
-        public int ObjectCount => m_objects.Count;
 
-        /// <summary>True while NewSolution is running.</summary>
-        public bool SolutionInProgress => m_solving;
 
         /// <summary>How many solutions have run (each NewSolution, and each re-run it queued).</summary>
         public int SolutionCount { get; private set; }
@@ -63,7 +59,6 @@ namespace Grasshopper.Kernel
             return true;
         }
 
-        public IGH_DocumentObject FindObject(Guid instanceId) => m_objects.FirstOrDefault(o => o.InstanceGuid == instanceId);
 
         private static IEnumerable<IGH_Param> ParamsOf(IGH_DocumentObject obj)
         {
@@ -132,13 +127,5 @@ namespace Grasshopper.Kernel
             return Enumerable.Empty<IGH_Param>();
         }
 
-        /// <summary>Draws every visible, unlocked preview object: shaded meshes first, then wires (as the viewport does).</summary>
-        public void DrawPreviews(IGH_PreviewArgs args)
-        {
-            var objs = m_objects.OfType<IGH_PreviewObject>()
-                .Where(o => !o.Hidden && !(o is IGH_ActiveObject a && a.Locked)).ToList();
-            foreach (var o in objs) o.DrawViewportMeshes(args);
-            foreach (var o in objs) o.DrawViewportWires(args);
-        }
     }
 }

@@ -7,7 +7,6 @@ namespace Grasshopper.Kernel
     {
         public static Font Standard { get; } = new Font(FontFamily.GenericSansSerif, 8f, FontStyle.Regular);
         public static Font Small { get; } = new Font(FontFamily.GenericSansSerif, 6f, FontStyle.Regular);
-        public static Font Large { get; } = new Font(FontFamily.GenericSansSerif, 12f, FontStyle.Regular);
 
         private static readonly Graphics s_measure = Graphics.FromImage(new Bitmap(1, 1));
 

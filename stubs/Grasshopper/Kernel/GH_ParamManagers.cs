@@ -16,7 +16,6 @@ namespace Grasshopper.Kernel
             protected abstract void Register(IGH_Param p);
 
             public IGH_Param this[int index] => List[index];
-            public int ParamCount => List.Count;
 
             public int AddParameter(IGH_Param parameter)
             {

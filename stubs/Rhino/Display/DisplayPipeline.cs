@@ -62,7 +62,6 @@ namespace Rhino.Display
         }
 
         public readonly List<DrawnItem> Drawn = new List<DrawnItem>();
-        public Bitmap Target => target;
         public DepthMode DepthMode { get; set; } = DepthMode.Neutral;
 
         void Record(string method, object geometry, Color colour, string text = null) =>
@@ -195,25 +194,5 @@ namespace Rhino.Display
             if (brep != null) foreach (var e in brep.EdgeCurves()) PaintPolyline(e.SamplePoints(), color, 1);
         }
 
-        public void DrawMeshShaded(Mesh mesh, DisplayMaterial material)
-        {
-            Record(nameof(DrawMeshShaded), mesh, material?.Diffuse ?? Color.Gray);
-            if (mesh != null) PaintTriangles(MeshTriangles(mesh), Shade(material));
-        }
-
-        public void DrawMeshWires(Mesh mesh, Color color)
-        {
-            Record(nameof(DrawMeshWires), mesh, color);
-            if (mesh != null) foreach (var t in MeshTriangles(mesh)) PaintPolyline(new[] { t[0], t[1], t[2], t[0] }, color, 1);
-        }
-
-        static IEnumerable<Point3d[]> MeshTriangles(Mesh mesh)
-        {
-            foreach (var f in mesh.Faces)
-            {
-                yield return new[] { mesh.Vertices[f.A], mesh.Vertices[f.B], mesh.Vertices[f.C] };
-                if (f.IsQuad) yield return new[] { mesh.Vertices[f.A], mesh.Vertices[f.C], mesh.Vertices[f.D] };
-            }
-        }
     }
 }

@@ -57,7 +57,6 @@ namespace Rhino.DocObjects
 
         public int[] GetGroupList() => groups.ToArray();
         public void AddToGroup(int groupIndex) { if (!groups.Contains(groupIndex)) groups.Add(groupIndex); }
-        public void RemoveFromAllGroups() => groups.Clear();
 
         public ObjectAttributes Duplicate()
         {
@@ -174,8 +173,6 @@ namespace Rhino.DocObjects.Tables
         public Guid AddBrep(Brep brep, ObjectAttributes attributes) => Add(brep, attributes);
         public Guid AddSurface(Surface surface) => Add(surface, null);
         public Guid AddSurface(Surface surface, ObjectAttributes attributes) => Add(surface, attributes);
-        public Guid AddMesh(Mesh mesh) => Add(mesh, null);
-        public Guid AddMesh(Mesh mesh, ObjectAttributes attributes) => Add(mesh, attributes);
 
         public IEnumerator<RhinoObject> GetEnumerator() => items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

@@ -42,14 +42,6 @@ namespace Rhino.Geometry
             return SamplePoints().All(p => l.DistanceTo(p, true) <= tolerance);
         }
 
-        public Vector3d TangentAt(double t)
-        {
-            var d = Domain;
-            double h = Math.Max(1e-9, d.Length * 1e-6);
-            double t0 = Math.Max(d.T0, t - h), t1 = Math.Min(d.T1, t + h);
-            return Vector3d.Unit(PointAt(t1) - PointAt(t0));
-        }
-
         public virtual Curve[] DuplicateSegments() => new[] { DuplicateCurve() };
         public virtual bool TryGetPolyline(out Polyline polyline) { polyline = null; return false; }
         public virtual bool ChangeClosedCurveSeam(double t) => false;
@@ -291,7 +283,6 @@ namespace Rhino.Geometry
         public PolylineCurve() : this(Enumerable.Empty<Point3d>()) { }
         PolylineCurve(List<Point3d> points, double[] parameters) { pts = points; prm = parameters; }
 
-        public int PointCount => pts.Count;
         public Point3d Point(int index) => pts[index];
         public Polyline ToPolyline() => new Polyline(pts);
 
@@ -383,7 +374,6 @@ namespace Rhino.Geometry
         }
 
         public int SegmentCount => segs.Count;
-        public Curve SegmentCurve(int index) => segs[index];
         public bool Append(Curve curve) { if (curve == null) return false; if (segs.Count == 0) start = curve.Domain.T0; segs.Add(curve.DuplicateCurve()); return true; }
 
         double RawLength => segs.Sum(s => s.Domain.Length);

@@ -26,7 +26,6 @@ namespace Rhino.Geometry
         public double ParameterAt(double normalizedParameter) => T0 + normalizedParameter * (T1 - T0);
         /// <summary>Normalised position of a parameter: T0 gives 0, T1 gives 1.</summary>
         public double NormalizedParameterAt(double t) => T1 == T0 ? 0.0 : (t - T0) / (T1 - T0);
-        public bool IncludesParameter(double t) => t >= Min && t <= Max;
 
         public static bool operator ==(Interval a, Interval b) => a.T0 == b.T0 && a.T1 == b.T1;
         public static bool operator !=(Interval a, Interval b) => !(a == b);
@@ -78,12 +77,6 @@ namespace Rhino.Geometry
 
         public bool Contains(Point3d p) => IsValid && p.X >= Min.X && p.X <= Max.X && p.Y >= Min.Y && p.Y <= Max.Y && p.Z >= Min.Z && p.Z <= Max.Z;
 
-        public Point3d[] GetCorners() => new[]
-        {
-            new Point3d(Min.X, Min.Y, Min.Z), new Point3d(Max.X, Min.Y, Min.Z), new Point3d(Max.X, Max.Y, Min.Z), new Point3d(Min.X, Max.Y, Min.Z),
-            new Point3d(Min.X, Min.Y, Max.Z), new Point3d(Max.X, Min.Y, Max.Z), new Point3d(Max.X, Max.Y, Max.Z), new Point3d(Min.X, Max.Y, Max.Z),
-        };
-
         public override string ToString() => $"{Min} - {Max}";
     }
 
@@ -115,8 +108,6 @@ namespace Rhino.Geometry
         public Plane(Plane other) { this = other; }
 
         public static Plane WorldXY => new Plane { Origin = Point3d.Origin, XAxis = Vector3d.XAxis, YAxis = Vector3d.YAxis, ZAxis = Vector3d.ZAxis };
-        public static Plane WorldYZ => new Plane { Origin = Point3d.Origin, XAxis = Vector3d.YAxis, YAxis = Vector3d.ZAxis, ZAxis = Vector3d.XAxis };
-        public static Plane WorldZX => new Plane { Origin = Point3d.Origin, XAxis = Vector3d.ZAxis, YAxis = Vector3d.XAxis, ZAxis = Vector3d.YAxis };
 
         public bool IsValid => Origin.IsValid && Math.Abs(XAxis.Length - 1) < 1e-9 && Math.Abs(YAxis.Length - 1) < 1e-9;
 
@@ -362,31 +353,6 @@ namespace Rhino.Geometry
             t.m10 = p.YAxis.X; t.m11 = p.YAxis.Y; t.m12 = p.YAxis.Z; t.m13 = -(p.YAxis * o);
             t.m20 = p.ZAxis.X; t.m21 = p.ZAxis.Y; t.m22 = p.ZAxis.Z; t.m23 = -(p.ZAxis * o);
             return t;
-        }
-
-        /// <summary>General 4x4 inverse by Gauss-Jordan elimination.</summary>
-        public bool TryGetInverse(out Transform inverse)
-        {
-            var a = new double[4, 8];
-            for (int i = 0; i < 4; i++) { for (int j = 0; j < 4; j++) a[i, j] = this[i, j]; a[i, 4 + i] = 1; }
-            for (int col = 0; col < 4; col++)
-            {
-                int piv = col;
-                for (int r = col + 1; r < 4; r++) if (Math.Abs(a[r, col]) > Math.Abs(a[piv, col])) piv = r;
-                if (Math.Abs(a[piv, col]) < 1e-15) { inverse = new Transform(); return false; }
-                if (piv != col) for (int j = 0; j < 8; j++) { var tmp = a[col, j]; a[col, j] = a[piv, j]; a[piv, j] = tmp; }
-                double d = a[col, col];
-                for (int j = 0; j < 8; j++) a[col, j] /= d;
-                for (int r = 0; r < 4; r++)
-                {
-                    if (r == col) continue;
-                    double f = a[r, col];
-                    if (f != 0) for (int j = 0; j < 8; j++) a[r, j] -= f * a[col, j];
-                }
-            }
-            inverse = new Transform();
-            for (int i = 0; i < 4; i++) for (int j = 0; j < 4; j++) inverse[i, j] = a[i, 4 + j];
-            return true;
         }
 
         public static bool operator ==(Transform a, Transform b)

@@ -15,8 +15,6 @@ namespace Rhino.Geometry.Intersect
         public Point3d PointB { get; internal set; }
         public double ParameterA { get; internal set; }
         public double ParameterB { get; internal set; }
-        public bool IsPoint => true;
-        public bool IsOverlap => false;
         public override string ToString() => $"A {ParameterA} {PointA} / B {ParameterB} {PointB}";
     }
 

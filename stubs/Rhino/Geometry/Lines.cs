@@ -31,18 +31,6 @@ namespace Rhino.Collections
 
         public void Add(double x, double y, double z) => Add(new Point3d(x, y, z));
 
-        /// <summary>Index of the point closest to testPoint, or -1 for an empty list.</summary>
-        public int ClosestIndex(Point3d testPoint)
-        {
-            int best = -1; double bd = double.MaxValue;
-            for (int i = 0; i < Count; i++)
-            {
-                double d = this[i].DistanceToSquared(testPoint);
-                if (d < bd) { bd = d; best = i; }
-            }
-            return best;
-        }
-
         public void Transform(Transform xform)
         {
             for (int i = 0; i < Count; i++) this[i] = xform * this[i];
@@ -70,7 +58,6 @@ namespace Rhino.Geometry
         public double ToZ { get => To.Z; set => To = new Point3d(To.X, To.Y, value); }
 
         public Vector3d Direction => To - From;
-        public Vector3d UnitTangent => Vector3d.Unit(To - From);
         public double Length => From.DistanceTo(To);
         public bool IsValid => From.IsValid && To.IsValid && From != To;
         public BoundingBox BoundingBox => new BoundingBox(new[] { From, To });
@@ -133,7 +120,6 @@ namespace Rhino.Geometry
         }
 
         public Line SegmentAt(int index) => new Line(this[index], this[index + 1]);
-        public Line[] GetSegments() => Enumerable.Range(0, SegmentCount).Select(SegmentAt).ToArray();
 
         /// <summary>Average of the vertices; a closing point that repeats the first is counted once.</summary>
         public Point3d CenterPoint()

@@ -9,7 +9,6 @@ namespace Rhino
     {
         public const double UnsetValue = -1.23432101234321e+308;
         public const double ZeroTolerance = 2.3283064365386963e-10;
-        public const double SqrtEpsilon = 1.490116119385e-8;
     }
 }
 
@@ -107,11 +106,9 @@ namespace Rhino.Geometry
         public static Vector3d XAxis => new Vector3d(1, 0, 0);
         public static Vector3d YAxis => new Vector3d(0, 1, 0);
         public static Vector3d ZAxis => new Vector3d(0, 0, 1);
-        public static Vector3d Zero => new Vector3d(0, 0, 0);
 
         public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
         public double SquareLength => X * X + Y * Y + Z * Z;
-        public bool IsZero => X == 0 && Y == 0 && Z == 0;
 
         public bool Unitize()
         {

@@ -433,70 +433,11 @@ namespace Rhino.Geometry
         }
     }
 
-    public struct MeshFace
-    {
-        public MeshFace(int a, int b, int c) { A = a; B = b; C = c; D = c; }
-        public MeshFace(int a, int b, int c, int d) { A = a; B = b; C = c; D = d; }
-        public int A { get; set; }
-        public int B { get; set; }
-        public int C { get; set; }
-        public int D { get; set; }
-        public bool IsTriangle => C == D;
-        public bool IsQuad => C != D;
-    }
-
-    public class Mesh : GeometryBase
-    {
-        public Mesh() { Vertices = new MeshVertexList(); Faces = new MeshFaceList(); }
-
-        public MeshVertexList Vertices { get; }
-        public MeshFaceList Faces { get; }
-
-        public override bool IsValid => Vertices.Count >= 3 && Faces.Count >= 1;
-
-        /// <summary>One triangle mesh per brep face, on the face's parameter grid.</summary>
-        public static Mesh[] CreateFromBrep(Brep brep, MeshingParameters meshingParameters)
-        {
-            if (brep == null) return new Mesh[0];
-            var res = new List<Mesh>();
-            for (int k = 0; k < brep.faces.Count; k++)
-            {
-                var single = Brep.CreateFromSurface(brep.faces[k]);
-                single.flipped[0] = brep.flipped[k];
-                var m = new Mesh();
-                foreach (var t in single.Triangles())
-                {
-                    int a = m.Vertices.Add(t[0]), b = m.Vertices.Add(t[1]), c = m.Vertices.Add(t[2]);
-                    m.Faces.AddFace(a, b, c);
-                }
-                res.Add(m);
-            }
-            return res.ToArray();
-        }
-
-        public override bool Transform(Transform xform)
-        {
-            for (int i = 0; i < Vertices.Count; i++) Vertices[i] = xform * Vertices[i];
-            return true;
-        }
-
-        public override GeometryBase Duplicate()
-        {
-            var m = new Mesh();
-            foreach (var v in Vertices) m.Vertices.Add(v);
-            foreach (var f in Faces) m.Faces.AddFace(f);
-            return m;
-        }
-
-        internal override IEnumerable<Point3d> BoxPoints() => Vertices;
-    }
-
     /// <summary>Settings for meshing; the stand-in meshes on each face's own grid.</summary>
     public class MeshingParameters
     {
         public MeshingParameters() { }
         public static MeshingParameters Default => new MeshingParameters();
-        public static MeshingParameters FastRenderMesh => new MeshingParameters();
     }
 }
 
@@ -512,26 +453,4 @@ namespace Rhino.Geometry.Collections
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class MeshVertexList : IEnumerable<Point3d>
-    {
-        readonly List<Point3d> items = new List<Point3d>();
-        public int Count => items.Count;
-        public Point3d this[int index] { get => items[index]; set => items[index] = value; }
-        public int Add(Point3d vertex) { items.Add(vertex); return items.Count - 1; }
-        public int Add(double x, double y, double z) => Add(new Point3d(x, y, z));
-        public IEnumerator<Point3d> GetEnumerator() => items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-    }
-
-    public class MeshFaceList : IEnumerable<MeshFace>
-    {
-        readonly List<MeshFace> items = new List<MeshFace>();
-        public int Count => items.Count;
-        public MeshFace this[int index] { get => items[index]; set => items[index] = value; }
-        public int AddFace(MeshFace face) { items.Add(face); return items.Count - 1; }
-        public int AddFace(int a, int b, int c) => AddFace(new MeshFace(a, b, c));
-        public int AddFace(int a, int b, int c, int d) => AddFace(new MeshFace(a, b, c, d));
-        public IEnumerator<MeshFace> GetEnumerator() => items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-    }
 }

@@ -10,7 +10,6 @@ namespace Grasshopper.GUI.Canvas
     public class GH_Viewport
     {
         public float Zoom { get; set; } = 1f;
-        public PointF Tx { get; set; } = PointF.Empty;
     }
 
     public class GH_Canvas

@@ -41,9 +41,7 @@ namespace Grasshopper.GUI.Gradient
         /// <summary>When true the colours blend linearly; otherwise each span holds its left colour.</summary>
         public bool Linear { get; set; } = true;
 
-        public int GripCount => m_grips.Count;
         public GH_Grip this[int index] => m_grips[index];
-        public IList<GH_Grip> Grips => m_grips.AsReadOnly();
 
         public GH_Grip AddGrip(double parameter, Color colour)
         {
@@ -53,7 +51,6 @@ namespace Grasshopper.GUI.Gradient
             return g;
         }
 
-        public void RemoveGrip(int index) => m_grips.RemoveAt(index);
 
         public double Lower => m_grips.Count == 0 ? 0 : m_grips[0].Parameter;
         public double Upper => m_grips.Count == 0 ? 1 : m_grips[m_grips.Count - 1].Parameter;

@@ -20,11 +20,9 @@ namespace Grasshopper.Kernel.Data
         }
 
         public int Length => m_indices.Length;
-        public bool Valid => m_indices.Length > 0 && m_indices.All(i => i >= 0);
         public int this[int index] => m_indices[index];
 
         public GH_Path AppendElement(int element) => new GH_Path(m_indices.Concat(new[] { element }).ToArray());
-        public GH_Path PrependElement(int element) => new GH_Path(new[] { element }.Concat(m_indices).ToArray());
         /// <summary>The path without its last element ({0;1;2} gives {0;1}).</summary>
         public GH_Path CullElement() => new GH_Path(m_indices.Take(Math.Max(0, m_indices.Length - 1)).ToArray());
 

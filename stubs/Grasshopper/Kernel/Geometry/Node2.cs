@@ -115,8 +115,6 @@ namespace Grasshopper.Kernel.Geometry
                 .ToList();
         }
 
-        /// <summary>The index of the node nearest to (x, y), or -1 when the list is empty.</summary>
-        public int ClosestNode(double x, double y) => NearestNodes(x, y, 1, 0, double.MaxValue).DefaultIfEmpty(-1).First();
 
         /// <summary>
         /// The box around all nodes, grown by offset on every side; with square the shorter side is

@@ -33,9 +33,7 @@ namespace Grasshopper.Kernel.Parameters
         /// <summary>Names a value; the named values are offered in the context menu.</summary>
         public void AddNamedValue(string name, int value) => m_named.Add(new KeyValuePair<string, int>(name, value));
 
-        public IList<KeyValuePair<string, int>> NamedValues => m_named.AsReadOnly();
 
-        public bool HasNamedValues => m_named.Count > 0;
 
         /// <summary>Each named value becomes a checked menu item that sets the persistent value.</summary>
         protected override void AppendAdditionalMenuItems(ToolStripDropDown menu)
