@@ -1,6 +1,5 @@
 // Stand-in for Grasshopper (the Rhino plug-in host), which no registry serves: canvas drawing helpers (GH_GraphicsUtil), mouse events on the canvas (GH_CanvasMouseEvent) and GH_FadeAnimation. Not Grasshopper's code.
 using System;
-using System.Diagnostics;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -44,26 +43,11 @@ namespace Grasshopper.GUI
         public int Clicks { get; }
     }
 
-    /// <summary>A fade from opaque to transparent over a duration (seconds).</summary>
+    /// <summary>A fade over a duration (seconds); the plug-in only makes one.</summary>
     public class GH_FadeAnimation
     {
-        private readonly Stopwatch m_clock = new Stopwatch();
-
-        public GH_FadeAnimation(float duration) { Duration = Math.Max(0.001f, duration); }
+        public GH_FadeAnimation(float duration) { Duration = duration; }
 
         public float Duration { get; }
-        public void Start() => m_clock.Restart();
-        public bool Running => m_clock.IsRunning && m_clock.Elapsed.TotalSeconds < Duration;
-
-        /// <summary>255 at the start, falling linearly to 0 after Duration; 0 when not started.</summary>
-        public int Alpha
-        {
-            get
-            {
-                if (!m_clock.IsRunning) return 0;
-                double t = m_clock.Elapsed.TotalSeconds / Duration;
-                return t >= 1 ? 0 : (int)Math.Round(255 * (1 - t));
-            }
-        }
     }
 }

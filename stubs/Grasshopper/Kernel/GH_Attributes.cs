@@ -53,7 +53,6 @@ namespace Grasshopper.Kernel
             m_layoutValid = true;
         }
 
-        internal bool LayoutValid => m_layoutValid;
 
         /// <summary>Computes Bounds (and, for components, the parameters' bounds) from the Pivot.</summary>
         protected virtual void Layout()

@@ -119,7 +119,6 @@ namespace Rhino.Geometry
             }
         }
 
-        public Line SegmentAt(int index) => new Line(this[index], this[index + 1]);
 
         /// <summary>Average of the vertices; a closing point that repeats the first is counted once.</summary>
         public Point3d CenterPoint()

@@ -30,7 +30,6 @@ namespace Rhino.Geometry
                                && !double.IsNaN(X) && !double.IsNaN(Y) && !double.IsNaN(Z);
 
         public double DistanceTo(Point3d other) => (other - this).Length;
-        public double DistanceToSquared(Point3d other) => (other - this).SquareLength;
 
         public bool EpsilonEquals(Point3d other, double epsilon) =>
             Math.Abs(X - other.X) <= epsilon && Math.Abs(Y - other.Y) <= epsilon && Math.Abs(Z - other.Z) <= epsilon;

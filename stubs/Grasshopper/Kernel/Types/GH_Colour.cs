@@ -54,7 +54,6 @@ namespace Grasshopper.Kernel.Types
 
         public double Real { get; set; }
         public double Imaginary { get; set; }
-        public double Argument => Math.Atan2(Imaginary, Real);
 
         public override string ToString()
         {
