@@ -124,6 +124,9 @@ namespace MuQ
             // Node levels go in by index, so this list must stay in the same order as the nodes.
             var bridges = voroNet.ToInterNet(pts.Select(i => i.Level).ToList());
             muq = new MuQ(nodes, voroNet.InterNodes, hrefs, bridges, qouse);
+            // As From Tiers does: the flat links are the tier lines, the links between levels the bridges.
+            Re_Tires.Update(muq.Net.Ct.Where(i => i.LevelMode == LevelModes.Flat).Select(i => i.ToLine(muq.Points)));
+            Re_Bridges.Update(muq.Net.Ct.Where(i => i.LevelMode == LevelModes.Bridge).Select(i => i.ToLine(muq.Points)));
 
 
             Re_Muq.Update(new GH_MuQ(muq));
