@@ -546,8 +546,8 @@ namespace MelriTo
 
             if (SortType != HalfSrotType.Basic)
             {
-                // Shuffle is not a consistent comparer. List.Sort can give any order or may throw;
-                // it only serves to randomise.
+                // Shuffle orders by a random key drawn once for each connection; it only serves
+                // to randomise.
                 coz.Sort(SortType == HalfSrotType.Random ? (IComparer<TCon>) new Shuffle<TCon>() : new ComplexSort(coz));
             }
 
@@ -642,7 +642,7 @@ namespace MelriTo
             {
                 if (var.Half == null)
                 {
-                    if (Sift) ce.Add(new List<int> {-1, -1});
+                    ce.Add(Sift ? new List<int> {-1, -1} : new List<int>());
                     continue;
                 }
 
@@ -1029,14 +1029,16 @@ namespace MelriTo
 
             var pool = new int[levs.Max() + 1];
             // refs becomes Ref2ID, not the position, so nodes sharing a ref are tied together.
-            InterNodes = levs.Zip(refs, (lev, i) => new ComplexNode(lev, pool[lev]++) {Ref2ID = i}).ToList();
+            var nodes = levs.Zip(refs, (lev, i) => new ComplexNode(lev, pool[lev]++) {Ref2ID = i}).ToList();
+            // The setter sorts the list it is given, so it gets a copy.
+            InterNodes = nodes.ToList();
 
 
-            // fixing connections
+            // fixing connections: A and B are indices in input order
             Ct.ForEach(i =>
             {
-                i.NodeA = InterNodes[i.A];
-                i.NodeB = InterNodes[i.B];
+                i.NodeA = nodes[i.A];
+                i.NodeB = nodes[i.B];
             });
         }
 
@@ -1536,12 +1538,21 @@ namespace MelriTo
 
         public class Shuffle<T> : IComparer<T>
         {
+            private readonly Dictionary<T, int> keys = new Dictionary<T, int>();
+
             /// <summary>
-            /// Returns random results, so the ordering is not consistent. See GetHalfSet.
+            /// Each item draws one random key when first compared, so the ordering is random but
+            /// consistent. See GetHalfSet.
             /// </summary>
             public int Compare(T x, T y)
             {
-                return x.Equals(y) ? 0 : rnd.Next(-1, 2);
+                return x.Equals(y) ? 0 : Key(x).CompareTo(Key(y));
+            }
+
+            private int Key(T x)
+            {
+                if (!keys.TryGetValue(x, out var k)) keys[x] = k = rnd.Next();
+                return k;
             }
         }
 
@@ -1709,8 +1720,8 @@ namespace MelriTo
             }
 
             /// <summary>
-            /// The line is flipped to run upward and the indices are swapped to match. Direction
-            /// components are compared with sign, so a negative X or Y counts as below tol.
+            /// The line is flipped to run upward and the indices are swapped to match. The plan
+            /// offsets X and Y are compared by size.
             /// </summary>
             public LevelModes LevelModDefiner(Line l)
             {
@@ -1722,7 +1733,7 @@ namespace MelriTo
                 }
 
                 if (l.Direction.Z < tol) return LevelModes.Flat;
-                if (l.Direction.X < tol && l.Direction.Y < tol) return LevelModes.I;
+                if (Math.Abs(l.Direction.X) < tol && Math.Abs(l.Direction.Y) < tol) return LevelModes.I;
                 return LevelModes.Bridge;
             }
 
@@ -2199,6 +2210,7 @@ namespace MelriTo
                 _halfChain.Add(a);
                 Ahead = a;
                 Declining = false;
+                hash = -1;
                 return true;
             }
 
@@ -2225,6 +2237,7 @@ namespace MelriTo
                 a.IndexChain.Remove(r.Index);
                 a.Ahead = a.Count == 0 ? null : a._halfChain.Last();
                 a.Declining = true;
+                a.hash = -1;
                 return a;
             }
 
@@ -2257,7 +2270,8 @@ namespace MelriTo
 
             /// <summary>
             /// Depends only on the sorted set of back nodes, so rotations and reversals of one
-            /// cycle hash the same. It is cached in hash, but CHash recomputes while hash is -1.
+            /// cycle hash the same. It is cached in hash, but CHash recomputes while hash is -1,
+            /// as it is again after every change to the chain.
             /// </summary>
             public override int GetHashCode()
             {
@@ -2290,7 +2304,8 @@ namespace MelriTo
 
             /// <summary>
             /// Joins the continent and claims every half. A half already used makes its old
-            /// continent flip and be absorbed into this one, and Spot records that.
+            /// continent, when it is another one, flip and be absorbed into this one; Spot records
+            /// that a used half was met.
             /// </summary>
             public TRegion(IEnumerable<HalfCon> c, TContinent continent)
             {
@@ -2302,8 +2317,12 @@ namespace MelriTo
                     if (var.Used)
                     {
                         var d = var.Region.Continent;
-                        d.InsideOut();
-                        continent.Swallow(d);
+                        // A region of this same continent is neither flipped nor swallowed.
+                        if (d != continent)
+                        {
+                            d.InsideOut();
+                            continent.Swallow(d);
+                        }
                         usedregions = true;
                     }
 
@@ -2340,10 +2359,9 @@ namespace MelriTo
             public bool Equals(TRegion a) => GetHashCode() == a.GetHashCode();
 
             /// <summary>
-            /// Built from the HashSet instance, so equality rests on that object hash and not on
-            /// the node contents.
+            /// Built from the sorted nodes, so regions over the same nodes hash and compare equal.
             /// </summary>
-            public override int GetHashCode() => this.NodeSet.GetHashCode();
+            public override int GetHashCode() => string.Join(",", NodeSet.OrderBy(i => i)).GetHashCode();
 
             public HalfCon Next(HalfCon h)
             {
@@ -2503,7 +2521,7 @@ namespace MelriTo
 
         public class ComplexNode : IComparable
         {
-            private GH_Path _path = new(0);
+            private GH_Path _path;
             private HyperindexGoo _goo;
 
             public int GlobalID;
