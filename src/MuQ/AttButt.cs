@@ -61,7 +61,7 @@ namespace MuQ
             int xx = (wwww + loffset);
             bound_base = Bounds;
             bound_this = bound_base;
-            if (!Stigma) return;
+            if (!Stigma) { ButtonBounds = Rectangle.Empty; return; }
             bound_this.Height = bound_base.Height + xx;
             bound_this.Y -= xx;
             ButtonBounds = Rectangle.Round(bound_this);

@@ -186,8 +186,8 @@ namespace MuQ
                     conBank.Add(tseg);
                 }
                 // A closed curve also needs the piece running from its last node through the seam
-                // back to its first.
-                if (item.C.IsPeriodic)
+                // back to its first; one with no nodes has no pieces.
+                if (item.C.IsPeriodic && item.Count > 0)
                 {
                     var ja = item.Last();
                     var jb = item.First();
@@ -197,9 +197,9 @@ namespace MuQ
                         var c = item.C.DuplicateCurve();
                         var ndom = c.Domain;
                         var t1 = ja.param - ndom.Length;
-                        // t2 is the length of the wrap-around piece. With domain [0,10], last node
-                        // 8 and first node 2, t1 = -2 and t2 = 2 + 2 = 4, which is (10 - 8) + 2.
-                        var t2 = jb.param - t1;
+                        // t2 ends the wrap-around piece, whose length is jb.param - t1. With domain
+                        // [0,10], last node 8 and first node 2, t1 = -2 and t2 = 0 + 2 + 2 = 4.
+                        var t2 = ndom.T0 + jb.param - t1;
                         c.ChangeClosedCurveSeam(t1);
                         // Restoring the domain makes the piece start at T0 after the seam moves.
                         c.Domain = ndom;

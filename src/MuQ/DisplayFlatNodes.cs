@@ -76,9 +76,9 @@ namespace MuQ
         }
 
         /// <summary>
-        /// Built from the real node positions only; the flat dots at Z = 0 are not included.
+        /// Built from the real node positions and the flat dots at Z = 0.
         /// </summary>
-        public override BoundingBox ClippingBox => new BoundingBox(Q.SelectMany(i => i));
+        public override BoundingBox ClippingBox => new BoundingBox(Q.SelectMany(i => i).Concat(Q.Select((_, u) => new Point3d(m.FlatNodes.get_Node(u).x, m.FlatNodes.get_Node(u).y, 0))));
 
         public override Guid ComponentGuid =>new Guid("28c06d9a-4a33-4e45-9451-dae09634fe31");
     }

@@ -148,7 +148,7 @@ namespace MuQ
             // spans as the offset.
             c = pl.ToPolylineCurve();
             // The offset is taken in world XY, so patches are expected to lie flat in that plane.
-            var abas = pl.ToPolylineCurve().Offset(Plane.WorldXY, offset, tol, CurveOffsetCornerStyle.Sharp)[0];
+            var abas = pl.ToPolylineCurve().Offset(Plane.WorldXY, offset, tol, CurveOffsetCornerStyle.Sharp)?[0];
             if (abas == null) throw new Exception("fs");
 
             Polyline plh;

@@ -188,15 +188,15 @@ namespace MuQ
                         try
                         {
                             var prf = patch.Surface.IsoCurve(0, 0.5);
-                            // First throws when no border is flat; the catch then drops this
-                            // patch.
+                            // First throws when no border is flat; the catch then warns and drops
+                            // this patch.
                             var cn1 = chain.First(i => i.Tc.LevelMode == LevelModes.Flat).Con;
                             var ln = lats[cn1];
                             var dir = ln.PointAtEnd - ln.PointAtStart;
                             // Flips the sweep direction when it differs from the patch normal by
-                            // more than one radian, so the extrusion faces the same side as the
+                            // more than a right angle, so the extrusion faces the same side as the
                             // patch.
-                            if (Vector3d.VectorAngle(patch.Plane.Normal, Vector3d.CrossProduct(dir, Vector3d.ZAxis)) > 1) dir.Reverse();
+                            if (Vector3d.VectorAngle(patch.Plane.Normal, Vector3d.CrossProduct(dir, Vector3d.ZAxis)) > Math.PI / 2) dir.Reverse();
                             // Shifting by half the direction centres the extrusion on the original
                             // profile.
                             prf.Translate(-dir / 2d);
@@ -208,8 +208,9 @@ namespace MuQ
                             flattenCurves = exp2;
                             flattenDots = texts2;
                         }
-                        catch (Exception)
+                        catch (Exception e)
                         {
+                            AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"Patch {index} could not be unrolled: {e.Message}");
                             return null;
                         }
 #endregion

@@ -40,7 +40,7 @@ namespace MuQ
         /// </summary>
         public override IGH_Goo Duplicate() => MemberwiseClone() as IGH_Goo;
         public int CompareTo(GH_Patch other) => Weight.CompareTo(other.Weight);
-        public override string ToString() =>
+        public override string ToString() => data == null ? "Null Patch" :
             (IsValid ? $"{MODE} Patch" : "Null Patch") + " <" + string.Join("|", Chain.Select(i => i.Id)) + ">  " + data.Treg;
 
         /// <summary>

@@ -129,12 +129,13 @@ namespace MuQ
 
 
         /// <summary>
-        /// The box covers only the dot points, not the edge curves.
+        /// The box covers the dot points and the edge curves.
         /// </summary>
         public BoundingBox ClippingBox { get {
                 // Starts from an empty box so the first Union takes the first point.
-                BoundingBox BOX = new BoundingBox();
+                BoundingBox BOX = BoundingBox.Empty;
                 Value.Dots.ForEach(i => BOX.Union(i.Point));
+                foreach (var item in Value.OriginalEdges) BOX.Union(item.GetBoundingBox(false));
                 return BOX;
             } }
     }

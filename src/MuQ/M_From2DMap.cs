@@ -67,8 +67,8 @@ namespace MuQ
             var qs = new G_Qouse();
             if (!DA.GetDataList(2, bridges)) return null;
             if (!DA.GetDataList(0, cs)) return null;
-            // Default heights are 0, 5, 10, and so on. A single value scales them: L = 2 with 3
-            // tiers gives 0, 10, 20, so the first tier always sits at 0.
+            // Default heights are 0, 5, 10, and so on. A single value is the top level's height:
+            // L = 2 with 3 tiers gives 0, 1, 2, so the first tier always sits at 0.
             List<double> ylist = Enumerable.Range(0, cs.Count).Select(i => (double)i * 5).ToList();
             if (!DA.GetDataList(1, initialHeights))
             {
@@ -76,7 +76,8 @@ namespace MuQ
             }
             else if (initialHeights.Count == 1)
             {
-                initialHeights = ylist.Select(i => i * initialHeights[0]).ToList();
+                var top = initialHeights[0];
+                initialHeights = ylist.Select(i => cs.Count == 1 ? top : i / ylist.Last() * top).ToList();
             }
 
 

@@ -125,12 +125,12 @@ namespace MuQ
                 bridges.AddRange(ls.Select(w => new TCon(cc++, i, w)));
             }
 
+            // Bridges longer in plan than the maximum are left out of the net and of the Bridges
+            // output.
+            bridges.RemoveAll(i => flatpoints.get_Node(i.A).Distance(flatpoints.get_Node(i.B)) > length);
+
             var gn = new GraphNet(tiers.Concat(bridges));
             var hndx = gn.ToInterNet(height_index);
-
-            // The length filter runs after the graph is built, so long bridges still feed the net
-            // but are left out of the Bridges output.
-            bridges.RemoveAll(i => flatpoints.get_Node(i.A).Distance(flatpoints.get_Node(i.B)) > length);
 
 
             muq=new MuQ (flatpoints.ToList(), gn.InterNodes, href, hndx, shape);

@@ -47,6 +47,11 @@ namespace MuQ
             Nodes = new NodeSet(x.Nodes);
             QauseCurve = new G_Qouse(x.QauseCurve.Value);
             BoundingBox = new BoundingBox(Nodes.Select(i => i.SPoint));
+            Heights = x.Heights.ToList();
+            FlatNodes = x.FlatNodes;
+            NodesByRefs = x.NodesByRefs;
+            knodes = x.knodes;
+            maxpoly = x.maxpoly;
         }
         public MuQ(
             IEnumerable<Node2> refnodes, 
@@ -111,6 +116,7 @@ namespace MuQ
                     node.GlobalID = i;
                 }
                 NodesL = value.GroupBy(i => i.Level).ToDictionary(i => i.Key, i => i.ToList());
+                PointLevels = value.Select(i => i.Level).ToList();
                 foreach (var unit in NodesL.Values)
                     for (var i = 0; i < unit.Count; i++) 
                         unit[i].LocalID = i;
@@ -198,10 +204,10 @@ namespace MuQ
             if (!a.Singular && !b.Singular)
                 return new GraphNet.TCon(a.Last(), b.First());
             // When one side is single and a's top shares b's bottom level, the bridge starts one
-            // node lower in a. This avoids a flat link at the same level. It needs a to hold at
-            // least two nodes.
+            // node lower in a, or, when a holds only that node, ends one node higher in b. This
+            // avoids a flat link at the same level.
             return a.Last().Level == b.First().Level
-                ? new GraphNet.TCon(a[a.Count - 2], b[0])
+                ? (a.Count > 1 ? new GraphNet.TCon(a[a.Count - 2], b[0]) : new GraphNet.TCon(a[0], b[1]))
                 : new GraphNet.TCon(a[a.Count - 1], b[0]);
         }
         private static GraphNet.TCon FindBridge(GraphNet.ComplexNode a, RefNodeStack bb)
@@ -286,7 +292,7 @@ namespace MuQ
             // The second link forms a triangle with tip and the matched node, using a's next-lower
             // node, or b's next node when a has only one.
             if (a.Count > 1) res.Add(new GraphNet.TCon(a[a.Count - 2], complexNode));
-            else if (b.Count > 2 && b.IndexOf(complexNode) == 0) res.Add(new GraphNet.TCon(tip, b[1]));
+            else if (b.Count > 1 && b.IndexOf(complexNode) == 0) res.Add(new GraphNet.TCon(tip, b[1]));
 
             return res;
         }
@@ -396,6 +402,8 @@ namespace MuQ
                 {
                     if (gp == -1) errors.Add(bridge.From);
                     if (id == -1) errors.Add(bridge.To);
+                    // Both ends found, but no bridge could be made between them.
+                    if (gp != -1 && id != -1) errors.Add(bridge.PointAt(0.5));
                 }
             }
             var doppyNo = 4;
@@ -495,13 +503,14 @@ namespace MuQ
             var pl = new Plane(cc, pC[0] - cc, pC[1] - cc);
             // The plane is rotated about its normal to fix its in-plane orientation. A horizontal
             // loop aligns X with world X; any other loop aligns its Y axis toward world Z.
-            pl.Rotate(pl.Normal==Vector3d.ZAxis? Vector3d.VectorAngle(pl.XAxis, Vector3d.XAxis, pl) : Vector3d.VectorAngle(pl.YAxis, Vector3d.ZAxis, pl), pl.Normal);
+            pl.Rotate(pl.Normal == Vector3d.ZAxis || pl.Normal == -Vector3d.ZAxis ? Vector3d.VectorAngle(pl.XAxis, Vector3d.XAxis, pl) : Vector3d.VectorAngle(pl.YAxis, Vector3d.ZAxis, pl), pl.Normal);
 
             GraphNet.PatchModes mode = PatchMode_Define(t_pattern);
 
             // Flat links are dropped, so a Normal patch is ruled between its two rising links.
             // TiltUp and Flat patches use every link in the chain.
-            List<Curve> stands = t_chain.Where(i => i.LevelMode != Flat).Select(i => Lattice[i]).ToList(); // select lattice
+            // Copies, since PatchResult turns the stands in place and the lattice is shared.
+            List<Curve> stands = t_chain.Where(i => i.LevelMode != Flat).Select(i => Lattice[i].DuplicateCurve()).ToList(); // select lattice
             if (mode == GraphNet.PatchModes.TiltUp || mode == GraphNet.PatchModes.Flat) stands = t_chain.Select(Projector).ToList();
             
             Brep netFace = PatchResult(mode, stands, pl.Normal);

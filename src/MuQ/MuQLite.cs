@@ -64,7 +64,9 @@ namespace MuQ
         }
         public string ToJson()
         {
-            Scale = Standardize();
+            // Standardize shrinks this instance in place: a later call finds it shrunk already,
+            // so the scales multiply.
+            Scale *= Standardize();
             var nds = SerialHelper.ToBase64(Nodes);
             var lvs = SerialHelper.ToBase64(Levels);
             var rnds = SerialHelper.ToBase64(RealNodes);

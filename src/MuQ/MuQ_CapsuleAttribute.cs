@@ -159,7 +159,7 @@ namespace MuQ
             // zoom 0.6 and 1.
             if (canvas.Viewport.Zoom < 1)
             {
-                graphics.FillPath(CurrenBrush, RoundedBounds(4));
+                using (var path = RoundedBounds(4)) graphics.FillPath(CurrenBrush, path);
                 if (canvas.Viewport.Zoom > 0.6) DrawLogo(graphics);
             }
             else
@@ -170,16 +170,18 @@ namespace MuQ
                 {
                     // A translucent overlay marks a locked component, and the red diagonal from
                     // top-left to bottom-right marks it further.
-                    graphics.FillPath(new SolidBrush(Color.FromArgb(140, 80, 80, 80)), LockerBound());
-                    graphics.DrawLine(new Pen(Color.DarkRed, 2), Bounds.Location,
-                        new PointF(Bounds.X + Bounds.Width, Bounds.Y + Bounds.Height));
+                    using (var brush = new SolidBrush(Color.FromArgb(140, 80, 80, 80))) using (var path = LockerBound())
+                        graphics.FillPath(brush, path);
+                    using (var pen = new Pen(Color.DarkRed, 2))
+                        graphics.DrawLine(pen, Bounds.Location, new PointF(Bounds.X + Bounds.Width, Bounds.Y + Bounds.Height));
                 }
                 else
                 {
                     // Hidden components get a lighter overlay; a locked one shows only the locked
                     // style.
                     if (Owner.Hidden)
-                        graphics.FillPath(new SolidBrush(Color.FromArgb(100, 150, 150, 150)), LockerBound());
+                        using (var brush = new SolidBrush(Color.FromArgb(100, 150, 150, 150))) using (var path = LockerBound())
+                            graphics.FillPath(brush, path);
 
                 }
             }
@@ -400,7 +402,7 @@ namespace MuQ
         {
             var p = r.Location;
             p.Y += r.Height / 2;
-            r.X += r.Width - r.Height; // 自变
+            p.X += r.Width - r.Height; // 自变
             DrawTextRight(g, t, p, offset);
         }
 
@@ -455,6 +457,7 @@ namespace MuQ
         public RectangleF ButtomRib(float height)
         {
             var bo = Bounds;
+            bo.Y += Bounds.Height - height;
             bo.Height = height;
             return bo;
         }
@@ -467,7 +470,6 @@ namespace MuQ
         public RectangleF TopRib(float height)
         {
             var bo = Bounds;
-            bo.Y += Bounds.Height - height;
             bo.Height = height;
             return bo;
         }

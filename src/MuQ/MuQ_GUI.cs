@@ -69,10 +69,9 @@ namespace MuQ
             {
                 RectangleF parambounds = item.Attributes.Bounds;
                 parambounds.Inflate(-2, -2);
-                var path = CreateRoundedPath(parambounds,
-                    rounding, rounding, rounding, rounding);
-
-                graphics.FillPath(CurrenBrush, path);
+                using (var path = CreateRoundedPath(parambounds,
+                    rounding, rounding, rounding, rounding))
+                    graphics.FillPath(CurrenBrush, path);
 
 
                 // Input parameters carry a grip on the left, so their names go on the left; output

@@ -48,8 +48,8 @@ namespace MuQ
         {
             Polyline tmp = new Polyline();
             // The user picks a polyline, and its vertices become the control points of a degree-3
-            // curve.
-            RhinoGet.GetPolyline(out tmp);
+            // curve. A cancelled or failed pick gives no profile.
+            if (RhinoGet.GetPolyline(out tmp) != Rhino.Commands.Result.Success) return null;
             IList<Point3d> ip0 = tmp.ToList();
             Curve ncrv = Curve.CreateControlPointCurve(ip0, 3);
             return new G_Qouse(ncrv);
@@ -58,7 +58,7 @@ namespace MuQ
         protected override GH_GetterResult Prompt_Singular(ref G_Qouse value)
         {
             value = getGhQouse();
-            return GH_GetterResult.success;
+            return value == null ? GH_GetterResult.cancel : GH_GetterResult.success;
         }
         protected override GH_GetterResult Prompt_Plural(ref List<G_Qouse> values)
         {

@@ -176,6 +176,11 @@ namespace MuQ
                         response = we.Response as HttpWebResponse;
                         responseAction(false, response);
                     }
+                    catch (IOException)
+                    {
+                        // The connection broke while the body was read: no reply, as above.
+                        responseAction(false, null);
+                    }
                 }), request);
             };
             // EndInvoke in the callback completes the delegate call started by BeginInvoke.

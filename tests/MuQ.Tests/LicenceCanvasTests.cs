@@ -305,6 +305,29 @@ namespace MuQ.Tests
         }
 
         [Fact]
+        public void CapsuleRibsAndRightTextKeepToTheirSide()
+        {
+            var c = Host.Place<M_FromTopology>();
+            var att = new MuQ_Att1(c);
+            c.Attributes = att;
+            att.ExpireLayout();
+            att.PerformLayout();
+            var b = att.Bounds;
+            Assert.Equal(new RectangleF(b.X, b.Top, b.Width, 5), att.TopRib(5));
+            Assert.Equal(new RectangleF(b.X, b.Bottom - 5, b.Width, 5), att.ButtomRib(5));
+            // Text right-aligned in a rectangle ends inside it, a square of its height short of
+            // its right edge.
+            using (var bmp = new Bitmap(200, 40))
+            {
+                using (var g = Graphics.FromImage(bmp)) att.DrawTextRight(g, "MMM", new RectangleF(100, 0, 100, 40), 0);
+                var xs = Enumerable.Range(0, 200).Where(x => Enumerable.Range(0, 40).Any(y => bmp.GetPixel(x, y).A > 0)).ToList();
+                Assert.NotEmpty(xs);
+                Assert.InRange(xs.Min(), 100, 160);
+                Assert.InRange(xs.Max(), 100, 160);
+            }
+        }
+
+        [Fact]
         public void CapsuleStatesSelectedLockedHiddenAndZoomedOut()
         {
             var c = Host.Place<T_GhoseFromLine>();
@@ -364,12 +387,14 @@ namespace MuQ.Tests
             Assert.False(c.Activated);
 
             // Where a controller's strip puts the button, a left press activates until the release.
+            // The presses go straight to the attributes: laid out again behind the gate, they have
+            // no strip.
             att.ButtonBounds = Rectangle.Round(new RectangleF(att.Bounds.X, att.Bounds.Top, att.Bounds.Width, 8));
-            Assert.Equal(GH_ObjectResponse.Ignore, canvas.SendMouseDown(new GH_CanvasMouseEvent(top, MouseButtons.Right)));
+            Assert.Equal(GH_ObjectResponse.Ignore, att.RespondToMouseDown(canvas, new GH_CanvasMouseEvent(top, MouseButtons.Right)));
             Assert.False(c.Activated);
-            Assert.Equal(GH_ObjectResponse.Capture, canvas.SendMouseDown(new GH_CanvasMouseEvent(top, MouseButtons.Left)));
+            Assert.Equal(GH_ObjectResponse.Capture, att.RespondToMouseDown(canvas, new GH_CanvasMouseEvent(top, MouseButtons.Left)));
             Assert.True(c.Activated);
-            Assert.Equal(GH_ObjectResponse.Release, canvas.SendMouseUp(new GH_CanvasMouseEvent(new PointF(500, 500), MouseButtons.Left)));
+            Assert.Equal(GH_ObjectResponse.Release, att.RespondToMouseUp(canvas, new GH_CanvasMouseEvent(new PointF(500, 500), MouseButtons.Left)));
             Assert.False(c.Activated);
             Assert.Equal(2, canvas.RefreshCount);
         }

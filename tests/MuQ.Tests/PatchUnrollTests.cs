@@ -130,6 +130,8 @@ namespace MuQ.Tests
             Assert.True(Host.Out(c, 1).Single().CastTo(ref muq));
             Blueprint(c, out var carried);
             Assert.Same(carried, muq.Value);
+            // A patch goo made empty, as the host makes one before reading into it, names itself.
+            Assert.Equal("Null Patch", new GH_Patch().ToString());
 
             var pipeline = new DisplayPipeline();
             var param = (P_Patch)c.Params.Output[0];

@@ -250,6 +250,10 @@ namespace MuQ.Tests
                 Assert.Equal(3, q.Degree);
                 Near(P(0, 0, 0.25, 0.5, 0.5, 0.75, 1, 1), q);
                 Assert.Equal(GH_GetterResult.cancel, p.PromptPlural());
+                // A cancelled pick cancels the prompt and keeps the profile.
+                RhinoGet.NextPolyline = null;
+                Assert.Equal(GH_GetterResult.cancel, p.PromptSingular());
+                Assert.Same(q, p.PersistentData.AllData(true).Single().Value);
             }
             finally { RhinoGet.NextPolyline = before; }
         }
