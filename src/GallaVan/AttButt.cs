@@ -58,7 +58,10 @@ namespace GallaVan
             bound_base = Bounds;
             bound_this = bound_base;
             if (!Stigma)
+            {
+                ButtonBounds = Rectangle.Empty;
                 return;
+            }
             bound_this.Height = bound_base.Height + div;
             bound_this.Y = bound_this.Y - div;
             ButtonBounds = Rectangle.Round(bound_this);

@@ -228,8 +228,8 @@ namespace GallaVan
                         }
                     }
                 }
-                // Closed curve case:
-                if (curve.C.IsPeriodic)
+                // Closed curve case (one with no nodes has no segments):
+                if (curve.C.IsPeriodic && curve.Count > 0)
                 {
                     var sn = curve.Last();
                     var s0 = curve.First();
@@ -242,9 +242,9 @@ namespace GallaVan
                         // Set a pivot to the end node of the crv and duplicate it
                         var temppivCrv = curve.C.DuplicateCurve();
                         // The seam is moved to the last node. Shifting the first node's parameter
-                        // by the same pivot gives where it falls after the seam moves.
+                        // by the same pivot, from T0, gives where it falls after the seam moves.
                         var temppivparam = sn.param - domain.Length; // pivot
-                        var start = s0.param - temppivparam; // remap parameters
+                        var start = domain.T0 + s0.param - temppivparam; // remap parameters
                         temppivCrv.ChangeClosedCurveSeam(temppivparam); // flip over the seam
 
                         // Resetting the domain keeps parameters in the original range, so the

@@ -120,7 +120,7 @@ namespace GallaVan
         {
             get
             {
-                var clb = new BoundingBox();
+                var clb = BoundingBox.Empty;
                 Value.Dots.ForEach(i => clb.Union(i.Point));
 
                 return clb;

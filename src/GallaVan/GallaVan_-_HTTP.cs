@@ -263,6 +263,8 @@ namespace GallaVan
            
                 var action = (new Action<HttpWebResponse>((r) =>
                 {
+                    // No HTTP response arrived: reported with the text the sync Post gives.
+                    if (r == null) { postdone.Invoke("internal error"); return; }
                     Stream stream = r.GetResponseStream();
                     if (stream == null) throw new InvalidOperationException();
                     using (var streamReader = new StreamReader(stream))
@@ -292,6 +294,7 @@ namespace GallaVan
                 httpWebRequest.CachePolicy = POLICY;
                 var action = (new Action<HttpWebResponse>((r) =>
                 {
+                    if (r == null) { postdone.Invoke("internal error"); return; }
                     Stream stream = r.GetResponseStream();
                     if (stream == null) throw new InvalidOperationException();
                     using (var streamReader = new StreamReader(stream))

@@ -64,10 +64,9 @@ namespace GallaVan
             }
             else if (initialHeights.Count == 1)
             {
-                // A single height scales the default steps, so three tiers with height 2 give 0,
-                // 10 and 20; the "maximum level" wording in the input description does not match
-                // this.
-                initialHeights = defHeights.Select (i => i * initialHeights [ 0 ]).ToList ();
+                // A single height is the maximum level: three tiers with height 2 give 0, 1 and 2.
+                var top = initialHeights [ 0 ];
+                initialHeights = defHeights.Select (i => polylines.Count == 1 ? top : i / defHeights.Last () * top).ToList ();
             }
             DA.GetData (3, ref qouse);
 

@@ -66,6 +66,7 @@ namespace GallaVan
 
                 NodesL = value.GroupBy(i => i.Level)
                     .ToDictionary(i => i.Key, i => i.ToList());
+                PointLevels = value.Select(i => i.Level).ToList();
 
                 foreach (var x in NodesL.Values)
                 {
@@ -96,6 +97,11 @@ namespace GallaVan
             Nodes = new NodeSet(x.Nodes);
             QauseCurve = new G_Qouse(x.QauseCurve.Value);
             BoundingBox = new BoundingBox((IEnumerable<Point3d>) Nodes.Select(i=>i.SPoint));
+            Heights = x.Heights.ToList();
+            FlatNodes = x.FlatNodes;
+            NodesByRefs = x.NodesByRefs;
+            knodes = x.knodes;
+            maxpoly = x.maxpoly;
         }
 
         public MelriTo(
@@ -258,7 +264,8 @@ namespace GallaVan
 
             if (ato.Last().Level == bto.First().Level)
             {
-                return new TCon(ato[ato.Count - 2], bto[0]);
+                // A lone node on the stack's bottom level rises to the stack's next node.
+                return ato.Count > 1 ? new TCon(ato[ato.Count - 2], bto[0]) : new TCon(ato[0], bto[1]);
             }
             return new TCon(ato[ato.Count - 1], bto[0]) ;
         }
@@ -355,7 +362,7 @@ namespace GallaVan
             }
             else
                 // a.Count = 1
-            if (b.Count > 2 && b.IndexOf(cc) == 0)
+            if (b.Count > 1 && b.IndexOf(cc) == 0)
             {
                 cons.Add(new TCon(tip, b[1]));
             }
@@ -498,6 +505,12 @@ namespace GallaVan
                     {
                         errors.Add(fb.To);
                     }
+
+                    // Both ends found, but no bridge could be made between them.
+                    if (a != -1 && b != -1)
+                    {
+                        errors.Add(fb.PointAt(0.5));
+                    }
                     continue;
                 }
             }
@@ -570,8 +583,11 @@ namespace GallaVan
         /// </summary>
         private static GraphNet ReArrange(List<List<int>> net, List<int> newarrange)
         {
+            // Neighbours are renamed through the inverse: old node newarrange[k] is now k.
+            var inverse = newarrange.ToList();
+            for (var k = 0; k < newarrange.Count; k++) inverse[newarrange[k]] = k;
             return new GraphNet(
-                newarrange.Select(k => net[k].Select(i => newarrange[i]))
+                newarrange.Select(k => net[k].Select(i => inverse[i]))
                     .ToList()
                 );
         }
@@ -797,12 +813,13 @@ namespace GallaVan
             var modPlane = new Plane(c, Pline[0] - c, Pline[1] - c);
             // A horizontal plane has its X axis turned towards world X; any other plane has its Y
             // axis turned towards world Z.
-            modPlane.Rotate(modPlane.Normal==
-                            Vector3d.ZAxis ? Vector3d.VectorAngle(modPlane.XAxis, Vector3d.XAxis, modPlane) :
+            modPlane.Rotate(modPlane.Normal == Vector3d.ZAxis || modPlane.Normal ==
+                            -Vector3d.ZAxis ? Vector3d.VectorAngle(modPlane.XAxis, Vector3d.XAxis, modPlane) :
                             Vector3d.VectorAngle(modPlane.YAxis, Vector3d.ZAxis, modPlane), modPlane.Normal);
 
             var mode = PatchMode_Define(pattern);
-            var stands = hyperChain.Where(i => i.LevelMode != LevelModes.Flat).Select(i => Lattice[i]).ToList();
+            // Copies, since PatchResult turns the stands in place and the lattice is shared.
+            var stands = hyperChain.Where(i => i.LevelMode != LevelModes.Flat).Select(i => Lattice[i].DuplicateCurve()).ToList();
 
             // TiltUp and Flat patches use every edge of the chain; other modes use only the
             // non-flat edges.
@@ -1018,14 +1035,14 @@ namespace GallaVan
         }
 
         /// <summary>
-        /// Only LevelModes.Flat is drawn with the profile here; every other mode becomes a straight
-        /// NURBS line.
+        /// Only LevelModes.Bridge is drawn with the profile here; every other mode becomes a
+        /// straight NURBS line.
         /// </summary>
         public static Curve Projector(Line l, LevelModes mod, Curve profile)
         {
             return mod switch
             {
-                LevelModes.Flat => 
+                LevelModes.Bridge => 
                     Projector(l, profile),
 
                 _ => l.ToNurbsCurve()
@@ -1036,7 +1053,7 @@ namespace GallaVan
             mod = LevelMode(l);
             return mod switch
             {
-                LevelModes.Flat => Projector(l, profile),
+                LevelModes.Bridge => Projector(l, profile),
                 _ => l.ToNurbsCurve()
             };
         }

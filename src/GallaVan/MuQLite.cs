@@ -144,8 +144,8 @@ namespace GallaVan
         public string ToJson()
         {
             // Standardize changes Nodes and Levels in place, so calling ToJson moves this instance
-            // too.
-            Scale = Standardize();
+            // too; a later call finds it shrunk already, so the scales multiply.
+            Scale *= Standardize();
             string n = SerialHelper.ToBase64(this.Nodes);
             string l = SerialHelper.ToBase64(this.Levels);
             string r = SerialHelper.ToBase64(this.RealNodes);

@@ -162,8 +162,8 @@ namespace GallaVan
         public G_Qouse getGhQouse()
         {
             Polyline poly = null;
-            // If the pick is cancelled, poly stays null and the next line throws.
-            Rhino.Input.RhinoGet.GetPolyline(out poly);
+            // A cancelled or failed pick gives no profile.
+            if (Rhino.Input.RhinoGet.GetPolyline(out poly) != Rhino.Commands.Result.Success) return null;
             Rhino.Geometry.Curve crv = Curve.CreateControlPointCurve(poly.ToList(), 3);
             return new G_Qouse(crv);
         }
@@ -172,7 +172,7 @@ namespace GallaVan
         protected override GH_GetterResult Prompt_Singular(ref G_Qouse value)
         {
             value = getGhQouse();
-            return GH_GetterResult.success;
+            return value == null ? GH_GetterResult.cancel : GH_GetterResult.success;
         }
 
         /// <summary>

@@ -98,10 +98,11 @@ namespace GallaVan
             var crvs = new List<Curve>();
             var modes = new List<LevelModes>();
 
-            foreach (var line in lines)
+            foreach (var item in lines)
             {
                 // Lines are oriented to run upward before projection. Line is a struct, so Flip
-                // works on the loop copy, and the projection below receives that copy.
+                // works on this local copy, and the projection below receives that copy.
+                var line = item;
                 if (line.FromZ > line.ToZ)
                     line.Flip();
 
