@@ -880,7 +880,7 @@ namespace GallaVan
         {
             var n = new GraphNet(Net.InterNodes,
                 Net.Ct.Where(i => !(i.LevelMode == LevelModes.I)).ToList());
-            return n.RegionsSorted(maxpoly, Plane.WorldXY, Points, AngelSortType.Flat);
+            return n.RegionsSorted(maxpoly, Plane.WorldXY, Points, AngleSortType.Flat);
 
         }
 

@@ -262,48 +262,48 @@ namespace MelriTo
         /// half's LeftSide is then set to the half that comes just before its pair around the head
         /// node, the turn used when walking region boundaries.
         /// </summary>
-        internal HcSet AngleSort(List<Point3d> nodes, Plane PL, AngelSortType type)
+        internal HcSet AngleSort(List<Point3d> nodes, Plane PL, AngleSortType type)
         {
 
-            SetPlaneHolder set1 = type switch
+            SetPlaneHolder setPlane = type switch
             {
-                AngelSortType.Flat => SetFlatPlane,
-                AngelSortType.Spherical => SetSphericalPlane,
-                AngelSortType.Terrain => SetTerrainPlane,
+                AngleSortType.Flat => SetFlatPlane,
+                AngleSortType.Spherical => SetSphericalPlane,
+                AngleSortType.Terrain => SetTerrainPlane,
                 _ => SetConcaveTerrainPlane
             };
 
             // Single-ended branches are culled, so only connections that can lie on a cycle take
             // part in the face walk.
-            var hc = GetHalfSet(HalfSrotType.Random, true);
+            var hc = GetHalfSet(HalfSortType.Random, true);
 
 
             // The node list is walked alongside PC. Both must have one entry per node in the same
             // order.
             var pp = nodes.GetEnumerator();
-            var contor = hc.PC.GetEnumerator();
-            while (contor.MoveNext())
+            var halvesAtNode = hc.PC.GetEnumerator();
+            while (halvesAtNode.MoveNext())
             {
                 pp.MoveNext();
-                var ht = pp.Current;
-                var plm = set1.Invoke(ht, PL, contor.Current.Select(i => nodes[i.Head]).ToList());
-                foreach (var ghHalfCon in contor.Current)
+                var node = pp.Current;
+                var localPlane = setPlane.Invoke(node, PL, halvesAtNode.Current.Select(i => nodes[i.Head]).ToList());
+                foreach (var ghHalfCon in halvesAtNode.Current)
                 {
-                    plm.ClosestParameter(nodes[ghHalfCon.Head], out var xc, out var yc);
+                    localPlane.ClosestParameter(nodes[ghHalfCon.Head], out var xc, out var yc);
                     // The angle lies in (-π, π], measured from the local plane's X axis.
-                    ghHalfCon.t = Math.Atan2(yc, xc);
+                    ghHalfCon.Angle = Math.Atan2(yc, xc);
                 }
 
-                contor.Current.Sort(new anglesort());
+                halvesAtNode.Current.Sort(new AngleComparer());
             }
-            foreach (var var in hc)
+            foreach (var half in hc)
             {
-                var va = hc.PC[var.Head];
-                var p = va.IndexOf(var.Pair);
+                var va = hc.PC[half.Head];
+                var p = va.IndexOf(half.Pair);
                 // Cyclic predecessor: position 0 wraps to the last entry. With 4 halves at a node,
                 // the pair at position 0 gives index 3.
-                p = p == 0 ? p = va.Count - 1 : p - 1;
-                var.LeftSide = va[p];
+                p = p == 0 ? va.Count - 1 : p - 1;
+                half.LeftSide = va[p];
             }
 
             pp.Dispose();
@@ -360,10 +360,10 @@ namespace MelriTo
             for (var i = 0; i < n; i++) dic.Add(i, new List<int>());
             var w = ct.Distinct().Where(i => i.IsNormal).OrderBy(k => k.A).ThenBy(f => f.B)
                 .ToList();
-            foreach (var var in w)
+            foreach (var con in w)
             {
-                dic[var.A].Add(var.B);
-                dic[var.B].Add(var.A);
+                dic[con.A].Add(con.B);
+                dic[con.B].Add(con.A);
             }
 
             dic.Keys.ToList().ForEach(i => dic[i].Sort());
@@ -382,10 +382,8 @@ namespace MelriTo
             var w = ct.Distinct().ToList();
             if (!ct.Any()) return new List<List<int>>();
             // A <= B always holds for TCon, so B alone gives the highest node index.
-            var stonedCount = w.Max(i => i.B) + 1;
-            var pt = C2P(w, stonedCount);
-
-            return pt;
+            var nodeCount = w.Max(i => i.B) + 1;
+            return C2P(w, nodeCount);
         }
 
         /// <summary>
@@ -525,7 +523,7 @@ namespace MelriTo
             var res = new List<List<int>>();
             // Must run before reading Half below, because GetHalfSet assigns TCon.Half. The
             // resulting set is not used otherwise.
-            var hs = GetHalfSet(HalfSrotType.Basic, false);
+            var hs = GetHalfSet(HalfSortType.Basic, false);
             // For each connection this lists the connections that continue from both of its ends.
             Ct.ForEach(i => res.Add(i.Half.Nexts.Concat(i.Half.Pair.Nexts).Select(a => a.Con).ToList()));
             return res;
@@ -533,29 +531,29 @@ namespace MelriTo
 
         private List<List<int>> GetPC()
         {
-            return Topoogy_PC().
+            return Topology_PC().
                 Select(i => i.Select(u => u.Id).ToList()).ToList();
         }
 
-        public HcSet GetHalfSet(HalfSrotType SortType, bool CullSingles)
+        public HcSet GetHalfSet(HalfSortType SortType, bool CullSingles)
         {
             var halfCons = new HcSet();
-            // Note that Ct returns a copy, so sorting coz leaves _ct in its order.
-            var coz = CullSingles ? GetNormalTcons() : Ct;
+            // Note that Ct returns a copy, so sorting cons leaves _ct in its order.
+            var cons = CullSingles ? GetNormalTcons() : Ct;
 
 
-            if (SortType != HalfSrotType.Basic)
+            if (SortType != HalfSortType.Basic)
             {
                 // Shuffle orders by a random key drawn once for each connection; it only serves
                 // to randomise.
-                coz.Sort(SortType == HalfSrotType.Random ? (IComparer<TCon>) new Shuffle<TCon>() : new ComplexSort(coz));
+                cons.Sort(SortType == HalfSortType.Random ? (IComparer<TCon>) new Shuffle<TCon>() : new ComplexSort(cons));
             }
 
-            foreach (var tCon in coz) halfCons.Add(tCon);
+            foreach (var tCon in cons) halfCons.Add(tCon);
 
-            // The per-node half lists are in coz order, which is the chosen sort, and each list is
+            // The per-node half lists are in cons order, which is the chosen sort, and each list is
             // indexed by node.
-            var pd = Topoogy_PHC(coz);
+            var pd = Topology_PHC(cons);
             halfCons.PC = pd;
 
             foreach (var half in halfCons)
@@ -600,35 +598,34 @@ namespace MelriTo
                 }
             }
 
-            var r = _ct.Where(i => i.Type == ConType.Edge).ToList();
-            return r;
+            return _ct.Where(i => i.Type == ConType.Edge).ToList();
 
         }
 
 
-        private List<List<HalfCon>> Topoogy_PHC(List<TCon> ctt)
+        private List<List<HalfCon>> Topology_PHC(List<TCon> ctt)
         {
             // One list per node; con.A and con.B must be below the topology count.
-            var net_half = Topology.Select(i => new List<HalfCon>()).ToList();
+            var perNode = Topology.Select(i => new List<HalfCon>()).ToList();
             foreach (var con in ctt)
             {
                 
-                net_half[con.A].Add(con.Half);
-                net_half[con.B].Add(con.Half.Pair);
+                perNode[con.A].Add(con.Half);
+                perNode[con.B].Add(con.Half.Pair);
             }
 
-            return net_half;
+            return perNode;
         }
 
-        public List<List<TCon>> Topoogy_PC()
+        public List<List<TCon>> Topology_PC()
         {
-            var net_half = Topology.Select(i => new List<TCon>()).ToList();
+            var perNode = Topology.Select(i => new List<TCon>()).ToList();
             foreach (var con in Ct)
             {
-                net_half[con.A].Add(con);
-                net_half[con.B].Add(con);
+                perNode[con.A].Add(con);
+                perNode[con.B].Add(con);
             }
-            return net_half;
+            return perNode;
         }
 
         /// <summary>
@@ -638,18 +635,18 @@ namespace MelriTo
         public List<List<int>> Topology_CR(bool Sift)
         {
             var ce = new List<List<int>>();
-            foreach (var var in Ct)
+            foreach (var con in Ct)
             {
-                if (var.Half == null)
+                if (con.Half == null)
                 {
                     ce.Add(Sift ? new List<int> {-1, -1} : new List<int>());
                     continue;
                 }
 
                 var aa = new List<int>();
-                var ts = var.Half.Region?.ID ?? -1;
+                var ts = con.Half.Region?.ID ?? -1;
                 if (Sift || ts != -1) aa.Add(ts);
-                ts = var.Half.Pair.Region?.ID ?? -1;
+                ts = con.Half.Pair.Region?.ID ?? -1;
                 if (Sift || ts != -1) aa.Add(ts);
                 ce.Add(aa);
             }
@@ -717,7 +714,7 @@ namespace MelriTo
 
         public HcSet Get_Shuffle_HalfSet()
         {
-            return GetHalfSet(HalfSrotType.Random, false);
+            return GetHalfSet(HalfSortType.Random, false);
         }
 
         /// <summary>
@@ -842,15 +839,15 @@ namespace MelriTo
             var max = a.Paths.Select(i => i.Indices.Last()).Max();
             for (var i = 0; i <= max; i++) p.Add(new List<int>());
 
-            foreach (var var in a.Paths)
-                p[var.Indices.Last()].AddRange(a.EnsurePath(var).Select(j => j.Value));
+            foreach (var path in a.Paths)
+                p[path.Indices.Last()].AddRange(a.EnsurePath(path).Select(j => j.Value));
 
             return p;
         }
         private int PathParent(GH_Path i)
         {
-            var ee = i.Indices;
-            return ee[ee.Length - 2];
+            var indices = i.Indices;
+            return indices[indices.Length - 2];
         }
 
         /// <summary>
@@ -861,9 +858,9 @@ namespace MelriTo
         {
             CR = new List<int>[Ct.Count];
             for (var h = 0; h < CR.Length; h++) CR[h] = new List<int>();
-            foreach (var var in RegBank)
-            foreach (var hlf in var.Chain)
-                CR[hlf.Con].Add(var.ID);
+            foreach (var region in RegBank)
+            foreach (var hlf in region.Chain)
+                CR[hlf.Con].Add(region.ID);
 
             Types = CR.Select(i => i.Count).ToList();
             var re = RegBank.Select(i => i.Chain.Select(h => h.Con).ToList()).ToList();
@@ -875,7 +872,7 @@ namespace MelriTo
         /// Walks faces by always turning to LeftSide. A walk that does not close within max steps
         /// is dropped. max under 3 falls back to 12.
         /// </summary>
-        public List<TRegion> RegionsSorted(int max, Plane PL, List<Point3d> points, AngelSortType type)
+        public List<TRegion> RegionsSorted(int max, Plane PL, List<Point3d> points, AngleSortType type)
         {
             RegBank = new List<TRegion>();
             var half = AngleSort(points, PL, type);
@@ -912,9 +909,9 @@ namespace MelriTo
         public List<List<int>> Topology_RR(bool Sift)
         {
             var ce = new List<List<int>>();
-            foreach (var var in RegBank)
+            foreach (var region in RegBank)
             {
-                var ee = var.Chain.Select(i => i.Pair.Region?.ID ?? -1).ToList();
+                var ee = region.Chain.Select(i => i.Pair.Region?.ID ?? -1).ToList();
                 if (!Sift) ee.RemoveAll(i => i == -1);
                 ce.Add(ee);
             }
@@ -990,11 +987,11 @@ namespace MelriTo
         {
             if (m.Length < n.Length) return false;
 
-            var loo = m.Length - n.Length;
-            for (var i = 0; i <= loo; i++)
+            var lastStart = m.Length - n.Length;
+            for (var i = 0; i <= lastStart; i++)
             {
-                var ffx = Subarray(m, i, n.Length);
-                if (n.SequenceEqual(ffx)) return true;
+                var window = Subarray(m, i, n.Length);
+                if (n.SequenceEqual(window)) return true;
             }
 
             return false;
@@ -1050,12 +1047,11 @@ namespace MelriTo
                                     $"BackNodes Count: {_topo.Count}");
 
             var dec = GetDecimalTolerance;
-            var _Nodes3d = new Point3dList(pp);
             // Level is the rank of the rounded Z. Ref is the rank of the rounded XY, so points
             // stacked vertically share a Ref2ID.
-            var Lvs = Indexer(pp, i => Math.Round(i.Z, dec));
-            var Res = Indexer(pp, i => new Point2d(Math.Round(i.X, dec), Math.Round(i.Y, dec)));
-            ToInterNet(Lvs, Res);
+            var levels = Indexer(pp, i => Math.Round(i.Z, dec));
+            var refs = Indexer(pp, i => new Point2d(Math.Round(i.X, dec), Math.Round(i.Y, dec)));
+            ToInterNet(levels, refs);
             return Ct;
         }
         public override string ToString()
@@ -1112,8 +1108,8 @@ namespace MelriTo
         public DataTree<int> Treemaker(GH_Structure<GH_Integer> s)
         {
             var res = new DataTree<int>();
-            foreach (var var in s.Paths)
-                res.AddRange(s.EnsurePath(var).Select(i => i.Value), var);
+            foreach (var path in s.Paths)
+                res.AddRange(s.EnsurePath(path).Select(i => i.Value), path);
 
             return res;
         }
@@ -1236,11 +1232,11 @@ namespace MelriTo
         public static Dictionary<GH_Path, List<List<int>>> TreeSlicer(GH_Structure<GH_Integer> T)
         {
             var rt = new Dictionary<GH_Path, List<List<int>>>();
-            foreach (var var in T.Paths.ToList().GroupBy(i => i.CullElement().ToString()))
+            foreach (var group in T.Paths.ToList().GroupBy(i => i.CullElement().ToString()))
             {
-                var dt = var.Select(i => T.EnsurePath(i).Select(u => (u == null) ? -1 : u.Value).ToList()).ToList();
+                var dt = group.Select(i => T.EnsurePath(i).Select(u => (u == null) ? -1 : u.Value).ToList()).ToList();
                 var pp = new GH_Path();
-                pp.FromString(var.Key);
+                pp.FromString(group.Key);
                 rt.Add(pp, dt);
             }
 
@@ -1279,19 +1275,18 @@ namespace MelriTo
         /// </summary>
         public List<List<HChain>> GetSpaceSyntax(int start, int depth)
         {
-            var hL = GetHalfSet(HalfSrotType.Random, false);
+            var hL = GetHalfSet(HalfSortType.Random, false);
             var res = new List<List<HChain>>();
             for (var i = 0; i <= depth; i++) res.Add(new List<HChain>());
 
             var queue = new Queue<HChain>(hL.PC[start].Select(i => new HChain(i)));
             while (queue.Any())
             {
-                var tt = queue.Dequeue();
-                var cc = tt.Count;
+                var chain = queue.Dequeue();
                 // A chain has at least one half, so res[0] stays empty. depth must be at least 1.
-                res[tt.Count].Add(tt);
-                if (cc == depth) continue;
-                tt.Expansions.ForEach(h => queue.Enqueue(tt + h));
+                res[chain.Count].Add(chain);
+                if (chain.Count == depth) continue;
+                chain.Expansions.ForEach(h => queue.Enqueue(chain + h));
             }
 
             return res;
@@ -1308,7 +1303,7 @@ namespace MelriTo
             var open = nodes.ToList();
             var target = nodes[B];
             nodes[A].Cost = 0;
-            var nex = Get_NextDic();
+            var nexts = Get_NextDic();
 
             while (open.Any())
             {
@@ -1318,7 +1313,7 @@ namespace MelriTo
                 open.Remove(current);
                 if (current.Index == B) break;
                 checkpoints[current.Index] = true;
-                foreach (var half in nex[current.Index].Where(i => !checkpoints[i.Head]))
+                foreach (var half in nexts[current.Index].Where(i => !checkpoints[i.Head]))
                 {
                     var cost = current.Cost + weights[half.Con];
                     var next = nodes[half.Head];
@@ -1358,7 +1353,7 @@ namespace MelriTo
             var tried = new List<HalfCon>();
             var counter = 0;
             var limit = 20000;
-            var hs = GetHalfSet(HalfSrotType.Random, true);
+            var hs = GetHalfSet(HalfSortType.Random, true);
             hs.Sort(new Shuffle<HalfCon>());
             var hashes = new List<int>();
 
@@ -1405,10 +1400,10 @@ namespace MelriTo
                             // last step must return to the start node.
                             if (chain.Count < size - 1)
                             {
-                                var nods = chain.BackNodes.ToList();
+                                var backNodes = chain.BackNodes.ToList();
                                 // Nodes already on the chain are removed, so the cycle stays
                                 // simple.
-                                current.RemoveAll(i => nods.Contains(i.Head));
+                                current.RemoveAll(i => backNodes.Contains(i.Head));
                                 // PeekFrom throws on an empty list, and the catch then backtracks
                                 // one step.
                                 chain.PeekFrom(current);
@@ -1505,11 +1500,11 @@ namespace MelriTo
             public HalfCon tail = null;
         }
 
-        private class anglesort : IComparer<HalfCon>
+        private class AngleComparer : IComparer<HalfCon>
         {
             public int Compare(HalfCon x, HalfCon y)
             {
-                return x.t.CompareTo(y.t);
+                return x.Angle.CompareTo(y.Angle);
             }
         }
 
@@ -1522,9 +1517,9 @@ namespace MelriTo
             }
         }
 
-        private class conor
+        private class ConEntry
         {
-            public conor(int n, TCon con, bool let)
+            public ConEntry(int n, TCon con, bool let)
             {
                 Connection = con;
                 Let = let;
@@ -1587,14 +1582,14 @@ namespace MelriTo
             }
         }
 
-        public enum HalfSrotType
+        public enum HalfSortType
         {
             Complex,
             Random,
             Basic
         }
 
-        public enum AngelSortType
+        public enum AngleSortType
         {
             Flat,
             Spherical,
@@ -1715,8 +1710,7 @@ namespace MelriTo
             public override int GetHashCode()
             {
                 // By C# precedence this is (A*B) ^ (B+13). Equal connections hash the same.
-                var p = A * B ^ B + 13;
-                return p;
+                return A * B ^ B + 13;
             }
 
             /// <summary>
@@ -1783,18 +1777,18 @@ namespace MelriTo
                 return Len;
             }
 
-            public static GraphNet Flatten(GH_Structure<HyperindexGoo> dodo)
+            public static GraphNet Flatten(GH_Structure<HyperindexGoo> pit)
             {
-                return new GraphNet(dodo);
+                return new GraphNet(pit);
             }
 
-            public static GraphNet Flatten(List<TCon> dodo)
+            public static GraphNet Flatten(List<TCon> connections)
             {
                 // Distinct nodes are sorted by (Level, LocalID) and connections are renumbered to
                 // positions in that list.
-                var ccl = dodo.SelectMany(i => new[] {i.NodeA, i.NodeB}).Distinct().ToList();
+                var ccl = connections.SelectMany(i => new[] {i.NodeA, i.NodeB}).Distinct().ToList();
                 ccl.Sort();
-                var net = dodo.Select(i => new TCon(-1, ccl.IndexOf(i.NodeA), ccl.IndexOf(i.NodeB))).ToList();
+                var net = connections.Select(i => new TCon(-1, ccl.IndexOf(i.NodeA), ccl.IndexOf(i.NodeB))).ToList();
                 return new GraphNet(net) {InterNodes = ccl};
             }
 
@@ -1803,7 +1797,7 @@ namespace MelriTo
                     CIT)
             {
                 var tcons = new List<TCon>();
-                foreach (var var in CIT.Branches) tcons.Add(new TCon(var[0].Value, var[1].Value));
+                foreach (var branch in CIT.Branches) tcons.Add(new TCon(branch[0].Value, branch[1].Value));
 
                 return tcons;
             }
@@ -1812,11 +1806,11 @@ namespace MelriTo
             {
                 var tcons = new List<TCon>();
 
-                foreach (var var in PIT.Paths)
+                foreach (var path in PIT.Paths)
                 {
-                    var act = PIT.get_Branch(var);
-                    var origin = new ComplexNode(var);
-                    foreach (HyperindexGoo s in act)
+                    var branch = PIT.get_Branch(path);
+                    var origin = new ComplexNode(path);
+                    foreach (HyperindexGoo s in branch)
                     {
                         var end = new ComplexNode(s);
                         if (!(origin < end)) continue;
@@ -1827,17 +1821,17 @@ namespace MelriTo
                 return tcons;
             }
             
-            public static List<TCon> RetriveTCons(GH_Structure<HyperindexGoo> pit, List<ComplexNode> internodes)
+            public static List<TCon> RetrieveTCons(GH_Structure<HyperindexGoo> pit, List<ComplexNode> internodes)
             {
                 var tcons = new List<TCon>();
                 var dic = internodes.GroupBy(i => i.Level).ToDictionary(i => i.Key, i => i.ToList());
-                foreach (var gH_Path in pit.Paths)
+                foreach (var path in pit.Paths)
                 {
-                    // The last two path indices are taken as (localId, level), with YoLo[0] the
-                    // local id.
-                    var YoLo = gH_Path.Indices.AsEnumerable().Reverse().Take(2).ToArray();
-                    var origin = dic[YoLo[1]][YoLo[0]];
-                    var list = pit.EnsurePath(gH_Path).Select(u => u.Value).ToList();
+                    // The last two path indices are taken as (localId, level), with localAndLevel[0]
+                    // the local id.
+                    var localAndLevel = path.Indices.AsEnumerable().Reverse().Take(2).ToArray();
+                    var origin = dic[localAndLevel[1]][localAndLevel[0]];
+                    var list = pit.EnsurePath(path).Select(u => u.Value).ToList();
                     var real = list.Select(i => dic[i.Level][i.LocalID]).ToList();
                     // Only neighbours greater than the origin are kept, so each undirected
                     // connection is added once.
@@ -1846,7 +1840,7 @@ namespace MelriTo
 
                 return tcons;
             }
-            public static List<TCon> RetriveTCons(GH_Structure<HyperindexGoo> pit, out List<ComplexNode> internodes)
+            public static List<TCon> RetrieveTCons(GH_Structure<HyperindexGoo> pit, out List<ComplexNode> internodes)
             {
                 // Nodes are gathered from the paths: the level is the second to last index and the
                 // local id the last.
@@ -1855,22 +1849,22 @@ namespace MelriTo
 
                 internodes =
                     dict.SelectMany(i => i.Value.Select(u => new ComplexNode(i.Key, u))).ToList();
-                return RetriveTCons(pit, internodes);
+                return RetrieveTCons(pit, internodes);
             }
 
             private static int LevelFromPath(GH_Path i)
             {
-                var ee = i.Indices;
-                return ee[ee.Length - 2];
+                var indices = i.Indices;
+                return indices[indices.Length - 2];
             }
 
-            public static GH_Structure<HyperindexGoo> Rotate(List<TCon> dodo, GH_Path prepend)
+            public static GH_Structure<HyperindexGoo> Rotate(List<TCon> connections, GH_Path prepend)
             {
                 var u = new GH_Structure<HyperindexGoo>();
-                foreach (var deg in dodo)
+                foreach (var con in connections)
                 {
-                    u.Append(new HyperindexGoo(deg.NodeA), prepend.AppendElement(deg.NodeA.Level).AppendElement(deg.NodeA.LocalID));
-                    u.Append(new HyperindexGoo(deg.NodeB), prepend.AppendElement(deg.NodeB.Level).AppendElement(deg.NodeB.LocalID));
+                    u.Append(new HyperindexGoo(con.NodeA), prepend.AppendElement(con.NodeA.Level).AppendElement(con.NodeA.LocalID));
+                    u.Append(new HyperindexGoo(con.NodeB), prepend.AppendElement(con.NodeB.Level).AppendElement(con.NodeB.LocalID));
                 }
 
                 return u;
@@ -1924,10 +1918,10 @@ namespace MelriTo
             }
 
             /// <summary>
-            /// FF and WW are the two slots of a connection's halves, 2i and 2i+1.
+            /// MainSlot and PairSlot are the two slots of a connection's halves, 2i and 2i+1.
             /// </summary>
-            public int FF => Index * 2;
-            public int WW => Index * 2 + 1;
+            public int MainSlot => Index * 2;
+            public int PairSlot => Index * 2 + 1;
         }
 
         public class HalfCon : IComparable<HalfCon>
@@ -1936,7 +1930,7 @@ namespace MelriTo
             private readonly List<HalfCon> _nexts = new List<HalfCon>();
 
             private TRegion _region;
-            public double t;
+            public double Angle;
             public bool Tried = false;
             public HalfCon LeftSide;
             public ConType Type;
@@ -1989,7 +1983,7 @@ namespace MelriTo
                 }
             }
 
-            public string Status => "" + Bul(Used) + Bul(Pair.Used);
+            public string Status => "" + Mark(Used) + Mark(Pair.Used);
             public TCon Tc { get; set; }
             public bool Used { get; private set; }
             public bool IsVirgin => !Used && !Pair.Used;
@@ -2006,7 +2000,7 @@ namespace MelriTo
                 return Con.CompareTo(other.Con);
             }
 
-            private char Bul(bool w)
+            private char Mark(bool w)
             {
                 return w ? '●' : '○';
             }
@@ -2015,10 +2009,10 @@ namespace MelriTo
             {
                 // The pair runs the other way with Index+1. HcSet.Add relies on this, so half 2k
                 // and its pair 2k+1 sit next to each other.
-                var zz = new HalfCon(Head, Con, BackNode, Index + 1, Type) {Tc = Tc};
-                zz.SetPair(this);
-                _pair = zz;
-                return zz;
+                var pair = new HalfCon(Head, Con, BackNode, Index + 1, Type) {Tc = Tc};
+                pair.SetPair(this);
+                _pair = pair;
+                return pair;
             }
 
             public override bool Equals(object obj)
@@ -2087,20 +2081,20 @@ namespace MelriTo
 
         private class Bullet
         {
-            public int I = -1;
-            public Dish D = null;
-            public bool U = false;
+            public int Index = -1;
+            public Dish Dish = null;
+            public bool Used = false;
 
             public Bullet(int i, Dish d)
             {
-                I = i;
-                D = d;
-                U = false;
+                Index = i;
+                Dish = d;
+                Used = false;
             }
 
             public void Free()
             {
-                if (D != null) D.Remove(this);
+                if (Dish != null) Dish.Remove(this);
             }
         }
 
@@ -2115,11 +2109,11 @@ namespace MelriTo
 
             public new void Add(Bullet b)
             {
-                // b.D must not be null; the bullet leaves its old dish first.
-                b.D.Remove(b);
+                // b.Dish must not be null; the bullet leaves its old dish first.
+                b.Dish.Remove(b);
                 base.Add(b);
-                b.U = true;
-                b.D = this;
+                b.Used = true;
+                b.Dish = this;
             }
 
             /// <summary>
@@ -2127,7 +2121,7 @@ namespace MelriTo
             /// </summary>
             public void Occupy(Dish other)
             {
-                other.ForEach(i => i.D = this);
+                other.ForEach(i => i.Dish = this);
                 AddRange(other);
                 other.Clear();
             }
@@ -2140,7 +2134,7 @@ namespace MelriTo
             private readonly int Begin;
             private List<HalfCon> _halfChain;
             public bool Declining;
-            public readonly TContinent DefaultContinet = new TContinent();
+            public readonly TContinent DefaultContinent = new TContinent();
 
             public HalfCon Ahead { get; private set; } = null;
 
@@ -2257,7 +2251,7 @@ namespace MelriTo
 
             public List<HalfCon> ToReadyList() => _halfChain.Select(i => i.Pair).Where(i => !i.Used).ToList();
 
-            public TRegion ToRegion() => new TRegion(_halfChain, DefaultContinet);
+            public TRegion ToRegion() => new TRegion(_halfChain, DefaultContinent);
             public TRegion ToRegion(TContinent c) => new TRegion(_halfChain, c);
 
             public static TRegion ToRegion(HChain a, TContinent c) => new TRegion(a._halfChain, c);
@@ -2275,14 +2269,14 @@ namespace MelriTo
             /// </summary>
             public override int GetHashCode()
             {
-                var j = SortedSquence();
+                var j = SortedSequence();
                 hash = 19;
                 for (var i = 0; i < j.Length; i++)
                     hash = hash * (31 ^ (i)) + j[i] * i ^ j.Sum();
                 return hash;
             }
 
-            public int[] SortedSquence()
+            public int[] SortedSequence()
             {
                 var list = _halfChain.Select(i => i.BackNode).ToList();
                 list.Sort();
@@ -2312,21 +2306,21 @@ namespace MelriTo
                 continent.Add(this);
                 var usedregions = false;
                 _chain = c.ToList();
-                foreach (var var in _chain)
+                foreach (var half in _chain)
                 {
-                    if (var.Used)
+                    if (half.Used)
                     {
-                        var d = var.Region.Continent;
+                        var other = half.Region.Continent;
                         // A region of this same continent is neither flipped nor swallowed.
-                        if (d != continent)
+                        if (other != continent)
                         {
-                            d.InsideOut();
-                            continent.Swallow(d);
+                            other.InsideOut();
+                            continent.Swallow(other);
                         }
                         usedregions = true;
                     }
 
-                    var.Region = this;
+                    half.Region = this;
                 }
 
                 Spot = usedregions;
@@ -2420,7 +2414,7 @@ namespace MelriTo
         public class TContinent
         {
             private readonly List<TRegion> _tregs;
-            private List<TContinent> Stomac = new List<TContinent>();
+            private List<TContinent> Stomach = new List<TContinent>();
 
             public TContinent()
             {
@@ -2472,13 +2466,13 @@ namespace MelriTo
             }
 
             /// <summary>
-            /// Takes the bait's regions, empties the bait, and keeps a reference to it in Stomac.
+            /// Takes the bait's regions, empties the bait, and keeps a reference to it in Stomach.
             /// </summary>
             public void Swallow(TContinent bait)
             {
                 Add(bait.TRegs);
                 bait.Clear();
-                Stomac.Add(bait);
+                Stomach.Add(bait);
             }
 
             public override string ToString()
@@ -2649,7 +2643,7 @@ namespace MelriTo
                 return a.Level == b.Level ? a.LocalID < b.LocalID : a.Level < b.Level;
             }
 
-            public int OveralIndex(List<int> k)
+            public int OverallIndex(List<int> k)
             {
                 // Sum of the sizes of the lower levels plus the local id. With k=[3,4] and level
                 // 1, local 2, that gives 3+2=5.
@@ -2663,8 +2657,7 @@ namespace MelriTo
 
             public GH_Path ToPath(GH_Path prepend)
             {
-                var n = new GH_Path {Indices = prepend.Indices.Concat(new[] {Level, LocalID}).ToArray()};
-                return n;
+                return new GH_Path {Indices = prepend.Indices.Concat(new[] {Level, LocalID}).ToArray()};
             }
 
             public override string ToString() =>

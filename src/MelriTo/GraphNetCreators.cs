@@ -55,48 +55,47 @@ namespace MelriTo
         // https://iq.opengenus.org/kruskal-algorithm/
         public GraphNet CreateMST_Kruskal()
         {
-            var cor = _ct.OrderBy(i => i.Len);
-            var cor2 = new List<TCon>();
+            var byLength = _ct.OrderBy(i => i.Len);
+            var tree = new List<TCon>();
             var virgins = new Dish();
 
             var vertices = _topo.Select((i, n) => new Bullet(n, virgins)).ToList();
             virgins.AddRange(vertices);
             var territories = new List<Dish>();
 
-            foreach (var Cor in cor)
+            foreach (var con in byLength)
             {
                 // Stops early once every node belongs to one component.
                 if (virgins.Count == 0 && territories.Count == 1) break;
-                var V_tail = vertices[Cor.A];
-                var V_head = vertices[Cor.B];
+                var V_tail = vertices[con.A];
+                var V_head = vertices[con.B];
 
                 // there is no conflict
-                if (!V_tail.U && !V_head.U)
+                if (!V_tail.Used && !V_head.Used)
                 {
-                    var Group_2D = new Dish {vertices[Cor.A], vertices[Cor.B]};
-                    territories.Add(Group_2D);
+                    var territory = new Dish {vertices[con.A], vertices[con.B]};
+                    territories.Add(territory);
                 }
-                else if (!V_tail.U)
-                    V_head.D.Add(vertices[Cor.A]);
-                else if (!V_head.U)
-                    V_tail.D.Add(vertices[Cor.B]);
+                else if (!V_tail.Used)
+                    V_head.Dish.Add(vertices[con.A]);
+                else if (!V_head.Used)
+                    V_tail.Dish.Add(vertices[con.B]);
                 else
                 {
                     // looped
-                    if (V_tail.D == V_head.D) continue;
-                    V_tail.D.Occupy(V_head.D);
-                    territories.Remove(V_head.D);
+                    if (V_tail.Dish == V_head.Dish) continue;
+                    V_tail.Dish.Occupy(V_head.Dish);
+                    territories.Remove(V_head.Dish);
                 }
 
-                cor2.Add(Cor);
+                tree.Add(con);
             }
 
             // The node count is kept, so isolated nodes stay.
-            var kk = new GraphNet(cor2, Count);
-            return kk;
+            return new GraphNet(tree, Count);
         }
 
-        private T MinBY<T>(List<T> a, Func<T, double> f)
+        private T MinBy<T>(List<T> a, Func<T, double> f)
         {
             var d = a.Select(f).ToList();
             return a[d.IndexOf(d.Min())];
@@ -123,29 +122,29 @@ namespace MelriTo
         public GraphNet CreateMST_Prim()
         {
             // initial
-            var fckN = Get_NextDic();
+            var nexts = Get_NextDic();
 
-            var named = Enumerable.Range(1, Count - 1).ToList();
+            var unvisited = Enumerable.Range(1, Count - 1).ToList();
             var mst = new List<TCon>();
             var visited = new HashSet<int> {0};
-            var opens = fckN[0];
-            while (named.Any())
+            var opens = nexts[0];
+            while (unvisited.Any())
             {
-                var корень = Cheapest(opens);
-                opens.Remove(корень);
+                var cheapest = Cheapest(opens);
+                opens.Remove(cheapest);
                 // Stale entries whose head is already visited are thrown away.
-                if (visited.Contains(корень.Head)) continue;
-                mst.Add(корень.Tc);
-                visited.Add(корень.Head);
-                named.Remove(корень.Head);
-                opens.AddRange(корень.Nexts);
+                if (visited.Contains(cheapest.Head)) continue;
+                mst.Add(cheapest.Tc);
+                visited.Add(cheapest.Head);
+                unvisited.Remove(cheapest.Head);
+                opens.AddRange(cheapest.Nexts);
             }
 
             return new GraphNet(mst, Count);
         }
 
         public List<List<TCon>> GetPCon() =>
-            Topoogy_PC().Select(i => i.Select(t => _ct[t.Id]).ToList()).ToList();
+            Topology_PC().Select(i => i.Select(t => _ct[t.Id]).ToList()).ToList();
 
         //https://iq.opengenus.org/boruvkas-algorithm/
 

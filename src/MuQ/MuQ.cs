@@ -546,7 +546,7 @@ namespace MuQ
             // Vertical links are left out so the regions come from the plan layout sorted in world
             // XY.
             var niew = new GraphNet(Net.InterNodes, Net.Ct.Where(i => i.LevelMode != I).ToList());
-            return niew.RegionsSorted(maxpoly, Plane.WorldXY, Points, GraphNet.AngelSortType.Flat);
+            return niew.RegionsSorted(maxpoly, Plane.WorldXY, Points, GraphNet.AngleSortType.Flat);
         }
         private List<GraphNet.TRegion> GetHybridRegion()
         {
