@@ -56,37 +56,37 @@ namespace MuQ
         public MuQ(
             IEnumerable<Node2> refnodes, 
             List<GraphNet.ComplexNode> interNodes, 
-            IEnumerable<double> highttable, 
+            IEnumerable<double> heightTable, 
             IEnumerable<GraphNet.TCon> ct, 
             G_Qouse qause,
             List<RefNodeStack> nodesByRefid)
         {
             FlatNodes = new Node2List(refnodes);
             FlatNodes.RenumberNodes();
-            Heights = highttable.ToList();
+            Heights = heightTable.ToList();
             QauseCurve = qause;
             Net = new GraphNet(interNodes, ct.ToList());
             // Connection Ids are set to list positions, which GetEdges and MPatch.Frame depend on.
             for (var i = 0; i < Net.Ct.Count; i++)
                 Net.Ct[i].Id = i;
-            Nodes = new NodeSet(interNodes, refnodes.ToList(), highttable);
-            NodesByRefs = nodesByRefid ?? getInterNodesByRefs();
+            Nodes = new NodeSet(interNodes, refnodes.ToList(), heightTable);
+            NodesByRefs = nodesByRefid ?? GetInterNodesByRefs();
             BoundingBox = new BoundingBox(Nodes.Select(i => i.SPoint));
         }
         
         public MuQ(
             IEnumerable<Node2> Refnodes,
             List<GraphNet.ComplexNode> realnodes,
-            IEnumerable<double> highttable,
+            IEnumerable<double> heightTable,
             IEnumerable<GraphNet.TCon> connections,
             G_Qouse qause)
         {
             FlatNodes = new Node2List(Refnodes);
-            Heights = highttable.ToList();
+            Heights = heightTable.ToList();
             QauseCurve = qause;
             Net = new GraphNet(realnodes, connections.ToList());
-            Nodes = new NodeSet(realnodes, Refnodes.ToList(), highttable);
-            NodesByRefs = getInterNodesByRefs();
+            Nodes = new NodeSet(realnodes, Refnodes.ToList(), heightTable);
+            NodesByRefs = GetInterNodesByRefs();
             BoundingBox = new BoundingBox(Nodes.Select(i => i.SPoint));
         }
         public Interval HeightInterval { get; private set; }
@@ -212,24 +212,23 @@ namespace MuQ
         }
         private static GraphNet.TCon FindBridge(GraphNet.ComplexNode a, RefNodeStack bb)
         {
-            var numb = a.Level;
             // The node in bb whose level is nearest to a's level is chosen. On ties, Min keeps
             // whichever comparison wins first.
-            var bot = bb.Select(i => new wc(i, numb)).Min().Node;
-            return new GraphNet.TCon(a, bot);
+            var nearest = bb.Select(i => new LevelDistance(i, a.Level)).Min().Node;
+            return new GraphNet.TCon(a, nearest);
         }
-        private class wc : IComparable<wc>
+        private class LevelDistance : IComparable<LevelDistance>
         {
             public double Dist;
             public GraphNet.ComplexNode Node;
 
-            public wc(GraphNet.ComplexNode q, int otherlevel)
+            public LevelDistance(GraphNet.ComplexNode q, int otherlevel)
             {
                 Node = q;
                 Dist = Math.Abs(q.Level - otherlevel);
             }
 
-            public int CompareTo(wc other) => Dist.CompareTo(other.Dist);
+            public int CompareTo(LevelDistance other) => Dist.CompareTo(other.Dist);
         }
         public static List<GraphNet.TCon> FindAdditionalBridges(RefNodeStack at, RefNodeStack bt)
         {
@@ -272,7 +271,7 @@ namespace MuQ
             // b[0], which requires a to hold at least two nodes.
             return a.Singular ? new List<GraphNet.TCon> { new GraphNet.TCon(a[0], b[0]) } : new List<GraphNet.TCon> { new GraphNet.TCon(a[0], b[0]), new GraphNet.TCon(a[1], b[0]) };
         }
-        public static List<GraphNet.TCon> FindTireLikeConnection(List<GraphNet.ComplexNode> a, List<GraphNet.ComplexNode> b)
+        public static List<GraphNet.TCon> FindTierLikeConnection(List<GraphNet.ComplexNode> a, List<GraphNet.ComplexNode> b)
         {
             // The list with the lower mean level becomes a, so tip is the top of the lower stack.
             if (a.Average(i => i.Level) > b.Average(i => i.Level))
@@ -284,59 +283,59 @@ namespace MuQ
 
             GraphNet.ComplexNode tip = a.Last();
             var res = new List<GraphNet.TCon>();
-            GraphNet.ComplexNode complexNode = b.Find(i => i.Level == tip.Level);
+            GraphNet.ComplexNode match = b.Find(i => i.Level == tip.Level);
             // The upper stack must contain a node at tip's level. Without one, both stacks are
             // dumped in the exception text.
-            if (complexNode == null) throw (new Exception(Report(a) + "\n------\n" + Report(b)));
-            res.Add(new GraphNet.TCon(tip, complexNode));
+            if (match == null) throw (new Exception(Report(a) + "\n------\n" + Report(b)));
+            res.Add(new GraphNet.TCon(tip, match));
             // The second link forms a triangle with tip and the matched node, using a's next-lower
             // node, or b's next node when a has only one.
-            if (a.Count > 1) res.Add(new GraphNet.TCon(a[a.Count - 2], complexNode));
-            else if (b.Count > 1 && b.IndexOf(complexNode) == 0) res.Add(new GraphNet.TCon(tip, b[1]));
+            if (a.Count > 1) res.Add(new GraphNet.TCon(a[a.Count - 2], match));
+            else if (b.Count > 1 && b.IndexOf(match) == 0) res.Add(new GraphNet.TCon(tip, b[1]));
 
             return res;
         }
 
-        public static MuQ FromScratch(List<Polyline> tier_Plines, List<double> initialHeights, List<Line> FlatenBridges, Curve profile, out List<Point3d> errors)
+        public static MuQ FromScratch(List<Polyline> tier_Plines, List<double> initialHeights, List<Line> flatBridges, Curve profile, out List<Point3d> errors)
         {
             // Heights are rounded to hundredths before indexing, so 2.996 and 3.004 both become
             // 3.0 and their tiers share one level. Each polyline is then paired with its level
             // index by position.
-            List<int> potentialIndeces = MuQTools.Indexer(initialHeights, i => Math.Round(i * 100) / 100, out List<double> initialHeights_);
+            List<int> potentialIndices = MuQTools.Indexer(initialHeights, i => Math.Round(i * 100) / 100, out List<double> levelHeights);
             var flatPoints = new Node2List();
 
             var topologyIndex = new HashSet<GraphNet.TCon>();
             var localTopology = new List<List<GraphNet.ComplexNode>>();
-            for (var i = 0; i < initialHeights_.Count; i++) localTopology.Add(new List<GraphNet.ComplexNode>());
+            for (var i = 0; i < levelHeights.Count; i++) localTopology.Add(new List<GraphNet.ComplexNode>());
 
             var interMemory = new List<GraphNet.ComplexNode>();
             // Plan points closer than 0.005 in XY merge into one flat node, which is how tiers
             // stacked over the same spot share a reference id. Tiers are ordered by level so lower
             // stacks fill first.
-            IEnumerable<Tier> tiers = tier_Plines.Zip(potentialIndeces, (t, h) => new Tier(h, t.Select(p => Finder(ref flatPoints, p, 0.005)))).OrderBy(i => i.Level).ToList();
+            IEnumerable<Tier> tiers = tier_Plines.Zip(potentialIndices, (t, h) => new Tier(h, t.Select(p => Finder(ref flatPoints, p, 0.005)))).OrderBy(i => i.Level).ToList();
 
             var Stacks = new List<List<GraphNet.ComplexNode>>();
             foreach (Tier tier in tiers)
             {
-                var colINdex = tier.Level;
+                var levelIndex = tier.Level;
                 // localTopology has one list per distinct height, so the tier's level index
                 // selects its slot directly.
-                var locals = localTopology[colINdex];
+                var locals = localTopology[levelIndex];
                 var Stack = new List<GraphNet.ComplexNode>();
                 foreach (var i in tier)
                 {
-                    var tempC = new GraphNet.ComplexNode(colINdex, locals.Count, i);
+                    var node = new GraphNet.ComplexNode(levelIndex, locals.Count, i);
                     // A repeated flat point within one level reuses the existing node. A closed
                     // polyline's final point therefore maps back onto its first node instead of
                     // creating a duplicate.
-                    var anyGlobal = locals.FindIndex(q => q.Ref2ID == i);
-                    if (anyGlobal == -1)
+                    var existing = locals.FindIndex(q => q.Ref2ID == i);
+                    if (existing == -1)
                     {
-                        locals.Add(tempC);
-                        interMemory.Add(tempC);
+                        locals.Add(node);
+                        interMemory.Add(node);
                     }
-                    else tempC = locals[anyGlobal];
-                    Stack.Add(tempC);
+                    else node = locals[existing];
+                    Stack.Add(node);
                 }
                 Stacks.Add(Stack);
             }
@@ -379,14 +378,14 @@ namespace MuQ
             }
 
             errors = new List<Point3d>();
-            foreach (Line bridge in FlatenBridges)
+            foreach (Line bridge in flatBridges)
             {
-                var gp = Finder(flatPoints, bridge.From,tol);
-                var id = Finder(flatPoints, bridge.To,tol);
+                var from = Finder(flatPoints, bridge.From,tol);
+                var to = Finder(flatPoints, bridge.To,tol);
                 try
                 {
-                    RefNodeStack r = nodesByRef[gp];
-                    RefNodeStack w = nodesByRef[id];
+                    RefNodeStack r = nodesByRef[from];
+                    RefNodeStack w = nodesByRef[to];
                     // Single() throws when a stack holds more than one node. That case falls
                     // through to FindBridge, which picks level-appropriate nodes.
                     try
@@ -400,20 +399,19 @@ namespace MuQ
                 }
                 catch (Exception)
                 {
-                    if (gp == -1) errors.Add(bridge.From);
-                    if (id == -1) errors.Add(bridge.To);
+                    if (from == -1) errors.Add(bridge.From);
+                    if (to == -1) errors.Add(bridge.To);
                     // Both ends found, but no bridge could be made between them.
-                    if (gp != -1 && id != -1) errors.Add(bridge.PointAt(0.5));
+                    if (from != -1 && to != -1) errors.Add(bridge.PointAt(0.5));
                 }
             }
-            var doppyNo = 4;
+            var maxPolygon = 4;
             var polylines = tier_Plines.Where(i => i.IsClosed).ToList();
             // A closed polyline already repeats its first point, so a square gives Count 5 and
             // maxpoly 6. With no closed polylines the limit stays at 4.
-            if (polylines.Any()) doppyNo = polylines.Max(i => i.Count) + 1;
+            if (polylines.Any()) maxPolygon = polylines.Max(i => i.Count) + 1;
 
-            var res = new MuQ(flatPoints, interMemory, initialHeights_, topologyIndex, new G_Qouse(profile), nodesByRef) { knodes = localTopology, maxpoly = doppyNo };
-            return res;
+            return new MuQ(flatPoints, interMemory, levelHeights, topologyIndex, new G_Qouse(profile), nodesByRef) { knodes = localTopology, maxpoly = maxPolygon };
 
         }
         public List<RefNodeStack> NodesByRefs { get; set; }
@@ -423,28 +421,28 @@ namespace MuQ
         /// </summary>
         private static int Finder(ref Node2List flatPoints, Point3d po, double d)
         {
-            var indi = flatPoints.NearestNodes(po.X, po.Y, 1, 0, d);
-            if (indi.Count > 0)
-                return indi.First();
-            var nodetemp = new Node2(po.X, po.Y) { tag = flatPoints.Count };
-            flatPoints.Append(nodetemp);
-            return nodetemp.tag;
+            var nearest = flatPoints.NearestNodes(po.X, po.Y, 1, 0, d);
+            if (nearest.Count > 0)
+                return nearest.First();
+            var node = new Node2(po.X, po.Y) { tag = flatPoints.Count };
+            flatPoints.Append(node);
+            return node.tag;
         }
         /// <summary>
         /// This overload never appends and returns -1 when nothing lies within d.
         /// </summary>
         private static int Finder(Node2List flatPoints, Point3d po, double d)
         {
-            var indi = flatPoints.NearestNodes(po.X, po.Y, 1, 0, d);
-            return indi.Count > 0 ? indi.First() : -1;
+            var nearest = flatPoints.NearestNodes(po.X, po.Y, 1, 0, d);
+            return nearest.Count > 0 ? nearest.First() : -1;
         }
 
         private static int Finder(ref Node2List flatPoints, Node3 po, double d)
         {
             var po2 = new Node2(po.x, po.y);
-            var indi = flatPoints.NearestNodes(po2.x, po2.y, 1, 0, d);
-            if (indi.Count > 0)
-                return indi.First();
+            var nearest = flatPoints.NearestNodes(po2.x, po2.y, 1, 0, d);
+            if (nearest.Count > 0)
+                return nearest.First();
             var key = flatPoints.Count;
             flatPoints.Append(po2);
             return key;
@@ -454,10 +452,10 @@ namespace MuQ
         public List<G_Edge> GetEdges()
         {
             if (Net == null) return new List<G_Edge>();
-            return Net.Ct.Select(i => new ad<GraphNet.TCon, Curve>(i, Projector(i))).Where(i => i.p != null).Select(i => new G_Edge(i.p, i.con)).ToList();
+            return Net.Ct.Select(i => new Pair<GraphNet.TCon, Curve>(i, Projector(i))).Where(i => i.p != null).Select(i => new G_Edge(i.p, i.con)).ToList();
         }
 
-        private struct ad<T, B> { public T con; public B p; public ad(T c, B q) { con = c; p = q; } }
+        private struct Pair<T, B> { public T con; public B p; public Pair(T c, B q) { con = c; p = q; } }
         public static string Report<T>(IEnumerable<T> a) => "\n" + string.Join("\n", a);
 
         private Dictionary<GraphNet.TCon, Curve> GetLatticeByCon()
@@ -526,12 +524,12 @@ namespace MuQ
             // Topologic mode limits loops to four links. Hybrid adds planar loops of more than
             // four nodes, and the HashSet drops regions found by both methods.
             List<GraphNet.TRegion> regions = mod == RModes.Topological ? Net.RegionTopolic(4) :
-                                             mod == RModes.Planar ?  GetplanarRegion()
+                                             mod == RModes.Planar ?  GetPlanarRegion()
                                                                      : GetHybridRegion() ;
             return regions.Select(Patcher).ToList();
         }
         
-        private List<RefNodeStack> getInterNodesByRefs()
+        private List<RefNodeStack> GetInterNodesByRefs()
         {
             var result = new List<RefNodeStack>();
             foreach (Node2 n2 in FlatNodes) result.Add(new RefNodeStack(n2.tag));
@@ -541,18 +539,18 @@ namespace MuQ
             return result;
         }
 
-        private List<GraphNet.TRegion> GetplanarRegion()
+        private List<GraphNet.TRegion> GetPlanarRegion()
         {
             // Vertical links are left out so the regions come from the plan layout sorted in world
             // XY.
-            var niew = new GraphNet(Net.InterNodes, Net.Ct.Where(i => i.LevelMode != I).ToList());
-            return niew.RegionsSorted(maxpoly, Plane.WorldXY, Points, GraphNet.AngleSortType.Flat);
+            var planNet = new GraphNet(Net.InterNodes, Net.Ct.Where(i => i.LevelMode != I).ToList());
+            return planNet.RegionsSorted(maxpoly, Plane.WorldXY, Points, GraphNet.AngleSortType.Flat);
         }
         private List<GraphNet.TRegion> GetHybridRegion()
         {
             if (Net == null) return new List<GraphNet.TRegion>();
             var regions = new HashSet<GraphNet.TRegion>(Net.RegionTopolic(4));
-            regions.UnionWith(GetplanarRegion().Where(i => i.Count > 4));
+            regions.UnionWith(GetPlanarRegion().Where(i => i.Count > 4));
             return regions.ToList();
         }
         public class MPatch : IComparable<MPatch>
@@ -645,9 +643,9 @@ namespace MuQ
                     // The face is flipped when its mid-domain normal points more than 90° from the
                     // loop-plane normal. Single() throws on multi-face results, which leaves those
                     // unoriented.
-                    Surface AsingM = res.Surfaces.Single();
-                    double u = AsingM.Domain(0).ParameterAt(0.5), v = AsingM.Domain(1).ParameterAt(0.5);
-                    if (Vector3d.VectorAngle(N, AsingM.NormalAt(u, v)) > Math.PI * 0.5) res.Flip();
+                    Surface surface = res.Surfaces.Single();
+                    double u = surface.Domain(0).ParameterAt(0.5), v = surface.Domain(1).ParameterAt(0.5);
+                    if (Vector3d.VectorAngle(N, surface.NormalAt(u, v)) > Math.PI * 0.5) res.Flip();
                 }
                 catch { }
             return res;
@@ -689,30 +687,30 @@ namespace MuQ
         public static DataTree<T> Treemaker<T>(IEnumerable<IEnumerable<T>> me)
         {
             var res = new DataTree<T>();
-            var List = me.ToList();
+            var lists = me.ToList();
             // An empty input gives an empty tree. Otherwise branch i holds the i-th sequence.
-            if (!(List.Count > 0)) return res;
-            var _i = 0;
-            List.ForEach(i => res.AddRange(i, new GH_Path(_i++)));
+            if (!(lists.Count > 0)) return res;
+            var index = 0;
+            lists.ForEach(i => res.AddRange(i, new GH_Path(index++)));
             return res;
         }
 
         public DataTree<Point3d> GetPoints() => Treemaker(NodesL.Select(i => i.Value.Select(u => u.SPoint).ToList()));
         private int Finder(Node2List q, Node2 n, double t)
         {
-            List<int> indi = q.NearestNodes(n.x, n.y, 1, 0, t);
-            if (indi.Count > 0) return indi[0];
+            List<int> nearest = q.NearestNodes(n.x, n.y, 1, 0, t);
+            if (nearest.Count > 0) return nearest[0];
             q.Append(n);
             return q.Count - 1;
         }
         private int Finder(Node2List q, MNode po, double t)
         {
-            List<int> indi = q.NearestNodes(po.SPoint.X, po.SPoint.Y, 1, 0, t);
-            if (indi.Count > 0) return indi[0];
-            var nodetemp = new Node2(po.SPoint.X, po.SPoint.Y) { tag = q.Count };
-            q.Append(nodetemp);
-            po.Ref2ID = nodetemp.tag;
-            po.RefNode = nodetemp;
+            List<int> nearest = q.NearestNodes(po.SPoint.X, po.SPoint.Y, 1, 0, t);
+            if (nearest.Count > 0) return nearest[0];
+            var node = new Node2(po.SPoint.X, po.SPoint.Y) { tag = q.Count };
+            q.Append(node);
+            po.Ref2ID = node.tag;
+            po.RefNode = node;
             return q.Count - 1;
         }
         private class Tier : List<int>
@@ -724,7 +722,7 @@ namespace MuQ
             List<Point3d> p3dList,
             List<List<int>> topology,
             Curve profile,
-            double toli)
+            double heightTolerance)
         {
             // The original index is kept in tag, so the graph can be reordered to match the nodes
             // sorted by height.
@@ -732,19 +730,18 @@ namespace MuQ
 
             List<int> sortIndex = sortedNodes.Select(i => i.tag).ToList();
 
-            var myNet = new GraphNet(topology);
-            myNet = myNet.ReOrder(sortIndex);
+            var net = new GraphNet(topology).ReOrder(sortIndex);
 
             var table = new List<double>();
 
             List<int> indexValue = sortedNodes.Select(p =>
                                                 {
-                                                    // Heights within toli of an earlier table entry
+                                                    // Heights within heightTolerance of an earlier table entry
                                                     // share its level. Because the points arrive sorted
                                                     // by z, each entry is the lowest height of its
                                                     // group.
-                                                    var resV = table.FindIndex(i => Math.Abs(i - p.z) < toli);
-                                                    if (resV != -1) return resV;
+                                                    var level = table.FindIndex(i => Math.Abs(i - p.z) < heightTolerance);
+                                                    if (level != -1) return level;
                                                     table.Add(p.z);
                                                     return table.Count - 1;
                                                 })
@@ -752,8 +749,8 @@ namespace MuQ
             Node2List flatten = new Node2List();
             var indexFlat = sortedNodes.Select(i => Finder(ref flatten, i, tol)).ToList();
 
-            myNet.ToInterNet(indexValue, indexFlat);
-            return new MuQ(flatten.ToList(), myNet.InterNodes, table, myNet.Ct, new G_Qouse(profile),null);
+            net.ToInterNet(indexValue, indexFlat);
+            return new MuQ(flatten.ToList(), net.InterNodes, table, net.Ct, new G_Qouse(profile),null);
         }
     }
 }
