@@ -18,7 +18,7 @@ namespace MuQ
     public class AttButt : GH_ComponentAttributes
     {
 
-        public static readonly List<string> Controles = new List<string>() { "Edge State", "Reset"
+        public static readonly List<string> Controls = new List<string>() { "Edge State", "Reset"
             , "Run (Add-Hold)" };
 
         public bool _activate;
@@ -35,15 +35,15 @@ namespace MuQ
                                                "   1: Reset → Clearing all saved key frames from memory\n" +
                                                "   2: Hold → Adding frame in each iteration";
 
-        private int loffset = 5;
+        private int buttonGap = 5;
         private readonly MuQ_Registry_Component Comp;
 
         private PointF textCenter = new PointF(0f, 0f);
         private GH_FadeAnimation anim = new GH_FadeAnimation(1f);
 
-        private bool Stigma;
+        private bool ShowsButton;
         private bool _unactivate = false;
-        private int wwww = 22;
+        private int buttonHeight = 22;
 
         public AttButt( MuQ_Registry_Component owner ) : base(owner)
         {
@@ -55,19 +55,19 @@ namespace MuQ
         protected override void Layout( )
         {
             base.Layout();
-            Stigma = Comp.IsController && Comp.Bonus > 0;
-            // xx = 22 + 5 = 27. Bounds grow upward by 27: a 22-unit button plus a 5-unit gap above
+            ShowsButton = Comp.IsController && Comp.Bonus > 0;
+            // rise = 22 + 5 = 27. Bounds grow upward by 27: a 22-unit button plus a 5-unit gap above
             // the body.
-            int xx = (wwww + loffset);
+            int rise = (buttonHeight + buttonGap);
             bound_base = Bounds;
             bound_this = bound_base;
-            if (!Stigma) { ButtonBounds = Rectangle.Empty; return; }
-            bound_this.Height = bound_base.Height + xx;
-            bound_this.Y -= xx;
+            if (!ShowsButton) { ButtonBounds = Rectangle.Empty; return; }
+            bound_this.Height = bound_base.Height + rise;
+            bound_this.Y -= rise;
             ButtonBounds = Rectangle.Round(bound_this);
 
-            ButtonBounds.Height = wwww;
-            ButtonBounds.Y = (int)bound_base.Top - xx;
+            ButtonBounds.Height = buttonHeight;
+            ButtonBounds.Y = (int)bound_base.Top - rise;
             this.Bounds = bound_this;
         
             textCenter.X = bound_base.X + (bound_base.Width / 2);
@@ -76,9 +76,9 @@ namespace MuQ
         
         }
 
-        static readonly Color crpC = Color.FromArgb(35, 104, 125);
+        static readonly Color bonusColor = Color.FromArgb(35, 104, 125);
 
-        static readonly Pen crpPen = new Pen(crpC, 1f);
+        static readonly Pen bonusPen = new Pen(bonusColor, 1f);
 
         protected override void Render( GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel )
         {
@@ -102,21 +102,21 @@ namespace MuQ
 
             base.Render(canvas, graphics, channel);
             this.Bounds = bound_this;
-            if (!Stigma) return;
+            if (!ShowsButton) return;
 
-            GH_Capsule gH_Capsule = GH_Capsule.CreateTextCapsule(
+            GH_Capsule capsule = GH_Capsule.CreateTextCapsule(
                 ButtonBounds, ButtonBounds, GH_Palette.Black, Comp.ButName, 3,
                 (Activate || Comp.Live) ? 0 : 3 );
-            gH_Capsule.Render(graphics, Selected, Owner.Locked, false);
-            gH_Capsule.Dispose();
+            capsule.Render(graphics, Selected, Owner.Locked, false);
+            capsule.Dispose();
 
             // Bonus text appears only above zoom 1, and its ring only above zoom 1.5.
             if (!(canvas.Viewport.Zoom > 1.0f)) return;
 
-            GH_GraphicsUtil.RenderCenteredText(graphics, Comp.Bonus.ToString(), GH_FontServer.Small, crpC, textCenter);
+            GH_GraphicsUtil.RenderCenteredText(graphics, Comp.Bonus.ToString(), GH_FontServer.Small, bonusColor, textCenter);
 
             if (canvas.Viewport.Zoom > 1.5)
-                DrawCircle(textCenter, 6.5f, graphics, crpPen);
+                DrawCircle(textCenter, 6.5f, graphics, bonusPen);
         }
 
         private void FillCircle( float x, float y, float r, Graphics g, Brush b )

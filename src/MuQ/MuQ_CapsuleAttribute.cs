@@ -19,7 +19,7 @@ namespace MuQ
         /// <summary>
         ///     画笔缓存
         /// </summary>
-        public Brush CurrenBrush;
+        public Brush CurrentBrush;
 
         /// <summary>
         ///     电池组件
@@ -61,7 +61,7 @@ namespace MuQ
         public PointF Center => GetCenter(Bounds);
 
 
-        private int GetmaxParamNUmber()
+        private int GetMaxParamNumber()
         {
             var ps = Owner.Params;
             // The extra slot leaves room around the grips. For example, 3 inputs and 2 outputs
@@ -73,7 +73,7 @@ namespace MuQ
         {
             // Height grows with the longer of the input and output lists, so neither side's grips
             // can overflow the capsule; width stays fixed at BoundWidth.
-            return CenterRect(Point.Round(Pivot), BoundWidth, GetmaxParamNUmber() * Param_Size.Height + 2 * BoundRibOffset);
+            return CenterRect(Point.Round(Pivot), BoundWidth, GetMaxParamNumber() * Param_Size.Height + 2 * BoundRibOffset);
         }
 
         public virtual float GetGripGap(int c)
@@ -89,17 +89,17 @@ namespace MuQ
         public virtual void SetupPivots()
         {
             var ps = Owner.Params;
-            float Ingap = GetGripGap(ps.Input.Count);
-            float outgap = GetGripGap(ps.Output.Count);
+            float inGap = GetGripGap(ps.Input.Count);
+            float outGap = GetGripGap(ps.Output.Count);
 
 
-            var topO = Bounds.Top + BoundRibOffset;
+            var top = Bounds.Top + BoundRibOffset;
             // The add happens before the assignment, so the first grip sits one gap below the rib
             // offset and never on the top edge.
-            foreach (var i in Owner.Params.Input) i.Attributes.Pivot = new PointF(Bounds.Left, topO += Ingap);
+            foreach (var i in Owner.Params.Input) i.Attributes.Pivot = new PointF(Bounds.Left, top += inGap);
 
-            topO = Bounds.Top + BoundRibOffset;
-            foreach (var i in Owner.Params.Output) i.Attributes.Pivot = new PointF(Bounds.Right, topO += outgap);
+            top = Bounds.Top + BoundRibOffset;
+            foreach (var i in Owner.Params.Output) i.Attributes.Pivot = new PointF(Bounds.Right, top += outGap);
         }
 
         public RectangleF InputParamBound(PointF p)
@@ -153,13 +153,13 @@ namespace MuQ
             }
 
 
-            CurrenBrush = Selected ? SelectedBrush : FillerBrush;
+            CurrentBrush = Selected ? SelectedBrush : FillerBrush;
 
             // Below zoom 1 only a plain rounded fill is drawn, and the logo appears only between
             // zoom 0.6 and 1.
             if (canvas.Viewport.Zoom < 1)
             {
-                using (var path = RoundedBounds(4)) graphics.FillPath(CurrenBrush, path);
+                using (var path = RoundedBounds(4)) graphics.FillPath(CurrentBrush, path);
                 if (canvas.Viewport.Zoom > 0.6) DrawLogo(graphics);
             }
             else
@@ -262,22 +262,22 @@ namespace MuQ
             return r;
         }
 
-        public static RectangleF Squar(PointF center, float size)
+        public static RectangleF Square(PointF center, float size)
         {
             // size is the full side length, so the DrawCircle helpers draw an ellipse whose
             // diameter equals the value passed.
-            var Size = new SizeF(size, size);
-            var Location = new PointF(center.X - size / 2, center.Y - size / 2);
-            return new RectangleF(Location, Size);
+            var square = new SizeF(size, size);
+            var location = new PointF(center.X - size / 2, center.Y - size / 2);
+            return new RectangleF(location, square);
         }
 
-        public static Rectangle Squar(Point center, int size)
+        public static Rectangle Square(Point center, int size)
         {
-            var Size = new Size(size, size);
+            var square = new Size(size, size);
             // Integer division, so an odd size puts the centre half a pixel off. For example, size
             // 5 at (10,10) gives location (8,8).
-            var Location = new Point(center.X - size / 2, center.Y - size / 2);
-            return new Rectangle(Location, Size);
+            var location = new Point(center.X - size / 2, center.Y - size / 2);
+            return new Rectangle(location, square);
         }
 
 
@@ -286,7 +286,7 @@ namespace MuQ
         /// </summary>
         /// <param name="r"></param>
         /// <returns></returns>
-        public static RectangleF LeftSquar(RectangleF r)
+        public static RectangleF LeftSquare(RectangleF r)
         {
             var size = new SizeF(r.Height, r.Height);
             return new RectangleF(r.Location, size);
@@ -297,10 +297,9 @@ namespace MuQ
         /// </summary>
         /// <param name="r"></param>
         /// <returns></returns>
-        public static RectangleF RightSquar(RectangleF r)
+        public static RectangleF RightSquare(RectangleF r)
         {
             var size = new SizeF(r.Height, r.Height);
-            var l = r.Location;
             // Moves the square to the right end of r; its side equals r.Height.
             r.X += r.Width - r.Height;
             return new RectangleF(r.Location, size);
@@ -315,17 +314,17 @@ namespace MuQ
         //画个圆
         public static void DrawCircle(PointF center, float radius, Brush b, Graphics g)
         {
-            g.FillEllipse(b, Squar(center, radius));
+            g.FillEllipse(b, Square(center, radius));
         }
 
         public static void DrawCircle(PointF center, float radius, Pen p, Graphics g)
         {
-            g.DrawEllipse(p, Squar(center, radius));
+            g.DrawEllipse(p, Square(center, radius));
         }
 
         public static void DrawCircle(PointF center, float radius, Brush b, Pen p, Graphics g)
         {
-            var r = Squar(center, radius);
+            var r = Square(center, radius);
             g.FillEllipse(b, r);
             g.DrawEllipse(p, r);
         }
@@ -440,7 +439,7 @@ namespace MuQ
         public static void DrawImage(Graphics g, Bitmap image, PointF p, int size)
         {
             // The image is scaled into a size × size square centred on the rounded point.
-            var r = Squar(Point.Round(p), size);
+            var r = Square(Point.Round(p), size);
             g.DrawImage(image, r);
         }
         
@@ -454,7 +453,7 @@ namespace MuQ
         /// </summary>
         /// <param name="height">高度</param>
         /// <returns></returns>
-        public RectangleF ButtomRib(float height)
+        public RectangleF BottomRib(float height)
         {
             var bo = Bounds;
             bo.Y += Bounds.Height - height;

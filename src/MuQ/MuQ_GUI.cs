@@ -54,7 +54,7 @@ namespace MuQ
         internal override void RenderCapsule(Graphics graphics)
         {
 
-            graphics.FillPath(CurrenBrush, RoundedBounds(4f));
+            graphics.FillPath(CurrentBrush, RoundedBounds(4f));
             DrawLogo(graphics);
 
 
@@ -71,7 +71,7 @@ namespace MuQ
                 parambounds.Inflate(-2, -2);
                 using (var path = CreateRoundedPath(parambounds,
                     rounding, rounding, rounding, rounding))
-                    graphics.FillPath(CurrenBrush, path);
+                    graphics.FillPath(CurrentBrush, path);
 
 
                 // Input parameters carry a grip on the left, so their names go on the left; output

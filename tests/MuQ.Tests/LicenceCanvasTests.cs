@@ -314,7 +314,7 @@ namespace MuQ.Tests
             att.PerformLayout();
             var b = att.Bounds;
             Assert.Equal(new RectangleF(b.X, b.Top, b.Width, 5), att.TopRib(5));
-            Assert.Equal(new RectangleF(b.X, b.Bottom - 5, b.Width, 5), att.ButtomRib(5));
+            Assert.Equal(new RectangleF(b.X, b.Bottom - 5, b.Width, 5), att.BottomRib(5));
             // Text right-aligned in a rectangle ends inside it, a square of its height short of
             // its right edge.
             using (var bmp = new Bitmap(200, 40))
