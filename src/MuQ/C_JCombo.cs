@@ -20,7 +20,7 @@ namespace MuQ
         /// </summary>
         public Transform transform(Plane p)
         {
-            Rhino.Geometry.Transform xform= Rhino.Geometry.Transform.PlaneToPlane(Plane.WorldXY, p);
+            Transform xform= Transform.PlaneToPlane(Plane.WorldXY, p);
             Jag.Transform(xform);
             for (int i = 0; i < Cuts.Count; i++)
             {
@@ -34,16 +34,16 @@ namespace MuQ
         }
         public C_JCombo(Polyline[] jags, IEnumerable<List<Line>> cuts)
         {
-            var bindingList = new Polyline();
-            foreach (var bindingCollectionBase in jags)
+            var outline = new Polyline();
+            foreach (var jag in jags)
             {
                 // Skip(1) drops each polyline's first point, so shared joints appear once. For
                 // example, [a,b,c] and [c,d,a] give b,c,d,a, and adding First closes it to
                 // b,c,d,a,b.
-                bindingList.AddRange(bindingCollectionBase.Skip(1));
+                outline.AddRange(jag.Skip(1));
             }
-            bindingList.Add(bindingList.First);
-            this.Jag = bindingList;
+            outline.Add(outline.First);
+            this.Jag = outline;
             Cuts = cuts
                 .ToList().SelectMany(i => i).ToList();
         
@@ -57,17 +57,17 @@ namespace MuQ
 
         public C_JCombo(IEnumerable<C_JCombo> jcs, TextDot C, IEnumerable<TextDot> dots)
         {
-            var bindingList = new Polyline();
+            var outline = new Polyline();
             var m = jcs.Select(i => i.Jag);
-            foreach (var bindingCollectionBase in m)
+            foreach (var jag in m)
             {
-                bindingList.AddRange(bindingCollectionBase.Skip(1));
+                outline.AddRange(jag.Skip(1));
             }
 
             // With no points, this returns with Jag, Cuts, Center and Dots all left null.
-            if (bindingList.Count == 0) return;
-            bindingList.Add(bindingList.First);
-            this.Jag = bindingList;
+            if (outline.Count == 0) return;
+            outline.Add(outline.First);
+            this.Jag = outline;
             Cuts = jcs
                 .ToList().SelectMany(i => i.Cuts).ToList();
             Center = C;

@@ -30,18 +30,18 @@ namespace MuQ
         /// A node is a snapped point index and its parameter on one curve. Nodes order by parameter
         /// only.
         /// </summary>
-        private class nod : IComparable<nod>
+        private class CurveNode : IComparable<CurveNode>
         {
             public int id;
             public double param;
 
-            public nod(int id, double param)
+            public CurveNode(int id, double param)
             {
                 this.id = id;
                 this.param = param;
             }
 
-            public int CompareTo(nod other)
+            public int CompareTo(CurveNode other)
             {
                 return param.CompareTo(other.param);
             }
@@ -60,7 +60,7 @@ namespace MuQ
         /// <summary>
         /// The nodes found on one curve, later sorted into the order they occur along it.
         /// </summary>
-        private class Segment : List<nod>
+        private class Segment : List<CurveNode>
         {
             public Curve C;
             public SegmentType Class = SegmentType.Segment;
@@ -69,8 +69,8 @@ namespace MuQ
             public Segment(Curve c, Point3dList P, double tol)
             {
                 C = c;
-                Add(new nod(GraphNet.IndexOfPoint(P, c.PointAtStart, tol), c.Domain.T0));
-                Add(new nod(GraphNet.IndexOfPoint(P, c.PointAtEnd, tol), c.Domain.T1));
+                Add(new CurveNode(GraphNet.IndexOfPoint(P, c.PointAtStart, tol), c.Domain.T0));
+                Add(new CurveNode(GraphNet.IndexOfPoint(P, c.PointAtEnd, tol), c.Domain.T1));
             }
 
             public int id { get; set; }
@@ -82,21 +82,21 @@ namespace MuQ
         /// Every node goes through the shared point list, so any points within tolerance share one
         /// index.
         /// </summary>
-        nod Node(Point3d p, double t) => new nod(GraphNet.IndexOfPoint(PointSet, p, tol), t);
-        nod NodeA(IntersectionEvent a) => Node(a.PointA, a.ParameterA);
-        nod NodeB(IntersectionEvent a) => Node(a.PointB, a.ParameterB);
-        nod NodeAtStart(Curve c) => Node(c.PointAtStart, c.Domain.T0);
-        nod NodeAtEnd(Curve c) => Node(c.PointAtEnd, c.Domain.T1);
+        CurveNode Node(Point3d p, double t) => new CurveNode(GraphNet.IndexOfPoint(PointSet, p, tol), t);
+        CurveNode NodeA(IntersectionEvent a) => Node(a.PointA, a.ParameterA);
+        CurveNode NodeB(IntersectionEvent a) => Node(a.PointB, a.ParameterB);
+        CurveNode NodeAtStart(Curve c) => Node(c.PointAtStart, c.Domain.T0);
+        CurveNode NodeAtEnd(Curve c) => Node(c.PointAtEnd, c.Domain.T1);
 
-        List<nod> NodeA(CurveIntersections ci) => ci.Select(i => NodeA(i)).ToList();
-        List<nod> NodeSelf(Curve c) => Intersection.CurveSelf(c, tol).SelectMany(i => new nod[] { NodeA(i), NodeB(i) }).ToList();
-        List<nod> NodeB(CurveIntersections ci) => ci.Select(i => NodeB(i)).ToList();
+        List<CurveNode> NodeA(CurveIntersections ci) => ci.Select(i => NodeA(i)).ToList();
+        List<CurveNode> NodeSelf(Curve c) => Intersection.CurveSelf(c, tol).SelectMany(i => new CurveNode[] { NodeA(i), NodeB(i) }).ToList();
+        List<CurveNode> NodeB(CurveIntersections ci) => ci.Select(i => NodeB(i)).ToList();
 
         Segment CurlySegment(Curve c)
         {
-            Segment tempSegment = new Segment(c);
-            tempSegment.AddRange(NodeSelf(c));
-            return tempSegment;
+            Segment segment = new Segment(c);
+            segment.AddRange(NodeSelf(c));
+            return segment;
         }
 
         public CurveNet(List<Curve> crvs, double tolerance)
@@ -120,14 +120,14 @@ namespace MuQ
                         return iSegment;
                     }));
 
-            ComputeIntesect();
+            ComputeIntersect();
         }
 
-        public List<Curve> getRegion()
+        public List<Curve> GetRegion()
         {
             // Null results are dropped, so a failed region never yields a null curve.
-            var tmp = base.RegionTopolic(8);
-            return tmp.SelectMany(Shape).Where(i => i != null).ToList();
+            var regions = base.RegionTopolic(8);
+            return regions.SelectMany(Shape).Where(i => i != null).ToList();
         }
 
         private Curve[] Shape(TRegion r)
@@ -148,29 +148,29 @@ namespace MuQ
             return cu;
         }
 
-        void ComputeIntesect()
+        void ComputeIntersect()
         {
             SegmentBank = new List<Curve>();
 
             for (int i = 0; i < CurveSet.Count - 1; i++) for (int j = i + 1; j < CurveSet.Count; j++)
                     try
                     {
-                        var Sega = CurveSet[i];
-                        var Segb = CurveSet[j];
+                        var segA = CurveSet[i];
+                        var segB = CurveSet[j];
                         // The same tolerance is used for the crossing and for overlaps. NodeA and
                         // NodeB take the matching parameters on each curve.
-                        var ci = Intersection.CurveCurve(Sega.C, Segb.C, this.tol, this.tol);
-                        Sega.AddRange(NodeA(ci));
-                        Segb.AddRange(NodeB(ci));
+                        var ci = Intersection.CurveCurve(segA.C, segB.C, this.tol, this.tol);
+                        segA.AddRange(NodeA(ci));
+                        segB.AddRange(NodeB(ci));
                     }
                     catch (Exception) { }
 
-            int lid = 0;
+            int segmentId = 0;
             foreach (var item in CurveSet)
             {
                 // Sorting is by parameter, so consecutive nodes bound one piece of the curve.
                 item.Sort();
-                item.id = lid++;
+                item.id = segmentId++;
                 for (int j = 0; j < item.Count - 1; j++)
                 {
                     var ja = item[j];
@@ -195,15 +195,15 @@ namespace MuQ
                     if (conBank.Add(tseg))
                     {
                         var c = item.C.DuplicateCurve();
-                        var ndom = c.Domain;
-                        var t1 = ja.param - ndom.Length;
+                        var domain = c.Domain;
+                        var t1 = ja.param - domain.Length;
                         // t2 ends the wrap-around piece, whose length is jb.param - t1. With domain
                         // [0,10], last node 8 and first node 2, t1 = -2 and t2 = 0 + 2 + 2 = 4.
-                        var t2 = ndom.T0 + jb.param - t1;
+                        var t2 = domain.T0 + jb.param - t1;
                         c.ChangeClosedCurveSeam(t1);
                         // Restoring the domain makes the piece start at T0 after the seam moves.
-                        c.Domain = ndom;
-                        SegmentBank.Add(c.ToNurbsCurve(new Interval(ndom.T0, t2)));
+                        c.Domain = domain;
+                        SegmentBank.Add(c.ToNurbsCurve(new Interval(domain.T0, t2)));
                         conBank.Add(tseg);
                     }
                 }

@@ -56,15 +56,15 @@ namespace MuQ
         protected override void SolveInstance(IGH_DataAccess DA)
         {
             double  X = 0, Y=0,seg=0,gap=0,offset=0,v=0;
-            int sizZ = 8;
-            DA.GetData("RowSize", ref sizZ);
-         var uros= new List<C_UnrolePack>();
+            int rowSize = 8;
+            DA.GetData("RowSize", ref rowSize);
+         var packs= new List<C_UnrolePack>();
             var P = Plane.WorldXY;
-            DA.GetDataList(0, uros);
+            DA.GetDataList(0, packs);
             // Null and invalid packs are dropped first, so every later index into jagset refers to
             // a usable patch.
-            uros.RemoveAll(i => i == null || !i.IsValid); 
-            var bbox = uros.Select(i => i.BBox()).ToList();
+            packs.RemoveAll(i => i == null || !i.IsValid); 
+            var bbox = packs.Select(i => i.BBox()).ToList();
             // Average throws on an empty sequence, so at least one valid unroll is required.
             var avg = bbox.Average(i => i.Diagonal.Length);
 
@@ -84,26 +84,26 @@ namespace MuQ
             // grid cells.
             if (!DA.GetData(6, ref X)) X = bbox.Max(i => i.Diagonal.X) * 1.3;
             if (!DA.GetData( 7, ref Y))  Y=   bbox.Max(i => i.Diagonal.Y) * 1.3;
-            jagset = uros.Select(u => new C_JCombo(u.OriginalEdges.Select(i=>Jagger(i,seg,offset,gap,v,tol)), new TextDot(string.Format("[{0}]", u.Index), u.Center), u.Dots)).ToList();
+            jagset = packs.Select(u => new C_JCombo(u.OriginalEdges.Select(i=>Jagger(i,seg,offset,gap,v,tol)), new TextDot(string.Format("[{0}]", u.Index), u.Center), u.Dots)).ToList();
             // Write transform list
-            var T1 = new List<Transform>();
+            var transforms = new List<Transform>();
             for (int i = 0; i < jagset.Count; i++)
             {
-                // Patches fill rows of sizZ columns: with 8 per row, index 10 lands in column 2 of
+                // Patches fill rows of rowSize columns: with 8 per row, index 10 lands in column 2 of
                 // row 1.
-                var x = X * (i % sizZ);
-                var y = Y * (int)(i / sizZ);
+                var x = X * (i % rowSize);
+                var y = Y * (i / rowSize);
                 Point3d position = P.PointAt(x, y, 0);
                 var plane = P;
                 plane.Origin = position;
-                T1.Add(jagset[i].transform(plane));
+                transforms.Add(jagset[i].transform(plane));
             }
            
             DA.SetDataList(  0, jagset.Select(i => i.Jag));
             DA.SetDataTree(1, GraphNet.Treemaker(jagset.Select(i => i.Cuts)));
             DA.SetDataTree(2, GraphNet.Treemaker( jagset.Select(i=>i.Dots.Select(t=>t.Point))));
             DA.SetDataTree(3, GraphNet.Treemaker(jagset.Select(i => i.Dots.Select(t => t.Text))));
-            DA.SetDataList(4, T1);
+            DA.SetDataList(4, transforms);
 
 
         }
@@ -140,41 +140,41 @@ namespace MuQ
         {
             // The curve is split into whole segments, for example length 2.3 with segment 0.5
             // gives 4, and never fewer than 1.
-            int Seg = (int)(c.GetLength() / segment);
-            if (Seg == 0) Seg = 1;
-            double si = 1.0 / (double)Seg;
-            var pl = new Polyline(Enumerable.Range(0, Seg + 1).Select(i => c.PointAtNormalizedLength(i * si)));
+            int count = (int)(c.GetLength() / segment);
+            if (count == 0) count = 1;
+            double si = 1.0 / count;
+            var pl = new Polyline(Enumerable.Range(0, count + 1).Select(i => c.PointAtNormalizedLength(i * si)));
             // The curve is replaced by its polyline so the points below follow the same straight
             // spans as the offset.
             c = pl.ToPolylineCurve();
             // The offset is taken in world XY, so patches are expected to lie flat in that plane.
-            var abas = pl.ToPolylineCurve().Offset(Plane.WorldXY, offset, tol, CurveOffsetCornerStyle.Sharp)?[0];
-            if (abas == null) throw new Exception("fs");
+            var offsetCurve = pl.ToPolylineCurve().Offset(Plane.WorldXY, offset, tol, CurveOffsetCornerStyle.Sharp)?[0];
+            if (offsetCurve == null) throw new Exception("fs");
 
-            Polyline plh;
-            abas.TryGetPolyline(out plh);
-            var out2 = plh.ToPolylineCurve();
+            Polyline offsetPolyline;
+            offsetCurve.TryGetPolyline(out offsetPolyline);
+            var outline = offsetPolyline.ToPolylineCurve();
             // Half-width of a tooth in normalized length, for example 0.05 for 10 segments with v
             // 0.2.
             var jg = si / 2.0 * v;
-            var cuuts = new List<Line>();
+            var cuts = new List<Line>();
             var polyline = new Polyline();
-            for (int i = 0; i <= Seg; i++)
+            for (int i = 0; i <= count; i++)
             {
                 var dst = si * i;
                 // Each division point is flanked by two offset points, except at the ends, which
                 // gives a zigzag between the curve and its offset.
-                if (i > 0) polyline.Add(out2.PointAtNormalizedLength(dst - jg));
+                if (i > 0) polyline.Add(outline.PointAtNormalizedLength(dst - jg));
                 polyline.Add(c.PointAtNormalizedLength(dst));
 
-                if (i < Seg) polyline.Add(out2.PointAtNormalizedLength(dst + jg));
+                if (i < count) polyline.Add(outline.PointAtNormalizedLength(dst + jg));
             }
             // Half the gap fraction is trimmed from both ends of every segment, so dashes stop
             // short of the division points.
             var gp = si * gap / 2;
-            for (int i = 0; i < Seg; i++)
-                cuuts.Add(new Line(c.PointAtNormalizedLength(i * si + gp), c.PointAtNormalizedLength((i + 1) * si - gp)));
-            return new C_JCombo(polyline, cuuts);
+            for (int i = 0; i < count; i++)
+                cuts.Add(new Line(c.PointAtNormalizedLength(i * si + gp), c.PointAtNormalizedLength((i + 1) * si - gp)));
+            return new C_JCombo(polyline, cuts);
         }
         
 

@@ -38,7 +38,7 @@ namespace MuQ
         readonly List<Point3d> centers3d = new List<Point3d>();
         List<Brep> ps = new List<Brep>();
         List<Point3d> edgecenters;
-        List<Point3d> Flatcenters;
+        List<Point3d> flatCenters;
         RelayNoPrevList<G_Unroll> FlatPatches = new RelayNoPrevList<G_Unroll>(0);
         #endregion
         public F_UnrolledPatch()
@@ -98,18 +98,18 @@ namespace MuQ
             TextDot[] flattenDots = null;
             int tagmethod = 0;
             // Overwritten by input 2 when a value is supplied.
-            double unrolletol = MuQ.tol;
+            double unrollTolerance = MuQ.tol;
 
-            DA.GetData(2, ref unrolletol);
+            DA.GetData(2, ref unrollTolerance);
             DA.GetData(1, ref tagmethod);
             GH_PachedMuQ data = null;
             DA.GetData("BluePrint", ref data);
             // Lattice curves are indexed by connection id; the tag functions and border curves
             // below look them up by that index.
-            var lats = data.Value.GetLattice();
-            var minLength = lats.Average(i => i.GetLength());
+            var lattice = data.Value.GetLattice();
+            var minLength = lattice.Average(i => i.GetLength());
 
-            var centersOfEdges = lats.Select((i, n) => i.PointAtNormalizedLength(0.5)).ToList();
+            var centersOfEdges = lattice.Select((i, n) => i.PointAtNormalizedLength(0.5)).ToList();
 
             var patches = data.Patches;
 
@@ -147,7 +147,7 @@ namespace MuQ
             }
             Hidden = false;
             bool safemode = GetValue("safe3", defaultvalue: true);
-            var pcks = patches.Select((patch, index) =>
+            var packs = patches.Select((patch, index) =>
             {
 
                 // A missing patch or face yields a null pack, which the relay update turns into a
@@ -158,7 +158,7 @@ namespace MuQ
                 var approach = UnroleApproach.Normal;
                 var chain = patch.Treg.Chain.ToList();
 
-                var curves = patch.Treg.TCons.Select((u) => lats[u].DuplicateCurve()).ToList();
+                var curves = patch.Treg.TCons.Select((u) => lattice[u].DuplicateCurve()).ToList();
 
                 if (patch.Mode == PatchModes.Normal)
                 {
@@ -184,24 +184,24 @@ namespace MuQ
 #region undivided
                         approach = UnroleApproach.Revising;
                         // Computed but not used further in this method.
-                        var undevidedLinks = chain.Where(i => i.Tc.LevelMode == LevelModes.Bridge).Select(i => lats[i.Con]).ToList();
+                        var undividedLinks = chain.Where(i => i.Tc.LevelMode == LevelModes.Bridge).Select(i => lattice[i.Con]).ToList();
                         try
                         {
-                            var prf = patch.Surface.IsoCurve(0, 0.5);
+                            var profile = patch.Surface.IsoCurve(0, 0.5);
                             // First throws when no border is flat; the catch then warns and drops
                             // this patch.
-                            var cn1 = chain.First(i => i.Tc.LevelMode == LevelModes.Flat).Con;
-                            var ln = lats[cn1];
-                            var dir = ln.PointAtEnd - ln.PointAtStart;
+                            var flatCon = chain.First(i => i.Tc.LevelMode == LevelModes.Flat).Con;
+                            var flatEdge = lattice[flatCon];
+                            var dir = flatEdge.PointAtEnd - flatEdge.PointAtStart;
                             // Flips the sweep direction when it differs from the patch normal by
                             // more than a right angle, so the extrusion faces the same side as the
                             // patch.
                             if (Vector3d.VectorAngle(patch.Plane.Normal, Vector3d.CrossProduct(dir, Vector3d.ZAxis)) > Math.PI / 2) dir.Reverse();
                             // Shifting by half the direction centres the extrusion on the original
                             // profile.
-                            prf.Translate(-dir / 2d);
-                            var extp = Surface.CreateExtrusion(prf, dir);
-                            unroll = new Unroller(extp);
+                            profile.Translate(-dir / 2d);
+                            var extrusion = Surface.CreateExtrusion(profile, dir);
+                            unroll = new Unroller(extrusion);
                             unroll.AddFollowingGeometry(curves);
                             unroll.AddFollowingGeometry(tags);
                             unrolls = unroll.PerformUnroll(out Curve[] exp2, out Point3d[] pnts2, out TextDot[] texts2);
@@ -228,17 +228,17 @@ namespace MuQ
                     // Origin at the box's minimum corner in the patch plane; mapping that plane to
                     // WorldXY lays the piece flat with that corner at the world origin.
                     t.Origin = t.PointAt(p.X, p.Y);
-                    var smart = Transform.PlaneToPlane(t, Plane.WorldXY);
+                    var toWorld = Transform.PlaneToPlane(t, Plane.WorldXY);
                     // This transforms the curves, dots and a copy of the face in place.
                     unrolls = new[] { patch.Face.DuplicateBrep() };
-                    unrolls[0].Transform(smart);
+                    unrolls[0].Transform(toWorld);
                     foreach (var dot in tags)
                     {
-                        dot.Transform(smart);
+                        dot.Transform(toWorld);
                     }
                     foreach (var crv in curves)
                     {
-                        crv.Transform(smart);
+                        crv.Transform(toWorld);
                     }
                     flattenDots = tags.ToArray();
                     flattenCurves = curves.ToArray();
@@ -251,17 +251,17 @@ namespace MuQ
                 // Curves pair with chain entries by position; borders that are not the main side
                 // of their connection are reversed so shared edges run opposite ways on the two
                 // pieces.
-                flattenCurves.Zip(chain, (v, n) => new aa<Curve, HalfCon>(v, n)).Where(i => !i.Chn.IsMain).ToList().ForEach(i => i.Crv.Reverse());
+                flattenCurves.Zip(chain, (v, n) => new BorderCurve<Curve, HalfCon>(v, n)).Where(i => !i.Chn.IsMain).ToList().ForEach(i => i.Crv.Reverse());
                 // A patch that could not be unrolled gets an empty pack.
                 return unrolls.Length == 0 ? new C_UnrolePack() : new C_UnrolePack(index, patch, flattenCurves, flattenDots, approach, unrolls.First());
             }).ToList();
 
-            FlatPatches.Update(pcks.Select(i => (i == null || !i.IsValid) ? null : new G_Unroll(i)));
+            FlatPatches.Update(packs.Select(i => (i == null || !i.IsValid) ? null : new G_Unroll(i)));
             // What BakeGeometry puts in the document: each valid piece's cut curves and centre,
             // and the lattice edge centres.
-            var baked = pcks.Where(i => i != null && i.IsValid).ToList();
+            var baked = packs.Where(i => i != null && i.IsValid).ToList();
             cncset = baked.Select(i => (GH_GeometryGroup)i.GetPackage().Objects[0]).ToList();
-            Flatcenters = baked.Select(i => i.Center).ToList();
+            flatCenters = baked.Select(i => i.Center).ToList();
             edgecenters = centersOfEdges;
 
             return data.Value;
@@ -327,8 +327,8 @@ namespace MuQ
             att.ObjectColor = Color.DarkSlateGray;
             // Edge-centre dots share the Tags layer but use their own object colour.
             var att_edgecenter = new ObjectAttributes() { LayerIndex = att.LayerIndex, ColorSource = ObjectColorSource.ColorFromObject, ObjectColor = Color.BurlyWood };
-            var gt = doc.Groups;
-            var ot = doc.Objects;
+            var groups = doc.Groups;
+            var objects = doc.Objects;
             for (int i = 0; i < cncset.Count; i++)
             {
                 var ns = new List<Guid>();
@@ -343,15 +343,15 @@ namespace MuQ
                 }
                 // One group holds only the cut curves, a second holds those curves plus the piece
                 // number dot.
-                gt.Add(ns);
-                ns.Add(ot.AddTextDot(i.ToString(), Flatcenters[i], att));
-                gt.Add(ns);
+                groups.Add(ns);
+                ns.Add(objects.AddTextDot(i.ToString(), flatCenters[i], att));
+                groups.Add(ns);
                 obj_ids.AddRange(ns);
             }
-            var edgetags = edgecenters.Select((t, i) => ot.AddTextDot(i.ToString(), t, att_edgecenter)).ToList();
-            gt.Add(edgetags);
-            var alltags = centers3d.Select((t, i) => ot.AddTextDot(i.ToString(), t, att)).ToList();
-            gt.Add(alltags);
+            var edgetags = edgecenters.Select((t, i) => objects.AddTextDot(i.ToString(), t, att_edgecenter)).ToList();
+            groups.Add(edgetags);
+            var alltags = centers3d.Select((t, i) => objects.AddTextDot(i.ToString(), t, att)).ToList();
+            groups.Add(alltags);
         }
 
         public override Guid ComponentGuid
@@ -362,12 +362,12 @@ namespace MuQ
     /// <summary>
     /// A flattened border curve paired with the chain entry it belongs to.
     /// </summary>
-    class aa<TCurve, TChain>
+    class BorderCurve<TCurve, TChain>
     {
         public TCurve Crv;
         public TChain Chn;
 
-        public aa(TCurve crv, TChain chn)
+        public BorderCurve(TCurve crv, TChain chn)
         {
             Crv = crv;
             Chn = chn;
