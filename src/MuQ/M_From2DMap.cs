@@ -62,31 +62,31 @@ namespace MuQ
         protected override MuQ MuQSolveInstance(IGH_DataAccess DA)
         {
             var bridges = new List<Line>();
-            var cs = new List<Curve>();
+            var tierCurves = new List<Curve>();
             List<double> initialHeights = new List<double>();
             var qs = new G_Qouse();
             if (!DA.GetDataList(2, bridges)) return null;
-            if (!DA.GetDataList(0, cs)) return null;
+            if (!DA.GetDataList(0, tierCurves)) return null;
             // Default heights are 0, 5, 10, and so on. A single value is the top level's height:
             // L = 2 with 3 tiers gives 0, 1, 2, so the first tier always sits at 0.
-            List<double> ylist = Enumerable.Range(0, cs.Count).Select(i => (double)i * 5).ToList();
+            List<double> defaultHeights = Enumerable.Range(0, tierCurves.Count).Select(i => (double)i * 5).ToList();
             if (!DA.GetDataList(1, initialHeights))
             {
-                initialHeights = ylist;
+                initialHeights = defaultHeights;
             }
             else if (initialHeights.Count == 1)
             {
                 var top = initialHeights[0];
-                initialHeights = ylist.Select(i => cs.Count == 1 ? top : i / ylist.Last() * top).ToList();
+                initialHeights = defaultHeights.Select(i => tierCurves.Count == 1 ? top : i / defaultHeights.Last() * top).ToList();
             }
 
 
             DA.GetData(3, ref qs);
 
             // The mismatch is reported, but the solve still goes on.
-            if (cs.Count != initialHeights.Count) AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Use the same number of Levels and Heights");
+            if (tierCurves.Count != initialHeights.Count) AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Use the same number of Levels and Heights");
 
-            var cs2 = cs.Select(i =>
+            var tiers = tierCurves.Select(i =>
             {
                 // A curve that is not a polyline becomes an empty polyline, keeping tier indices
                 // aligned with the heights.
@@ -96,7 +96,7 @@ namespace MuQ
 
 
             // errors is replaced by the list reported for this model.
-            this.muq = MuQ.FromScratch(cs2, initialHeights, bridges, qs.Value, out errors);
+            this.muq = MuQ.FromScratch(tiers, initialHeights, bridges, qs.Value, out errors);
             Re_Muq.Update(new GH_MuQ(muq));
             Re_Edges.Update(muq.GetLattice());
 

@@ -40,7 +40,7 @@ namespace MuQ
         Line[] L;
 
         readonly Relay<GH_MuQ> Re_Muq = new Relay<GH_MuQ>(0);
-        readonly RelayNoPrevList<Line> Re_Tires = new RelayNoPrevList<Line>(1);
+        readonly RelayNoPrevList<Line> Re_Tiers = new RelayNoPrevList<Line>(1);
         readonly RelayNoPrevList<Line> Re_Bridges = new RelayNoPrevList<Line>(2);
 
 
@@ -62,7 +62,7 @@ namespace MuQ
             pManager.AddLineParameter("Tiers", "T", "Tierlines", GH_ParamAccess.list);
             pManager.AddLineParameter("Bridges", "B", "Bridges", GH_ParamAccess.list);
 
-            Relays = new MuQ_Registry_Component.RelaySet (Re_Muq, Re_Tires, Re_Bridges);
+            Relays = new MuQ_Registry_Component.RelaySet (Re_Muq, Re_Tiers, Re_Bridges);
         }
 
         /// <summary>
@@ -82,14 +82,14 @@ namespace MuQ
             DA.GetData("Qouse", ref qouse);
             double tol = 0;
             DA.GetData("Tolerance", ref tol);
-            var Aligner = AlignerMaker(tol);
+            var align = AlignerMaker(tol);
             var length = 0.0;
             DA.GetData("MaxLength", ref length);
             var points = new List<Point3d>();
             DA.GetDataList("Points", points);
 
             //Align The Heights
-            var pts = points.OrderBy(i => i.Z).Select(i => new AdPoint( i, Aligner(i.Z)))
+            var pts = points.OrderBy(i => i.Z).Select(i => new AdPoint( i, align(i.Z)))
                 .ToList();
 
             // Every distinct snapped height becomes one tier. Sorting makes the tier index grow
@@ -103,10 +103,10 @@ namespace MuQ
 
 
             var nodes = new Node2List(pts.Select(i=>i.Node));
-            var Voro = Solver.Solve_Connectivity(nodes, 0, false);
+            var connectivity = Solver.Solve_Connectivity(nodes, 0, false);
             var cons = new List<List<int>>();
-            for (int i = 0; i < Voro.Count; i++) cons.Add(Voro.GetConnections(i));
-            var voroNet = new GraphNet(cons);
+            for (int i = 0; i < connectivity.Count; i++) cons.Add(connectivity.GetConnections(i));
+            var net = new GraphNet(cons);
 
             // A MaxLength of zero or less, including the case where it is never supplied, keeps
             // every connection.
@@ -114,18 +114,18 @@ namespace MuQ
             {
                 // Edge length is measured on the flat 2D nodes, so height differences do not count
                 // toward the limit.
-                var shorties = voroNet.GetLine2(pts.Select(i => i.Node).ToList()).Where(i => i.Edge.Length() <= length).Cast<TCon>().ToList();
+                var shortEdges = net.GetLine2(pts.Select(i => i.Node).ToList()).Where(i => i.Edge.Length() <= length).Cast<TCon>().ToList();
                 // The point count is passed so the net still holds isolated nodes that lost all
                 // their edges.
-                voroNet = new GraphNet(shorties, pts.Count);
+                net = new GraphNet(shortEdges, pts.Count);
             }
 
 
             // Node levels go in by index, so this list must stay in the same order as the nodes.
-            var bridges = voroNet.ToInterNet(pts.Select(i => i.Level).ToList());
-            muq = new MuQ(nodes, voroNet.InterNodes, hrefs, bridges, qouse);
+            var bridges = net.ToInterNet(pts.Select(i => i.Level).ToList());
+            muq = new MuQ(nodes, net.InterNodes, hrefs, bridges, qouse);
             // As From Tiers does: the flat links are the tier lines, the links between levels the bridges.
-            Re_Tires.Update(muq.Net.Ct.Where(i => i.LevelMode == LevelModes.Flat).Select(i => i.ToLine(muq.Points)));
+            Re_Tiers.Update(muq.Net.Ct.Where(i => i.LevelMode == LevelModes.Flat).Select(i => i.ToLine(muq.Points)));
             Re_Bridges.Update(muq.Net.Ct.Where(i => i.LevelMode == LevelModes.Bridge).Select(i => i.ToLine(muq.Points)));
 
 

@@ -22,7 +22,7 @@ namespace MuQ
         Line[] L;
 
         readonly Relay<GH_MuQ> Re_Muq = new Relay<GH_MuQ>(0);
-        readonly RelayNoPrevList<Line> Re_Tires = new RelayNoPrevList<Line>(1);
+        readonly RelayNoPrevList<Line> Re_Tiers = new RelayNoPrevList<Line>(1);
         readonly RelayNoPrevList<Line> Re_Bridges = new RelayNoPrevList<Line>(2);
         Node2List flatpoints = new Node2List();
 
@@ -47,7 +47,7 @@ namespace MuQ
             pManager.AddLineParameter("Tiers", "T", "Tierlines", GH_ParamAccess.list);
             pManager.AddLineParameter("Bridges", "B", "Bridges", GH_ParamAccess.list);
 
-            Relays = new MuQ_Registry_Component.RelaySet(Re_Muq, Re_Tires, Re_Bridges);
+            Relays = new MuQ_Registry_Component.RelaySet(Re_Muq, Re_Tiers, Re_Bridges);
         }
 
         /// <summary>
@@ -58,41 +58,40 @@ namespace MuQ
         {
             // When no Maximum is supplied, bridges longer than 100 in plan are still dropped.
             var length = 100.0;
-            var inpline = new List<Curve>();
+            var curves = new List<Curve>();
 
             var shape = new G_Qouse(0.2, 0.5);
 
             DA.GetData(1, ref length);
             DA.GetData(2, ref shape);
-            DA.GetDataList(0, inpline);
+            DA.GetDataList(0, curves);
 
             var convex = false;
             DA.GetData(3, ref convex);
 
 
 
-            var polos = new List<Polyline>();
+            var polylines = new List<Polyline>();
             // Curves that are not polylines are skipped without a warning.
-            foreach (var item in inpline)
+            foreach (var item in curves)
                 if (item.TryGetPolyline(out Polyline pl))
-                    polos.Add(pl);
+                    polylines.Add(pl);
 
             // Polylines are ordered by the height of their first vertex only.
-            polos.Sort((a, b) => a.First.Z.CompareTo(b.First.Z));
+            polylines.Sort((a, b) => a.First.Z.CompareTo(b.First.Z));
 
             // Points shared by touching polylines merge into one node, but only if their
             // coordinates match exactly.
-            var pn = polos.SelectMany(i => i).Distinct().ToList();
+            var pts = polylines.SelectMany(i => i).Distinct().ToList();
 
-            var href = pn.Select(i => i.Z).Distinct().OrderBy(i => i).ToList();
+            var href = pts.Select(i => i.Z).Distinct().OrderBy(i => i).ToList();
 
 
             //Cunturing
-            var pts = pn;
             var cc = 0;
             // Each vertex is turned into a node index by looking it up in the merged point list,
             // which makes this quadratic in the vertex count.
-            var lines = polos.Select(x => x.Select(i => pts.IndexOf(i)).ToList());
+            var lines = polylines.Select(x => x.Select(i => pts.IndexOf(i)).ToList());
             var tiers = new List<TCon>();
             foreach (var item in lines)
                 for (int i = 0; i < item.Count - 1; i++)
@@ -100,26 +99,26 @@ namespace MuQ
 
             // P2P solving
             flatpoints = new Node2List(pts.Select(i => new Node2(i.X, i.Y)).ToList());
-            Re_Tires.Update(tiers.Select(liner));
+            Re_Tiers.Update(tiers.Select(FlatLine));
 
             var nodes_flat = new Node2List(pts.Select(i => new Node2(i.X, i.Y)));
             var height_index = pts.Select(i => href.IndexOf(i.Z)).ToList();
             Solver.Solve_Faces(nodes_flat, 1);
-            var delco = Solver.Solve_Connectivity(nodes_flat, 1, convex);
+            var connectivity = Solver.Solve_Connectivity(nodes_flat, 1, convex);
 
             cc = 0;
             bridges = new List<TCon>();
-            for (int i = 0; i < delco.Count; i++)
+            for (int i = 0; i < connectivity.Count; i++)
             {
-                var connections = delco.GetConnections(i);
-                int iseven = height_index[i];
+                var connections = connectivity.GetConnections(i);
+                int level = height_index[i];
 
                 // Requiring item > i keeps each undirected pair only once. Only nodes on
                 // neighbouring tiers become bridges; neighbours on the same tier, or two or more
                 // tiers apart, are ignored.
                 var ls = connections.Where(item =>
                     (item) > i && //the item is higher than the current node index
-                    (height_index[item] == iseven + 1 || height_index[item] == iseven - 1)
+                    (height_index[item] == level + 1 || height_index[item] == level - 1)
                     ).ToList();
 
                 bridges.AddRange(ls.Select(w => new TCon(cc++, i, w)));
@@ -129,15 +128,15 @@ namespace MuQ
             // output.
             bridges.RemoveAll(i => flatpoints.get_Node(i.A).Distance(flatpoints.get_Node(i.B)) > length);
 
-            var gn = new GraphNet(tiers.Concat(bridges));
-            var hndx = gn.ToInterNet(height_index);
+            var net = new GraphNet(tiers.Concat(bridges));
+            var cons = net.ToInterNet(height_index);
 
 
-            muq=new MuQ (flatpoints.ToList(), gn.InterNodes, href, hndx, shape);
+            muq=new MuQ (flatpoints.ToList(), net.InterNodes, href, cons, shape);
 
             TMuQ = muq; 
 
-            Re_Bridges.Update(bridges.Select(liner));
+            Re_Bridges.Update(bridges.Select(FlatLine));
             Re_Muq.Update(new GH_MuQ(muq));
 
 
@@ -147,7 +146,7 @@ namespace MuQ
         /// <summary>
         /// Projects a tier or bridge edge onto the XY plane using the current flat node list.
         /// </summary>
-        Func<TCon, Line> liner => (t) =>
+        Func<TCon, Line> FlatLine => (t) =>
         {
             var a = flatpoints.get_Node(t.A);
             var b = flatpoints.get_Node(t.B);

@@ -36,10 +36,10 @@ namespace MuQ
         {
             base.AppendAdditionalComponentMenuItems(menu);
             Menu_AppendSeparator(menu);
-            var mde = GetValue("CP", false);
-            var item1 = Menu_AppendItem(menu, "From PP", argo, true, !mde);
+            var fromCP = GetValue("CP", false);
+            var item1 = Menu_AppendItem(menu, "From PP", OnModeClick, true, !fromCP);
             item1.ToolTipText = "From Point-Point Topology";
-            var item2 = Menu_AppendItem(menu, "From CP", argo, true, mde);
+            var item2 = Menu_AppendItem(menu, "From CP", OnModeClick, true, fromCP);
             item2.ToolTipText = "From Connection-Point Topology";
         }
 
@@ -47,7 +47,7 @@ namespace MuQ
         /// The mode is chosen by comparing the clicked item's text, so it must stay exactly "From
         /// CP". Recording an undo event before the change lets the mode switch be undone.
         /// </summary>
-        void argo(object sender, EventArgs e)
+        void OnModeClick(object sender, EventArgs e)
         {
             RecordUndoEvent("Mode Change");
             var mode = sender.ToString() == "From CP";
@@ -73,13 +73,12 @@ namespace MuQ
             // The mode defaults to point-to-point when no value has been stored yet.
             var mode = GetValue("CP", false);
             Message = "From " + (mode ? "CP" : "PP");
-            var para = qouse.Value;
             var cons = mode ? GraphNet.C2P(tree) :  GraphNet.P2P(tree);
 
-            var muqi = MuQ.FromTopology(pts, cons, para, 0.1);
+            var muq = MuQ.FromTopology(pts, cons, qouse.Value, 0.1);
 
-            Re_Muq.Update(new GH_MuQ(muqi ));
-            return muqi;
+            Re_Muq.Update(new GH_MuQ(muq ));
+            return muq;
         }
 
         public override Guid ComponentGuid => new Guid("{C36AD977-1153-470E-BE7E-2D1A6E81D383}");

@@ -37,7 +37,7 @@ namespace MuQ
     public abstract class MuQ_Layer_C : MuQ_Registry_Component
     {
         protected MuQ_Layer_C(string name, string nickname, string des, Bitmap icon) : base(
-            name, nickname, des, 5, icon)
+            name, nickname, des, Glob.MuQSubD.Modeler, icon)
         {
         }
 
