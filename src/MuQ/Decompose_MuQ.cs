@@ -93,9 +93,9 @@ namespace MuQ
         /// </summary>
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            GH_MuQ goomq = new GH_MuQ();
-            if (!DA.GetData(0, ref goomq)) return;
-            MuQ muq = goomq.Value;
+            GH_MuQ goo = new GH_MuQ();
+            if (!DA.GetData(0, ref goo)) return;
+            MuQ muq = goo.Value;
 
 
             // The level table sends heights into an output registered as integer, so values are
@@ -141,16 +141,16 @@ namespace MuQ
         /// </summary>
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            GH_Patch gh = null;
-            if (!DA.GetData(0, ref gh)) return;
+            GH_Patch patch = null;
+            if (!DA.GetData(0, ref patch)) return;
 
-            DA.SetData(0, gh.Value);
-            DA.SetData(1, gh.PLANE);
-            DA.SetData(2, gh.MODE);
-            DA.SetData(3, gh.Index);
+            DA.SetData(0, patch.Value);
+            DA.SetData(1, patch.PLANE);
+            DA.SetData(2, patch.MODE);
+            DA.SetData(3, patch.Index);
 
-            DA.SetDataList(4, gh.Chain.Select(i=>i.A));
-            DA.SetDataList(5, gh.Chain.Select(i => i.Id));
+            DA.SetDataList(4, patch.Chain.Select(i=>i.A));
+            DA.SetDataList(5, patch.Chain.Select(i => i.Id));
 
         }
 

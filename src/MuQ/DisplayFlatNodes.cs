@@ -15,7 +15,7 @@ namespace MuQ
     public class DisplayFlatNodes : MuQ_Component
     {
         private MuQ m = new MuQ();
-        public List<List<Point3d>> Q = new List<List<Point3d>>();
+        public List<List<Point3d>> StackPoints = new List<List<Point3d>>();
         public DisplayFlatNodes() : base("DisplayFlatNodes", "DisplayFlatNodes", "Display Flat Nodes", 3, GallaVan.Properties.Resources.bonymuq) { }
 
         protected override void RegisterInputParams(GH_InputParamManager pManager)
@@ -37,7 +37,7 @@ namespace MuQ
         protected override void BeforeSolveInstance()
         {
             base.BeforeSolveInstance();
-            Q.Clear();
+            StackPoints.Clear();
         }
         protected override void SolveInstance(IGH_DataAccess DA)
         {
@@ -46,11 +46,11 @@ namespace MuQ
             NodeSet ns = m.Nodes;
             // One list per reference group, holding the SPoint of each node in that group; group u
             // is drawn with the label u.
-            Q = m.NodesByRefs.Select(c=>c.Select(i=>ns[i.GlobalID].SPoint).ToList()).ToList();    
-            MuQLite u = new MuQLite(m);
-            DA.SetDataList(0, u.Nodes.Select(i=>new Point3d(i.x,i.y,0)));
-            DA.SetDataList(1, u.Levels);
-            var r = u.RealNodes;
+            StackPoints = m.NodesByRefs.Select(c=>c.Select(i=>ns[i.GlobalID].SPoint).ToList()).ToList();    
+            MuQLite lite = new MuQLite(m);
+            DA.SetDataList(0, lite.Nodes.Select(i=>new Point3d(i.x,i.y,0)));
+            DA.SetDataList(1, lite.Levels);
+            var r = lite.RealNodes;
             // The two reference lists come from the same RealNodes sequence, so the entries line
             // up one to one.
             DA.SetDataList(2, r.Select(i => i.Node.tag));
@@ -63,22 +63,22 @@ namespace MuQ
         /// </summary>
         public override void DrawViewportMeshes(IGH_PreviewArgs args)
         {
-            if (Q.Count == 0) return;
+            if (StackPoints.Count == 0) return;
             var flat = m.FlatNodes;
-            for (int u =0; u<Q.Count;u++)
+            for (int u =0; u<StackPoints.Count;u++)
             {
-                var n = Q[u];
+                var n = StackPoints[u];
                 var tag = u.ToString();
                 n.ForEach(p => args.Display.DrawDot(p, tag, Color.Azure, Color.DarkOliveGreen));
-                var fl = flat.get_Node(u);
-                args.Display.DrawDot(new Point3d(fl.x, fl.y, 0), u.ToString(), Color.IndianRed, Color.Lavender);
+                var flatNode = flat.get_Node(u);
+                args.Display.DrawDot(new Point3d(flatNode.x, flatNode.y, 0), u.ToString(), Color.IndianRed, Color.Lavender);
             }
         }
 
         /// <summary>
         /// Built from the real node positions and the flat dots at Z = 0.
         /// </summary>
-        public override BoundingBox ClippingBox => new BoundingBox(Q.SelectMany(i => i).Concat(Q.Select((_, u) => new Point3d(m.FlatNodes.get_Node(u).x, m.FlatNodes.get_Node(u).y, 0))));
+        public override BoundingBox ClippingBox => new BoundingBox(StackPoints.SelectMany(i => i).Concat(StackPoints.Select((_, u) => new Point3d(m.FlatNodes.get_Node(u).x, m.FlatNodes.get_Node(u).y, 0))));
 
         public override Guid ComponentGuid =>new Guid("28c06d9a-4a33-4e45-9451-dae09634fe31");
     }

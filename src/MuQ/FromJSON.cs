@@ -28,29 +28,29 @@ namespace MuQ
         }
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            string StringV = "";
-            bool S = false;
-            if (!DA.GetData(0, ref StringV)) return;
-            DA.GetData(1, ref S);
+            string json = "";
+            bool originalSize = false;
+            if (!DA.GetData(0, ref json)) return;
+            DA.GetData(1, ref originalSize);
             // The boolean is passed to ToMuQ and decides whether the model is scaled back to its
             // original size.
-            var Muq = MuQLite.FromJson(StringV).ToMuQ(S);
+            var muq = MuQLite.FromJson(json).ToMuQ(originalSize);
 
             // One summary string per collection, in the order levels, edges, nodes and real nodes.
             var list = new List<string>();
-            list.Add(modeler("Levels", Muq.Heights));
-            list.Add(modeler("Edges", Muq.Net.Ct));
-            list.Add(modeler("Nodes", Muq.FlatNodes));
-            list.Add(modeler("RealNodes", Muq.Nodes.ToArray()));
+            list.Add(summary("Levels", muq.Heights));
+            list.Add(summary("Edges", muq.Net.Ct));
+            list.Add(summary("Nodes", muq.FlatNodes));
+            list.Add(summary("RealNodes", muq.Nodes.ToArray()));
 
             DA.SetDataList(1, list);
-            DA.SetData(0, Muq);
+            DA.SetData(0, muq);
         }
         /// <summary>
         /// Items are joined with two spaces after the name and a colon, so an empty collection
         /// yields only the name and colon.
         /// </summary>
-        string modeler<T>(string name, IEnumerable<T> q) =>name+" :   "+  string.Join("  ", q.Select(i => i.ToString()));
+        string summary<T>(string name, IEnumerable<T> q) =>name+" :   "+  string.Join("  ", q.Select(i => i.ToString()));
         public override Guid ComponentGuid
         {
             get { return new Guid("dabe4740-5882-4cae-a27f-9c83a89a6995"); }

@@ -49,9 +49,9 @@ namespace MuQ
         public int CompareTo(object obj)
         {
             if (this == null) return 1;
-            GH_Patch gP_Patch = obj as GH_Patch;
-            if ((object)gP_Patch != null && this != null)
-                return CompareTo(gP_Patch);
+            GH_Patch other = obj as GH_Patch;
+            if (other != null && this != null)
+                return CompareTo(other);
             else
                 return -1;
         }

@@ -15,21 +15,21 @@ namespace MuQ
         public override string ToString()
         {
             // The label starts with "Failed" when the pack has no patch.
-            string ERROR = Value.Patch == null ? "Failed " : "";
-            string MODE = "";
+            string failed = Value.Patch == null ? "Failed " : "";
+            string mark = "";
             switch (Value.Approach)
             {
                 case UnroleApproach.Revising:
-                    MODE = "*"; break;
+                    mark = "*"; break;
                 case UnroleApproach.Flat:
-                    MODE = "▫"; break;
+                    mark = "▫"; break;
                 case UnroleApproach.Failed:
-                    MODE = "#"; break;
+                    mark = "#"; break;
                 default:
-                    MODE = " "; break;
+                    mark = " "; break;
             }
             
-            return $"{ERROR}Unrolled Patch{MODE} <{Value.Patch}>"
+            return $"{failed}Unrolled Patch{mark} <{Value.Patch}>"
                 ;
         }
         public G_Unroll(C_UnrolePack a)
@@ -86,11 +86,10 @@ namespace MuQ
 
         public override bool CastFrom(object source)
         {
-            // Accepts only a valid C_UnrolePack. The first type test is redundant with the
-            // pattern.
-            if (!(source is C_UnrolePack && source is C_UnrolePack d && d.IsValid))
+            // Accepts only a valid C_UnrolePack.
+            if (!(source is C_UnrolePack d && d.IsValid))
                 return false;
-            Value = (C_UnrolePack)source;
+            Value = d;
             
             return true;
 
@@ -133,10 +132,10 @@ namespace MuQ
         /// </summary>
         public BoundingBox ClippingBox { get {
                 // Starts from an empty box so the first Union takes the first point.
-                BoundingBox BOX = BoundingBox.Empty;
-                Value.Dots.ForEach(i => BOX.Union(i.Point));
-                foreach (var item in Value.OriginalEdges) BOX.Union(item.GetBoundingBox(false));
-                return BOX;
+                BoundingBox box = BoundingBox.Empty;
+                Value.Dots.ForEach(i => box.Union(i.Point));
+                foreach (var item in Value.OriginalEdges) box.Union(item.GetBoundingBox(false));
+                return box;
             } }
     }
 }

@@ -118,13 +118,12 @@ namespace MuQ
                     k.y /= Scale;
                 }
             }
-            var mq = new MuQ(
+            return new MuQ(
                 Nodes,
                 RealNodes.Select(i => new GraphNet.ComplexNode(i.Level, -1, i.Node.tag) { GlobalID = i.Index }).ToList(),
                 Levels,
                 Edges.Select((i, n) => new GraphNet.TCon(n, i.A.Index, i.B.Index)).ToList(),
                 Q);
-            return mq;
         }
         public class RealNode
         {

@@ -23,12 +23,12 @@ namespace MuQ
             return t;
         }
 
-        public static List<int> Indexer<T, Q>(List<T> kk, Func<T, Q> f, out List<Q> m)
+        public static List<int> Indexer<T, Q>(List<T> items, Func<T, Q> f, out List<Q> m)
         {
-            var bb = kk.Select(f).ToList();
-            var xb = bb.Distinct().OrderBy(i => i).ToList();
-            m = xb;
-            return bb.Select(i => xb.IndexOf(i)).ToList();
+            var keys = items.Select(f).ToList();
+            var distinct = keys.Distinct().OrderBy(i => i).ToList();
+            m = distinct;
+            return keys.Select(i => distinct.IndexOf(i)).ToList();
         }
 
 

@@ -115,19 +115,19 @@ namespace MuQ
         public class RelaySet
         {
             private bool clear;
-            private readonly List<IRelay> _k;
+            private readonly List<IRelay> _relays;
 
             public RelaySet(params IRelay[] relays)
             {
 
-                _k = new List<IRelay>(relays);
+                _relays = new List<IRelay>(relays);
             }
 
-            public object Count => _k.Count;
+            public object Count => _relays.Count;
 
             public void ExportData(IGH_DataAccess DA)
             {
-                _k.ForEach(i => i.ExportData(DA));
+                _relays.ForEach(i => i.ExportData(DA));
             }
 
             public void Clear()
@@ -137,17 +137,17 @@ namespace MuQ
 
             public void Match()
             {
-                _k.ForEach(i => i.Match());
+                _relays.ForEach(i => i.Match());
             }
 
             public void Preview(GH_PreviewWireArgs tr)
             {
-                _k.ForEach(i => i.Preview(tr));
+                _relays.ForEach(i => i.Preview(tr));
             }
 
             public void Preview(GH_PreviewMeshArgs tr)
             {
-                _k.ForEach(i => i.Preview(tr));
+                _relays.ForEach(i => i.Preview(tr));
             }
         }
     }

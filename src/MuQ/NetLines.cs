@@ -32,18 +32,18 @@ namespace MuQ
 
             // One map per line from point index to position along that line, where 0 is the start
             // and 1 is the end.
-            Dictionary<int, double>[] dicos = new Dictionary<int, double>[LineSet.Count];
+            Dictionary<int, double>[] positions = new Dictionary<int, double>[LineSet.Count];
             int k = 0;
             while (k < LineSet.Count)
             {
                 int ia = IndexOfPoint(PointSet, LineSet[k].From, tol);
                 int ib = IndexOfPoint(PointSet, LineSet[k].To, tol);
-                dicos[k] = new Dictionary<int, double>();
+                positions[k] = new Dictionary<int, double>();
                 // A line whose ends snap to the same point gets no endpoint entries, but crossings
                 // found later can still be added to it.
                 if (ia == ib) { k++; continue; }
-                dicos[k].Add(ia, 0);
-                dicos[k].Add(ib, 1);
+                positions[k].Add(ia, 0);
+                positions[k].Add(ib, 1);
                 k++;
             }
 
@@ -58,9 +58,9 @@ namespace MuQ
                             // The crossing snaps to an existing point when one is within
                             // tolerance, so a crossing at an endpoint reuses that index and
                             // ContainsKey avoids a duplicate key.
-                            int consensus = IndexOfPoint(PointSet, LineSet[i].PointAt(a), tol);
-                            if (!dicos[i].ContainsKey(consensus)) dicos[i].Add(consensus, a);
-                            if (!dicos[j].ContainsKey(consensus)) dicos[j].Add(consensus, b);
+                            int crossing = IndexOfPoint(PointSet, LineSet[i].PointAt(a), tol);
+                            if (!positions[i].ContainsKey(crossing)) positions[i].Add(crossing, a);
+                            if (!positions[j].ContainsKey(crossing)) positions[j].Add(crossing, b);
                         }
                     }
                     catch (System.Exception) { }
@@ -68,16 +68,16 @@ namespace MuQ
 
             for (int i = 0; i < LineSet.Count; i++)
             {
-                Dictionary<int, double> dico = dicos[i];
+                Dictionary<int, double> dico = positions[i];
                 List<int> lkeys = dico.Keys.ToList();
                 // Ordering by position makes neighbouring keys adjacent along the line: ends A at
                 // 0 and B at 1 with a crossing X at 0.4 give the connections A-X and X-B.
                 lkeys.Sort((a, b) => { return dico[a].CompareTo(dico[b]); });
                 for (int j = 0; j < lkeys.Count - 1; j++)
                 {
-                    TCon cand = new TCon(-1, lkeys[j], lkeys[j + 1]);
+                    TCon candidate = new TCon(-1, lkeys[j], lkeys[j + 1]);
                     // Overlapping lines can yield the same connection, so it is added only once.
-                    if (!_ct.Contains(cand)) _ct.Add(cand);
+                    if (!_ct.Contains(candidate)) _ct.Add(candidate);
                 }
             }
             // The topology is built from the sorted connection list, so Sort must run first.

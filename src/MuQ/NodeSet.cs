@@ -12,15 +12,14 @@ namespace MuQ
 
         public List<double> HeightTable;
 
-        public NodeSet(List<ComplexNode> interNodes, List<Node2> refnodes, IEnumerable<double> highttable)
+        public NodeSet(List<ComplexNode> interNodes, List<Node2> refnodes, IEnumerable<double> heightTable)
         {
-            HeightTable = highttable.ToList();
+            HeightTable = heightTable.ToList();
             AddRange(interNodes.Select(i =>
             {
-                var refn = refnodes[i.Ref2ID];
+                var refNode = refnodes[i.Ref2ID];
                 var z = HeightTable[i.Level];
-                var nd = new Point3d(refn.x, refn.y, z);
-                return new MNode(nd, i, refnodes[i.Ref2ID]);
+                return new MNode(new Point3d(refNode.x, refNode.y, z), i, refNode);
             }));
         }
         public NodeSet(NodeSet interNodes)
@@ -37,10 +36,10 @@ namespace MuQ
         public Point3d SPoint;
         public MNode() : base(-1, -1)
         { }
-        public MNode(Point3d sPoint, ComplexNode hyperNode, Node2 refnod) : base(hyperNode)
+        public MNode(Point3d sPoint, ComplexNode hyperNode, Node2 refNode) : base(hyperNode)
         {
             SPoint = sPoint;
-            RefNode = refnod;
+            RefNode = refNode;
         }
         public Node2 CreateFlatPoint()
         {

@@ -44,20 +44,18 @@ namespace MuQ
         }
 
         #region  GUI
-        public G_Qouse getGhQouse()
+        public G_Qouse GetGhQouse()
         {
-            Polyline tmp = new Polyline();
+            Polyline polyline = new Polyline();
             // The user picks a polyline, and its vertices become the control points of a degree-3
             // curve. A cancelled or failed pick gives no profile.
-            if (RhinoGet.GetPolyline(out tmp) != Rhino.Commands.Result.Success) return null;
-            IList<Point3d> ip0 = tmp.ToList();
-            Curve ncrv = Curve.CreateControlPointCurve(ip0, 3);
-            return new G_Qouse(ncrv);
+            if (RhinoGet.GetPolyline(out polyline) != Rhino.Commands.Result.Success) return null;
+            return new G_Qouse(Curve.CreateControlPointCurve(polyline.ToList(), 3));
         }
 
         protected override GH_GetterResult Prompt_Singular(ref G_Qouse value)
         {
-            value = getGhQouse();
+            value = GetGhQouse();
             return value == null ? GH_GetterResult.cancel : GH_GetterResult.success;
         }
         protected override GH_GetterResult Prompt_Plural(ref List<G_Qouse> values)

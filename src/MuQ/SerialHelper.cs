@@ -15,7 +15,7 @@ namespace MuQ
     public static class SerialHelper
     {
 
-        public static byte[] concaBytes(IEnumerable<byte[]> listOfByteArrs)
+        public static byte[] ConcatBytes(IEnumerable<byte[]> listOfByteArrs)
         {
             // Enumerates the input twice, once to size the buffer and once to write.
             byte[] ret = new byte[listOfByteArrs.Sum(arr => arr.Length)];
@@ -26,7 +26,7 @@ namespace MuQ
             }
             return ret;
         }
-        public static byte[] concBytes(IEnumerable<byte[]> listOfByteArrs)
+        public static byte[] CopyBytes(IEnumerable<byte[]> listOfByteArrs)
         {
             byte[] result = new byte[listOfByteArrs.Sum(arr => arr.Length)];
             int ite = 0;
@@ -46,8 +46,8 @@ namespace MuQ
         /// 1.2345 becomes 1234 (2 bytes); Convert.ToInt16 rounds and throws above ±32.767.
         /// </summary>
         public static byte[] Serialize(double a) => BitConverter.GetBytes(Convert.ToInt16(a * 1000));
-        public static byte[] Serialize(IEnumerable<double> a) => concaBytes(a.Select(i => Serialize(i)));
-        public static byte[] Serialize(Node2List nodes) => concaBytes(nodes.SelectMany(i => Serialize(i)));
+        public static byte[] Serialize(IEnumerable<double> a) => ConcatBytes(a.Select(i => Serialize(i)));
+        public static byte[] Serialize(Node2List nodes) => ConcatBytes(nodes.SelectMany(i => Serialize(i)));
         static string ToBase64(byte[] a) => Convert.ToBase64String(a);
         public static string ToBase64(Node2List n) => Convert.ToBase64String(Serialize(n));
         public static string ToBase64(IEnumerable<RealNode> n) => Convert.ToBase64String(Serialize(n));
@@ -64,20 +64,20 @@ namespace MuQ
         /// Edges store their end node indices as bytes, so at most 256 nodes can be referenced.
         /// </summary>
         public static byte[] Serialize(Edge e) => new byte[] { Convert.ToByte(e.A.Index), Convert.ToByte(e.B.Index) };
-        public static byte[] Serialize(IEnumerable<Edge> ee) => concaBytes(ee.Select(i => Serialize(i)));
-        public static byte[] Serialize(IEnumerable<RealNode> rnn) => concaBytes(rnn.Select(i => Serialize(i)));
+        public static byte[] Serialize(IEnumerable<Edge> ee) => ConcatBytes(ee.Select(i => Serialize(i)));
+        public static byte[] Serialize(IEnumerable<RealNode> rnn) => ConcatBytes(rnn.Select(i => Serialize(i)));
         /// <summary>
         /// Stores only the inner control points as X,Y pairs. The first and last are left out
         /// because ToQouse puts back (0,0) and (1,1).
         /// </summary>
         public static byte[] Serialize(G_Qouse q)
         {
-            var lT = q.Value.ToNurbsCurve().Points.Select(i => i.Location).ToList();
+            var points = q.Value.ToNurbsCurve().Points.Select(i => i.Location).ToList();
             // Needs at least two control points, otherwise RemoveAt throws.
-            lT.RemoveAt(0);
-            lT.RemoveAt(lT.Count - 1);
-            var ptS = lT.SelectMany(i => new double[] { i.X, i.Y }).ToList();
-            return Serialize(ptS);
+            points.RemoveAt(0);
+            points.RemoveAt(points.Count - 1);
+            var coordinates = points.SelectMany(i => new double[] { i.X, i.Y }).ToList();
+            return Serialize(coordinates);
         }
         public static double ToDouble(byte[] bb)
         {
@@ -132,14 +132,14 @@ namespace MuQ
             var dArr = ToDoubleArray(bbb);
             // Puts back the fixed end points left out by Serialize(G_Qouse): the origin first,
             // (1,1,0) last.
-            var L = new List<Point3d> { Point3d.Origin };
+            var points = new List<Point3d> { Point3d.Origin };
             for (int i = 0, count = dArr.Length / 2; i < count; i++)
             {
                 int y = i * 2;
-                L.Add(new Point3d(dArr[y], dArr[y + 1], 0));
+                points.Add(new Point3d(dArr[y], dArr[y + 1], 0));
             }
-            L.Add(new Point3d(1, 1, 0));
-            return new G_Qouse(Rhino.Geometry.Curve.CreateControlPointCurve(L, degree));
+            points.Add(new Point3d(1, 1, 0));
+            return new G_Qouse(Curve.CreateControlPointCurve(points, degree));
 
         }
     }

@@ -64,26 +64,26 @@ namespace MuQ
                 AuthWarn();
                 return;
             }
-            G_Qouse Q = new G_Qouse();
-            List<Line> In = new List<Line>();
-            DA.GetData(1, ref Q);
-            DA.GetDataList(0, In);
-            var qIn = Q.Value;
-            var OUT = new List<Curve>();
-            var LevelModes = new List<LevelModes>();
-            foreach (var item in In)
+            G_Qouse qouse = new G_Qouse();
+            List<Line> lines = new List<Line>();
+            DA.GetData(1, ref qouse);
+            DA.GetDataList(0, lines);
+            var profile = qouse.Value;
+            var curves = new List<Curve>();
+            var modes = new List<LevelModes>();
+            foreach (var item in lines)
             {
                 var line = item;
                 // Lines are turned to run upward in Z before projection. Line is a struct, so the
                 // flip changes only the local copy.
                 if (line.FromZ > line.ToZ) line.Flip();
-                OUT.Add(MuQ.Projector(line, qIn, out var mode));
-                LevelModes.Add(mode);
+                curves.Add(MuQ.Projector(line, profile, out var mode));
+                modes.Add(mode);
             }
 
-            DA.SetDataList(0, OUT);
+            DA.SetDataList(0, curves);
             // Mode i belongs to curve i, since both lists are filled in the same loop.
-            DA.SetDataList(1, LevelModes);
+            DA.SetDataList(1, modes);
         }
     }
 }

@@ -26,8 +26,7 @@ namespace MuQ
 
             // A missing, null or node-less MuQ produces no output.
             if (!DA.GetData(0, ref muq) || muq == null || muq.Nodes.Count == 0) return;
-            var ML = new MuQLite(muq);
-            DA.SetData(0, ML.ToJson());
+            DA.SetData(0, new MuQLite(muq).ToJson());
         }
         public override Guid ComponentGuid => new Guid("bf7e0a77-6898-4413-a690-963504be5060");
     }
