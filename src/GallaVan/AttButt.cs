@@ -29,14 +29,14 @@ namespace GallaVan
             "   2: Hold → Adding frame in each iteration";
 
         private MuQ_Registry_Component Comp;
-        private bool Stigma;
+        private bool ShowsButton;
         private PointF textCenter = new PointF(0f, 0f);
         private GH_FadeAnimation anim = new GH_FadeAnimation(1f);
         private bool _unactivate;
-        private readonly int loffset = 5;
-        private readonly int wwww = 22;
+        private readonly int buttonGap = 5;
+        private readonly int buttonHeight = 22;
 
-        public static readonly List<string> Controles = new List<string> {"Edge State", "Reset", "Run (Add-Hold)"};
+        public static readonly List<string> Controls = new List<string> {"Edge State", "Reset", "Run (Add-Hold)"};
 
         public AttButt(MuQ_Registry_Component owner)
             : base(owner)
@@ -51,24 +51,24 @@ namespace GallaVan
             base.Layout();
             // Recomputed on every layout, so the button appears or disappears as IsController or
             // Bonus change.
-            Stigma = Comp.IsController && Comp.Bonus > 0;
+            ShowsButton = Comp.IsController && Comp.Bonus > 0;
             // 22 + 5 = 27: the button height plus a gap. When the button is shown, Bounds grow
             // upward by 27 units.
-            var div = wwww + loffset;
+            var rise = buttonHeight + buttonGap;
             bound_base = Bounds;
             bound_this = bound_base;
-            if (!Stigma)
+            if (!ShowsButton)
             {
                 ButtonBounds = Rectangle.Empty;
                 return;
             }
-            bound_this.Height = bound_base.Height + div;
-            bound_this.Y = bound_this.Y - div;
+            bound_this.Height = bound_base.Height + rise;
+            bound_this.Y = bound_this.Y - rise;
             ButtonBounds = Rectangle.Round(bound_this);
-            ButtonBounds.Height = wwww;
+            ButtonBounds.Height = buttonHeight;
             // The button starts 27 above the body and is 22 high, which leaves a 5-unit gap above
             // the body.
-            ButtonBounds.Y = (int) bound_base.Top - div;
+            ButtonBounds.Y = (int) bound_base.Top - rise;
             Bounds = bound_this;
             textCenter.X = bound_base.X + bound_base.Width / 2;
             textCenter.Y = bound_base.Y + 15;
@@ -94,19 +94,19 @@ namespace GallaVan
             base.Render(canvas, graphics, channel);
 
             Bounds = bound_this;
-            if (!Stigma)
+            if (!ShowsButton)
                 return;
-            GH_Capsule However = GH_Capsule.CreateTextCapsule(ButtonBounds, ButtonBounds,
+            GH_Capsule capsule = GH_Capsule.CreateTextCapsule(ButtonBounds, ButtonBounds,
                 GH_Palette.White, Comp.ButName, 3, Activate || Comp.Live ? 0 : 3);
-            However.Render(graphics, Selected, Owner.Locked, false);
-            However.Dispose();
+            capsule.Render(graphics, Selected, Owner.Locked, false);
+            capsule.Dispose();
             // The Bonus number appears only above zoom 1, and its ring only above 1.5.
             if (!(canvas.Viewport.Zoom > 1f))
                 return;
             GH_GraphicsUtil.RenderCenteredText(graphics, Comp.Bonus.ToString(),
-                GH_FontServer.Small, crpC, textCenter);
+                GH_FontServer.Small, bonusColor, textCenter);
             if (canvas.Viewport.Zoom > 1.5)
-                DrawCircle(textCenter, 6.5f, graphics, crpPen);
+                DrawCircle(textCenter, 6.5f, graphics, bonusPen);
         }
 
         private void FillCircle(float x, float y, float r, Graphics g, Brush b)
@@ -148,8 +148,8 @@ namespace GallaVan
             return GH_ObjectResponse.Release;
         }
 
-        private static readonly Color crpC = Color.FromArgb(35, 104, 125);
-        private static readonly Pen crpPen = new Pen(crpC, 1f);
+        private static readonly Color bonusColor = Color.FromArgb(35, 104, 125);
+        private static readonly Pen bonusPen = new Pen(bonusColor, 1f);
 
         internal class AttMethods
         {

@@ -11,7 +11,7 @@ namespace GallaVan
     /// </summary>
     public class MuQ_Att1 : MuQ_CapsuleAttribute
     {
-        private MuQ_Component mother;
+        private MuQ_Component owner;
 
         public Pen FEWirePen = new Pen(Color.DarkSlateGray, 1.5f)
         {
@@ -22,7 +22,7 @@ namespace GallaVan
         public MuQ_Att1(MuQ_Component _owner)
             : base(_owner)
         {
-            mother = _owner;
+            owner = _owner;
             AtBrush.Color = Color.LightGray;
             FillerBrush = Brushes.Gray;
             SelectedBrush = Brushes.CadetBlue;
@@ -38,13 +38,13 @@ namespace GallaVan
         /// </summary>
         public override GH_ObjectResponse RespondToMouseDoubleClick(GH_Canvas sender, GH_CanvasMouseEvent e)
         {
-            mother.ResetAuth();
+            owner.ResetAuth();
             return base.RespondToMouseDoubleClick(sender, e);
         }
 
         internal override void RenderCapsule(Graphics graphics)
         {
-            graphics.FillPath(CurrenBrush, RoundedBounds(4f));
+            graphics.FillPath(CurrentBrush, RoundedBounds(4f));
             DrawLogo(graphics);
             var corner = 2f;
             var textOffset = 3f;
@@ -56,7 +56,7 @@ namespace GallaVan
                 // Shrinks each side by 2, so neighbouring parameter boxes keep a 4-unit gap.
                 paramBounds.Inflate(-2f, -2f);
                 var path = CreateRoundedPath(paramBounds, corner, corner, corner, corner);
-                graphics.FillPath(CurrenBrush, path);
+                graphics.FillPath(CurrentBrush, path);
                 if (param.Attributes.HasInputGrip)
                     DrawTextLeft(graphics, param.Name, param.Attributes.Pivot, textOffset);
                 else

@@ -11,7 +11,7 @@ namespace MuQ
 {
     public class MuQ_Att1 : MuQ_CapsuleAttribute
     {
-        MuQ_Component mother;
+        MuQ_Component owner;
         /// <summary>
         /// Shared by every instance, so changing it changes the selection outline of all components
         /// of this kind; the initializer overrides the constructor's colour and width.
@@ -34,7 +34,7 @@ namespace MuQ
         /// </summary>
         public MuQ_Att1(MuQ_Component _owner) : base(_owner) 
         {
-            mother = _owner;
+            owner = _owner;
             AtBrush.Color = Color.LightGray;
             FillerBrush = Brushes.Gray;
             SelectedBrush = Brushes.CadetBlue;
@@ -46,7 +46,7 @@ namespace MuQ
         {
             // Resets before the base handler runs, so whatever the base does on double-click sees
             // the reset state.
-            mother.ResetAuth();
+            owner.ResetAuth();
             return base.RespondToMouseDoubleClick(sender, e);
         }
 
