@@ -58,43 +58,43 @@ namespace GallaVan
                         }));
                     }
             }
-            ComputeIntesect();
+            ComputeIntersect();
         }
 
 
         /////////////////////////
 
-        private nod Node(Point3d p, double t)
+        private CurveNode Node(Point3d p, double t)
         {
-            return new nod(IndexOfPoint(PointSet, p, tol), t);
+            return new CurveNode(IndexOfPoint(PointSet, p, tol), t);
         }
-        private nod NodeA(IntersectionEvent a)
+        private CurveNode NodeA(IntersectionEvent a)
         {
             return Node(a.PointA, a.ParameterA);
         }
-        private nod NodeB(IntersectionEvent a)
+        private CurveNode NodeB(IntersectionEvent a)
         {
             return Node(a.PointB, a.ParameterB);
         }
-        private nod NodeAtStart(Curve c)
+        private CurveNode NodeAtStart(Curve c)
         {
             return Node(c.PointAtStart, c.Domain.T0);
         }
-        private nod NodeAtEnd(Curve c)
+        private CurveNode NodeAtEnd(Curve c)
         {
             return Node(c.PointAtEnd, c.Domain.T1);
         }
 
 
-        private List<nod> NodeA(Rhino.Geometry.Intersect.CurveIntersections ci)
+        private List<CurveNode> NodeA(Rhino.Geometry.Intersect.CurveIntersections ci)
         {
             return ci.Select(i => NodeA(i)).ToList();
         }
-        private List<nod> NodeSelf(Curve c)
+        private List<CurveNode> NodeSelf(Curve c)
         {
             return Intersection.CurveSelf(c, tol).SelectMany(i => new[] { NodeA(i), NodeB(i) }).ToList();
         }
-        private List<nod> NodeB(Rhino.Geometry.Intersect.CurveIntersections ci)
+        private List<CurveNode> NodeB(Rhino.Geometry.Intersect.CurveIntersections ci)
         {
             return ci.Select(i => NodeB(i)).ToList();
         }
@@ -107,7 +107,7 @@ namespace GallaVan
         }
 
 
-        public List<Curve> getRegion()
+        public List<Curve> GetRegion()
         {
             // Regions come from the topology, with 8 passed to RegionTopolic, and are joined back
             // into curves. Empty results from failed joins are dropped.
@@ -151,23 +151,23 @@ namespace GallaVan
                 return false;
             }
         }
-        private class nod : IComparable<nod>
+        private class CurveNode : IComparable<CurveNode>
         {
             public int id;
             public double param;
 
-            public nod(int id, double param)
+            public CurveNode(int id, double param)
             {
                 this.id = id;
                 this.param = param;
             }
 
-            public int CompareTo(nod other)
+            public int CompareTo(CurveNode other)
             {
                 return param.CompareTo(other.param);
             }
         }
-        private class Segment : List<nod>
+        private class Segment : List<CurveNode>
         {
             public Curve C;
             public int id { get; set; }
@@ -177,13 +177,13 @@ namespace GallaVan
             public Segment(Curve c, Point3dList P, double tol)
             {
                 C = c;
-                this.Add(new nod(IndexOfPoint(P, c.PointAtStart, tol), c.Domain.T0));
-                this.Add(new nod(IndexOfPoint(P, c.PointAtEnd, tol), c.Domain.T1));
+                this.Add(new CurveNode(IndexOfPoint(P, c.PointAtStart, tol), c.Domain.T0));
+                this.Add(new CurveNode(IndexOfPoint(P, c.PointAtEnd, tol), c.Domain.T1));
             }
         }
 
         private enum SegmentType { Segment, Linear, Periodic }
-        private void ComputeIntesect()
+        private void ComputeIntersect()
         {
             SegmentBank = new List<Curve>();
 
@@ -240,18 +240,18 @@ namespace GallaVan
                     {
                         var domain = curve.C.Domain;
                         // Set a pivot to the end node of the crv and duplicate it
-                        var temppivCrv = curve.C.DuplicateCurve();
+                        var pivotCurve = curve.C.DuplicateCurve();
                         // The seam is moved to the last node. Shifting the first node's parameter
                         // by the same pivot, from T0, gives where it falls after the seam moves.
-                        var temppivparam = sn.param - domain.Length; // pivot
-                        var start = domain.T0 + s0.param - temppivparam; // remap parameters
-                        temppivCrv.ChangeClosedCurveSeam(temppivparam); // flip over the seam
+                        var pivotParam = sn.param - domain.Length; // pivot
+                        var firstParam = domain.T0 + s0.param - pivotParam; // remap parameters
+                        pivotCurve.ChangeClosedCurveSeam(pivotParam); // flip over the seam
 
                         // Resetting the domain keeps parameters in the original range, so the
                         // segment runs from T0 to the remapped first node.
-                        temppivCrv.Domain = domain; // Set domain again
+                        pivotCurve.Domain = domain; // Set domain again
 
-                        SegmentBank.Add(temppivCrv.ToNurbsCurve(new Interval(domain.T0, start)));
+                        SegmentBank.Add(pivotCurve.ToNurbsCurve(new Interval(domain.T0, firstParam)));
                         conBank.Add(nTseg);
                     }
                 }
