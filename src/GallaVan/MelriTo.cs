@@ -96,7 +96,7 @@ namespace GallaVan
             Net = new GraphNet(x.Net);
             Nodes = new NodeSet(x.Nodes);
             QauseCurve = new G_Qouse(x.QauseCurve.Value);
-            BoundingBox = new BoundingBox((IEnumerable<Point3d>) Nodes.Select(i=>i.SPoint));
+            BoundingBox = new BoundingBox(Nodes.Select(i=>i.SPoint));
             Heights = x.Heights.ToList();
             FlatNodes = x.FlatNodes;
             NodesByRefs = x.NodesByRefs;
@@ -107,31 +107,31 @@ namespace GallaVan
         public MelriTo(
             IEnumerable<Node2> refnodes,
             List<ComplexNode> interNodes,
-            IEnumerable<double> highttable,
+            IEnumerable<double> heightTable,
             IEnumerable<TCon> ct, G_Qouse qause, List<RefNodeStack> nodesByRefid)
         {
             FlatNodes = new Node2List(refnodes);
             FlatNodes.RenumberNodes();
-            Heights = highttable.ToList();
+            Heights = heightTable.ToList();
             QauseCurve = qause;
             Net = new GraphNet(interNodes, ct.ToList());
-            Nodes = new NodeSet(interNodes, refnodes.ToList(), highttable);
-            NodesByRefs = nodesByRefid ?? getInterNodesByRefs();
-            BoundingBox = new BoundingBox((IEnumerable<Point3d>)Nodes.Select(i => i.SPoint));
+            Nodes = new NodeSet(interNodes, refnodes.ToList(), heightTable);
+            NodesByRefs = nodesByRefid ?? GetInterNodesByRefs();
+            BoundingBox = new BoundingBox(Nodes.Select(i => i.SPoint));
 
         }
 
-        public MelriTo(IEnumerable<Node2> Refnodes, List<ComplexNode> realnodes, IEnumerable<double> highttable,
+        public MelriTo(IEnumerable<Node2> Refnodes, List<ComplexNode> realnodes, IEnumerable<double> heightTable,
             IEnumerable<TCon> connections, G_Qouse qause)
         {
             FlatNodes = new Node2List(Refnodes);
 
-            Heights = highttable.ToList();
+            Heights = heightTable.ToList();
             QauseCurve = qause;
             Net = new GraphNet(realnodes, connections.ToList());
-            Nodes = new NodeSet(realnodes, Refnodes.ToList(), highttable);
-            NodesByRefs = getInterNodesByRefs();
-            BoundingBox = new BoundingBox((IEnumerable<Point3d>) Nodes.Select(i => i.SPoint));
+            Nodes = new NodeSet(realnodes, Refnodes.ToList(), heightTable);
+            NodesByRefs = GetInterNodesByRefs();
+            BoundingBox = new BoundingBox(Nodes.Select(i => i.SPoint));
 
         }
 
@@ -146,9 +146,9 @@ namespace GallaVan
 
             for (int a = 0; a < indx.Count; a++)
             {
-                var ou = Nodes[a];
-                ou.Ref2ID = indx[a];
-                ou.RefNode = newnodes[ou.Ref2ID];
+                var node = Nodes[a];
+                node.Ref2ID = indx[a];
+                node.RefNode = newnodes[node.Ref2ID];
             }
 
             return newnodes;
@@ -166,22 +166,22 @@ namespace GallaVan
         /// </summary>
         public static Curve GhouseAdaptor(Curve ck)
         {
-            Curve fuc = ck.DuplicateCurve();
-            var start = fuc.PointAtStart;
-            var diff = fuc.PointAtEnd - start;
+            Curve curve = ck.DuplicateCurve();
+            var start = curve.PointAtStart;
+            var diff = curve.PointAtEnd - start;
             if (diff.X < 0)
             {
-                fuc.Reverse();
+                curve.Reverse();
                 diff = -diff;
-                start = fuc.PointAtStart;
+                start = curve.PointAtStart;
             }
 
             Plane X = Plane.WorldXY;
             X.Origin = start;
             Transform tr = Rhino.Geometry.Transform.Multiply(Transform.PlaneToPlane(X, Plane.WorldXY),
                 Transform.Scale(X, 1 / diff.X, 1 / diff.Y, 0));
-            fuc.Transform(tr);
-            return fuc;
+            curve.Transform(tr);
+            return curve;
         }
         public static void Aligner(Curve a, Curve b, bool j)
         {
@@ -272,7 +272,7 @@ namespace GallaVan
         private static TCon FindBridge(ComplexNode a, RefNodeStack  bb)
         {
             int level = a.Level;
-            ComplexNode b = bb.Select(i => new wc(i, level)).Min().Node;
+            ComplexNode b = bb.Select(i => new LevelDistance(i, level)).Min().Node;
             return new TCon(a, b);
         }
         /// <summary>
@@ -309,8 +309,8 @@ namespace GallaVan
                 int floor = subLinks.First()[0].Level;
                 // The highest ato node below the lowest shared level is also linked to bto's node
                 // on that level, if such a node exists.
-                var Zaccr = ato.LastOrDefault(i => i.Level < floor);
-                if (!(Zaccr is null)) { cons.Add(new TCon(Zaccr, subLinks[0][1])); }
+                var belowFloor = ato.LastOrDefault(i => i.Level < floor);
+                if (!(belowFloor is null)) { cons.Add(new TCon(belowFloor, subLinks[0][1])); }
 
                 return cons;
             }
@@ -334,7 +334,7 @@ namespace GallaVan
         /// Links the top of the lower list to the node of the upper list on the same level. If no
         /// such node exists, it throws with both lists in the message.
         /// </summary>
-        public static List<TCon> FindTireLikeConnection(List<ComplexNode> a, List<ComplexNode> b)
+        public static List<TCon> FindTierLikeConnection(List<ComplexNode> a, List<ComplexNode> b)
         {
             if (a.Average(i => i.Level) > b.Average(i => i.Level))
             {
@@ -347,22 +347,22 @@ namespace GallaVan
             var tip = a.Last();
             var cons = new List<TCon>();
 
-            var cc = b.Find(i => i.Level == tip.Level);
-            if (cc == null)
+            var match = b.Find(i => i.Level == tip.Level);
+            if (match == null)
             {
                 throw new Exception(Report(a)+"\n------\n"+Report(b) );
             }
-            cons.Add(new TCon(tip, cc));
+            cons.Add(new TCon(tip, match));
             // With more than one bottom node, the node below the tip is also tied to the same
             // target. A lone bottom node that meets the base of a taller upper stack is tied to
             // that stack's second node instead.
             if (a.Count > 1)
             {
-                cons.Add(new TCon(a[a.Count - 2], cc));
+                cons.Add(new TCon(a[a.Count - 2], match));
             }
             else
                 // a.Count = 1
-            if (b.Count > 1 && b.IndexOf(cc) == 0)
+            if (b.Count > 1 && b.IndexOf(match) == 0)
             {
                 cons.Add(new TCon(tip, b[1]));
             }
@@ -377,7 +377,7 @@ namespace GallaVan
         public static MelriTo FromScratch(
             List<Polyline> tier_Plines,
             List<double> initialHeights,
-            List<Line> FlatenBridges,
+            List<Line> flatBridges,
             Curve profile, out List<Point3d> errors)
         {
             // Heights are rounded to two decimals and deduplicated, and flatIndexes gives each
@@ -389,11 +389,11 @@ namespace GallaVan
             var connections = new HashSet<TCon>(); // how are they connected
 
             // topologic list
-            var lvlstnod = new List<List<ComplexNode>>();
+            var levelNodes = new List<List<ComplexNode>>();
 
             for (int i = 0; i < heights.Count; i++)
             {
-                lvlstnod.Add(new List<ComplexNode>()); //how are they stacked up
+                levelNodes.Add(new List<ComplexNode>()); //how are they stacked up
             }
 
             var realnodes = new List<ComplexNode>(); // list of all nodes
@@ -408,7 +408,7 @@ namespace GallaVan
             foreach (var gp in tiers)
             {
                 var curLvl = gp.Level;
-                var cLvl = lvlstnod[curLvl];
+                var cLvl = levelNodes[curLvl];
                 var chain = new List<ComplexNode>();
                 foreach (var flatIndex in gp)
                 {
@@ -464,16 +464,16 @@ namespace GallaVan
             // The nodes stacked over one plan point are sorted and chained bottom to top.
             foreach (var ss in nodesbyrefs.Where(k => k.Count > 1))
             {
-                var yca = ss.ToList();
-                yca.Sort(); // inplace
-                for (int e = 0; e < yca.Count - 1; e++)
+                var stack = ss.ToList();
+                stack.Sort(); // inplace
+                for (int e = 0; e < stack.Count - 1; e++)
                 {
-                    connections.Add(new TCon(yca[e], yca[e + 1]));
+                    connections.Add(new TCon(stack[e], stack[e + 1]));
                 }
             }
 
             errors = new List<Point3d>(); // collect the nodes that generate error
-            foreach (var fb in FlatenBridges)
+            foreach (var fb in flatBridges)
             {
                 // These lookups never add points. An endpoint with no flat point within tol gives
                 // -1, the indexer throws, and the catch records that endpoint in errors.
@@ -526,16 +526,16 @@ namespace GallaVan
             }
 
             return new MelriTo(flatPoints, realnodes, heights,
-                connections, new G_Qouse(profile), nodesbyrefs) {knodes = lvlstnod,maxpoly = maxpoly};
+                connections, new G_Qouse(profile), nodesbyrefs) {knodes = levelNodes,maxpoly = maxpoly};
         }
 
         //Functions
         private static int Finder(ref Node2List flatPoints, Point3d po, double d)
         {
-            var en1V = flatPoints.NearestNodes(po.X, po.Y, 1, 0, d);
-            if (en1V.Count > 0)
+            var nearest = flatPoints.NearestNodes(po.X, po.Y, 1, 0, d);
+            if (nearest.Count > 0)
             {
-                return en1V.First();
+                return nearest.First();
             }
             else
             {
@@ -550,10 +550,10 @@ namespace GallaVan
         /// </summary>
         private static int Finder(Node2List flatPoints, Point3d po, double d)
         {
-            var en1V = flatPoints.NearestNodes(po.X, po.Y, 1, 0.0, d);
-            if (en1V.Count > 0)
+            var nearest = flatPoints.NearestNodes(po.X, po.Y, 1, 0.0, d);
+            if (nearest.Count > 0)
             {
-                return en1V.First();
+                return nearest.First();
             }
             else
             {
@@ -564,10 +564,10 @@ namespace GallaVan
         private static int Finder(ref Node2List flatPoints, Node3 po, double d)
         {
             var node = new Node2(po.x, po.y);
-            var en1V = flatPoints.NearestNodes(node.x, node.y, 1, 0.0, d);
-            if (en1V.Count > 0)
+            var nearest = flatPoints.NearestNodes(node.x, node.y, 1, 0.0, d);
+            if (nearest.Count > 0)
             {
-                return en1V.First();
+                return nearest.First();
             }
             else
             {
@@ -613,18 +613,18 @@ namespace GallaVan
                 return Singular = Count == 1;
             }
         }
-        private class wc : IComparable<wc>
+        private class LevelDistance : IComparable<LevelDistance>
         {
             public double Dist;
             public ComplexNode Node;
 
-            public wc(ComplexNode q, int otherlevel)
+            public LevelDistance(ComplexNode q, int otherlevel)
             {
                 Node = q;
                 Dist = Math.Abs(q.Level - otherlevel);
             }
 
-            public int CompareTo(wc other)
+            public int CompareTo(LevelDistance other)
             {
                 return Dist.CompareTo(other.Dist);
             }
@@ -765,10 +765,10 @@ namespace GallaVan
             {
                 try
                 {
-                    var one=Intersection.ProjectPointsToBreps(new[] { Face }, new[] { Plane.Origin }, Plane.Normal, tol);
-                    if (one!=null&&one.Length>0)
+                    var projected=Intersection.ProjectPointsToBreps(new[] { Face }, new[] { Plane.Origin }, Plane.Normal, tol);
+                    if (projected!=null&&projected.Length>0)
                     {
-                        this.Plane.Origin = one [0];
+                        this.Plane.Origin = projected [0];
                     }
                 }
                 catch 
@@ -833,18 +833,18 @@ namespace GallaVan
             return new MPatch(t_region, mode, hyperChain, stands, surface, modPlane);
         }
 
-        public List<MPatch> GetPatches(RModes mod, bool neaty)
+        public List<MPatch> GetPatches(RModes mod, bool neat)
         {
             // The static field is overwritten on each call, so the last call decides how TiltUp
             // patches are built for every instance.
-            FloatingSurface = neaty ? stands => Brep.CreateEdgeSurface(stands) :
+            FloatingSurface = neat ? stands => Brep.CreateEdgeSurface(stands) :
                 stands => Brep.CreatePatch(stands, 6, 6, tol);
  
             List<TRegion> regions;
             switch (mod)
             {
                 case RModes.Planar:
-                    regions = GetplanarRegion();
+                    regions = GetPlanarRegion();
                     break;
                 case RModes.Topologic:
                      regions = Net.RegionTopolic(4);
@@ -861,22 +861,22 @@ namespace GallaVan
 
         //Initial Functions
 
-        private List<RefNodeStack> getInterNodesByRefs()
+        private List<RefNodeStack> GetInterNodesByRefs()
         {
-            var qwe = new List<RefNodeStack>();
+            var stacks = new List<RefNodeStack>();
             foreach (var item in FlatNodes)
             {
-                qwe.Add(new RefNodeStack(item.tag));
+                stacks.Add(new RefNodeStack(item.tag));
             }
             foreach (var item in Net.InterNodes)
             {
-                qwe[item.Ref2ID].Add(item); 
+                stacks[item.Ref2ID].Add(item); 
             }
-            qwe.ForEach(i => i.Singularize());
-            return qwe;
+            stacks.ForEach(i => i.Singularize());
+            return stacks;
         }
 
-        private List<TRegion> GetplanarRegion()
+        private List<TRegion> GetPlanarRegion()
         {
             var n = new GraphNet(Net.InterNodes,
                 Net.Ct.Where(i => !(i.LevelMode == LevelModes.I)).ToList());
@@ -892,7 +892,7 @@ namespace GallaVan
             }
 
             var hs = new HashSet<TRegion>(Net.RegionTopolic(4));
-            hs.UnionWith(GetplanarRegion().Where(i => i.Count > 4));
+            hs.UnionWith(GetPlanarRegion().Where(i => i.Count > 4));
             return hs.ToList();
         }
 
@@ -1020,18 +1020,18 @@ namespace GallaVan
         /// </summary>
         public static Curve Projector(Line l, Curve profile)
         {
-            Curve fuc = profile.DuplicateCurve();
+            Curve curve = profile.DuplicateCurve();
             var v = new Vector3d(l.ToX - l.FromX, l.ToY - l.FromY, 0);
-            double ang1 =v.Length;
-            double ang2 = l.ToZ - l.FromZ;
+            double planLength =v.Length;
+            double rise = l.ToZ - l.FromZ;
             Plane p = new Plane(l.From, v, Vector3d.ZAxis);
             Plane h = Plane.WorldXY;
             // Transform.Multiply applies the right operand first, so the curve is placed into
             // plane p and then scaled inside that plane.
-            Transform tr = Transform.Multiply(Transform.Scale(p, ang1, ang2,1)
+            Transform tr = Transform.Multiply(Transform.Scale(p, planLength, rise,1)
                 ,Transform.PlaneToPlane(h,p ));
-            fuc.Transform(tr);
-            return fuc;
+            curve.Transform(tr);
+            return curve;
         }
 
         /// <summary>
@@ -1072,10 +1072,10 @@ namespace GallaVan
       
         private int Finder(Node2List q, Node2 n, double t)
         {
-            var en1V = q.NearestNodes(n.x, n.y, 1, 0.0, t);
-            if (en1V.Count > 0)
+            var nearest = q.NearestNodes(n.x, n.y, 1, 0.0, t);
+            if (nearest.Count > 0)
             {
-                return en1V[0];
+                return nearest[0];
             }
             else
             {
@@ -1086,11 +1086,11 @@ namespace GallaVan
 
         private int Finder(Node2List q, MNode po, double t)
         {
-            var en1V = q.NearestNodes(po.SPoint.X, po.SPoint.Y,
+            var nearest = q.NearestNodes(po.SPoint.X, po.SPoint.Y,
                 1, 0.0, t);
-            if (en1V.Count > 0)
+            if (nearest.Count > 0)
             {
-                return en1V[0];
+                return nearest[0];
             }
             else
             {
@@ -1123,29 +1123,29 @@ namespace GallaVan
         /// Builds the lattice from points and adjacency lists. Points are sorted by Z, and tag
         /// keeps each point's original index.
         /// </summary>
-        public static MelriTo FromTopology(List<Point3d> p3dList, List<List<int>> topology, Curve profile, double toli)
+        public static MelriTo FromTopology(List<Point3d> p3dList, List<List<int>> topology, Curve profile, double heightTolerance)
         {
-            var nodes = p3dList.Select((Func<Point3d, int, Node3>)((p, i) => new Node3(p.X, p.Y, p.Z, -1) { tag = i })).OrderBy(i => i.z).ToList();
+            var nodes = p3dList.Select((p, i) => new Node3(p.X, p.Y, p.Z, -1) { tag = i }).OrderBy(i => i.z).ToList();
 
             var flatIndexes = nodes.Select(i => i.tag).ToList();
 
             var nodesmap = ReArrange(topology, flatIndexes);
 
-            var up = new List<double>();
+            var heights = new List<double>();
 
             var flatHeightIndexes = nodes.Select(p =>
             {
-                // A height within toli of an earlier height reuses that level, so levels are
+                // A height within heightTolerance of an earlier height reuses that level, so levels are
                 // numbered upwards in first-seen order.
-                var en1V = up.FindIndex(i => Math.Abs(i - p.z) < toli);
-                if (en1V != -1)
+                var level = heights.FindIndex(i => Math.Abs(i - p.z) < heightTolerance);
+                if (level != -1)
                 {
-                    return en1V;
+                    return level;
                 }
                 else
                 {
-                    up.Add(p.z);
-                    return up.Count - 1;
+                    heights.Add(p.z);
+                    return heights.Count - 1;
                 }
             }).ToList();
 
@@ -1156,7 +1156,7 @@ namespace GallaVan
 
             nodesmap.ToInterNet(flatHeightIndexes, flatPointIndexes);
             return new MelriTo(flatten.ToList(),
-                nodesmap.InterNodes, up, nodesmap.Ct, new G_Qouse(profile), null);
+                nodesmap.InterNodes, heights, nodesmap.Ct, new G_Qouse(profile), null);
         }
     }
 }

@@ -24,9 +24,9 @@ namespace GallaVan
         /// Each node is placed at its reference node's x and y, with the height looked up by level.
         /// Every Level must be a valid index into the height table.
         /// </summary>
-        public NodeSet(List<ComplexNode> interNodes, List<Node2> refnodes, IEnumerable<double> highttable)
+        public NodeSet(List<ComplexNode> interNodes, List<Node2> refnodes, IEnumerable<double> heightTable)
         {
-            HeightTable = highttable.ToList();
+            HeightTable = heightTable.ToList();
 
             this.AddRange(interNodes.Select(i =>
             {
