@@ -14,7 +14,7 @@ namespace GallaVan
     public class M_FromPolyline : MuQ_Layer_A
     {
         private readonly Relay<GH_MuQ> Re_Muq = new Relay<GH_MuQ> (0);
-        private readonly RelayNoPrevList<Line> Re_Tires = new RelayNoPrevList<Line> (1);
+        private readonly RelayNoPrevList<Line> Re_Tiers = new RelayNoPrevList<Line> (1);
         private readonly RelayNoPrevList<Line> Re_Bridges = new RelayNoPrevList<Line> (2);
 
         private List<TCon> bridges;
@@ -44,7 +44,7 @@ namespace GallaVan
             pManager.AddLineParameter ("Bridges", "B", "Bridges", GH_ParamAccess.list);
 
 
-            Relays = new MuQ_Registry_Component.RelaySet (Re_Muq, Re_Tires, Re_Bridges);
+            Relays = new MuQ_Registry_Component.RelaySet (Re_Muq, Re_Tiers, Re_Bridges);
         }
         protected override MuQ MuQSolveInstance(IGH_DataAccess DA)
         {
@@ -91,9 +91,9 @@ namespace GallaVan
 
             // Nodes are projected to XY; height is carried only by the height indices.
             flatpoints = new Node2List (pts.Select (i => new Node2 (i.X, i.Y)).ToList ());
-            Re_Tires.Update (tiers.Select (liner));
+            Re_Tiers.Update (tiers.Select (FlatLine));
             Node2List nodes = new Node2List (pts.Select (i => new Node2 (i.X, i.Y)));
-            var height_indicies = pts.Select (i => href.IndexOf (i.Z)).ToList ();
+            var height_index = pts.Select (i => href.IndexOf (i.Z)).ToList ();
 
             // Solve_Faces is called only for its effect on nodes before the connectivity solve.
             Solver.Solve_Faces (nodes, 1);
@@ -104,17 +104,17 @@ namespace GallaVan
             for (int i = 0; i < connections.Count; i++)
             {
                 List<int> v = connections.GetConnections (i);
-                var iseven = height_indicies [i];
+                var level = height_index [i];
                 // A bridge joins only neighbours on adjacent height levels. Taking item > i keeps
                 // each pair once.
                 var near = v
-                    .Where (item => item > i && (height_indicies [item] == iseven + 1 || height_indicies [item] == iseven - 1))
+                    .Where (item => item > i && (height_index [item] == level + 1 || height_index [item] == level - 1))
                     .ToList ();
 
                     bridges.AddRange (near.Select (w => new TCon(cc++, i, w)));
             }
             GraphNet graphNet = new GraphNet (tiers.Concat (bridges));
-             var inter = graphNet.ToInterNet (height_indicies);
+             var inter = graphNet.ToInterNet (height_index);
 
 
              // Bridges whose planar length is over d (default 100) are dropped for output only;
@@ -131,12 +131,12 @@ namespace GallaVan
                  null
               );
             TMuQ = muq;
-            Re_Bridges.Update (bridges.Select (liner));
+            Re_Bridges.Update (bridges.Select (FlatLine));
             Re_Muq.Update (new GH_MuQ (muq));
 
             return muq;
         }
-        Line liner(TCon t)
+        Line FlatLine(TCon t)
         {
             var a = flatpoints.get_Node ( t.A );
             var b = flatpoints.get_Node ( t.B );

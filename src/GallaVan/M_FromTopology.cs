@@ -32,23 +32,23 @@ namespace GallaVan
         protected override MuQ MuQSolveInstance(IGH_DataAccess da)
         {
             // Replaced by the out argument of GetDataTree below.
-            GH_Structure<GH_Integer> topoint = new GH_Structure<GH_Integer>();
+            GH_Structure<GH_Integer> topology = new GH_Structure<GH_Integer>();
             List<Rhino.Geometry.Point3d> nodes = new List<Rhino.Geometry.Point3d> ();
             // A default qouse is used when the optional input is left empty.
             G_Qouse qouse = new G_Qouse ();
             // Return values are ignored, so missing nodes or topology reach FromTopology as empty
             // inputs.
             da.GetDataList(0, nodes);
-            da.GetDataTree(1, out topoint);
+            da.GetDataTree(1, out topology);
             da.GetData(2, ref qouse);
-            var legacy = qouse.Value;
+            var profile = qouse.Value;
             // Grasshopper tree branches become one integer list per branch.
-            List<List<int>> TPack = GraphNet.Tree2Pack(topoint);
+            List<List<int>> TPack = GraphNet.Tree2Pack(topology);
 
             
             // The fourth argument, 0.1, is a fixed value passed to FromTopology, not something the
             // user supplies.
-            var muq = MuQ.FromTopology(nodes, TPack, legacy, 0.1);
+            var muq = MuQ.FromTopology(nodes, TPack, profile, 0.1);
 
             Re_Muq.Update(new GH_MuQ(muq));
 
