@@ -12,11 +12,11 @@ namespace GallaVan
     /// </summary>
     public class DisplayFlatNodes : MuQ_Component
     {
-        MuQ m = new MuQ();
+        MuQ muq = new MuQ();
         /// <summary>
         /// Positions of the nodes in each reference group, kept for drawing in the viewport.
         /// </summary>
-        public List<List<Rhino.Geometry.Point3d>> Q = new List<List<Rhino.Geometry.Point3d>>();
+        public List<List<Rhino.Geometry.Point3d>> StackPoints = new List<List<Rhino.Geometry.Point3d>>();
 
         public DisplayFlatNodes()
             : base("DisplayFlatNodes", "DisplayFlatNodes", "Display Flat Nodes", 3, Resources.MuQExNodes)
@@ -41,19 +41,19 @@ namespace GallaVan
             base.BeforeSolveInstance();
             // Cleared before each solve, so when input is missing no old dots are drawn and the
             // clipping box comes out empty.
-            Q.Clear();
+            StackPoints.Clear();
 
         }
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            if (!DA.GetData(0, ref m)) { return; }
-            var Nodes = m.Nodes;
+            if (!DA.GetData(0, ref muq)) { return; }
+            var Nodes = muq.Nodes;
             // One point list per group in NodesByRefs, with each entry found through its GlobalID.
-            Q = m.NodesByRefs.Select(c =>
+            StackPoints = muq.NodesByRefs.Select(c =>
             c.Select(i => Nodes[i.GlobalID].SPoint).ToList()).ToList();
 
-            var s = new MuQLite(m);
+            var s = new MuQLite(muq);
             DA.SetDataList(0, s.Nodes.Select(i => new Rhino.Geometry.Point3d(i.x, i.y, 0)));
             DA.SetDataList(1, s.Levels);
             var rs = s.RealNodes;
@@ -64,13 +64,13 @@ namespace GallaVan
         }
         public override void DrawViewportMeshes(IGH_PreviewArgs args)
         {
-            if (Q.Count == 0) { return; }
-            var fn = m.FlatNodes;
+            if (StackPoints.Count == 0) { return; }
+            var fn = muq.FlatNodes;
             // The group index labels both that group's dots and flat node i, so this takes
             // FlatNodes to hold at least as many nodes as there are groups.
-            for (int i = 0; i < Q.Count; i++)
+            for (int i = 0; i < StackPoints.Count; i++)
             {
-                var item = Q[i];
+                var item = StackPoints[i];
                 string tag = i.ToString();
                 item.ForEach(p => { args.Display.DrawDot(p, tag, System.Drawing.Color.Azure, System.Drawing.Color.DarkOliveGreen); });
                 Grasshopper.Kernel.Geometry.Node2 n = fn.get_Node(i);
@@ -83,7 +83,7 @@ namespace GallaVan
         /// The clipping box covers only the group points; flat-node dots that fall outside it can
         /// be clipped.
         /// </summary>
-        public override Rhino.Geometry.BoundingBox ClippingBox => new Rhino.Geometry.BoundingBox(Q.SelectMany(i => i));
+        public override Rhino.Geometry.BoundingBox ClippingBox => new Rhino.Geometry.BoundingBox(StackPoints.SelectMany(i => i));
 
         public override Guid ComponentGuid => new Guid("28c06d9a-4a33-4e45-9451-dae09634fe31");
     }

@@ -53,14 +53,14 @@ namespace GallaVan
 
             // One summary line per collection, in a fixed order: levels, edges, flat nodes, real
             // nodes.
-            var modele = new List<string>();
-            modele.Add(modeler("Levels", m.Heights));
-            modele.Add(modeler("Edges", m.Net.Ct));
-            modele.Add(modeler("Nodes", m.FlatNodes));
-            modele.Add(modeler("RealNodes", m.Nodes.ToArray()));
+            var summary = new List<string>();
+            summary.Add(modeler("Levels", m.Heights));
+            summary.Add(modeler("Edges", m.Net.Ct));
+            summary.Add(modeler("Nodes", m.FlatNodes));
+            summary.Add(modeler("RealNodes", m.Nodes.ToArray()));
 
             // The summary goes to output 1 before the model is set on output 0.
-            DA.SetDataList(1, modele);
+            DA.SetDataList(1, summary);
             DA.SetData(0, m);
         }
 

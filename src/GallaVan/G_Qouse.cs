@@ -65,7 +65,7 @@ namespace GallaVan
             var b = Limit(s1, -1, 1);
             // Opposite signs give degree 2, otherwise degree 3; the signs are dropped only after
             // this check.
-            int qra = (a * b < 0) ? 2 : 3;
+            int degree = (a * b < 0) ? 2 : 3;
 
             if (a < 0) a = -a;
             if (b < 0) b = -b;
@@ -76,7 +76,7 @@ namespace GallaVan
                 new Point3d(0, 0, 0),
                 new Point3d(0, a, 0),
                 new Point3d(0, (1 - a) * b + a, 0),
-                new Point3d(1, 1, 0)},qra);
+                new Point3d(1, 1, 0)},degree);
         }
 
         /// <summary>
@@ -90,7 +90,7 @@ namespace GallaVan
             var a = pt.X;
             var b = pt.Y;
 
-            var qra = 2;
+            var degree = 2;
             var m0 = QMatrix[0].PointAt(a, b).Z / 2;
             var m1 = QMatrix[1].PointAt(a, b).Z / 2;
             var q0 = QMatrix[2].PointAt(a, b).Z / 2;
@@ -103,7 +103,7 @@ namespace GallaVan
                 new Point3d(0, 0, 0),
                 new Point3d(0, H[0], 0),            new Point3d(0,H[1], 0),
                 new Point3d(H[2], H[3], 0),
-                new Point3d(1, 1, 0)},qra);
+                new Point3d(1, 1, 0)},degree);
         }
 
 

@@ -21,14 +21,14 @@ namespace GallaVan
         public override string ToString()
         {
             // A missing patch is still listed, marked with "Failed ".
-            var head = Value.Patch is null ? "Failed " : "";
+            var failed = Value.Patch is null ? "Failed " : "";
             // One marker per approach: "*" Revising, "▫" Flat, "#" Failed, and a blank for Normal.
-            var wingflag = Value.Approach == UnroleApproach.Revising ?
+            var mark = Value.Approach == UnroleApproach.Revising ?
                             "*" : (Value.Approach == UnroleApproach.Flat) ? "▫"
                                     : (Value.Approach == UnroleApproach.Failed) ? "#"
                                     : " ";
 
-            return $"{head}Unrolling Data{wingflag} <{Value.Patch}>";
+            return $"{failed}Unrolling Data{mark} <{Value.Patch}>";
         }
         public G_Unroll(C_UnrolePack a) => Value = a;
         public G_Unroll() : base() { }
@@ -78,8 +78,7 @@ namespace GallaVan
         /// </summary>
         public override bool CastFrom(object source)
         {
-            C_UnrolePack data = null;
-            if (source is C_UnrolePack) data = (C_UnrolePack)source;
+            var data = source as C_UnrolePack;
             if (data is null || !data.IsValid) return false;
             Value = data;
             return true;

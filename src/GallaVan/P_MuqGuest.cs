@@ -159,7 +159,7 @@ namespace GallaVan
         /// Asks the user to pick a polyline in Rhino and turns its vertices into a degree-3
         /// control-point curve.
         /// </summary>
-        public G_Qouse getGhQouse()
+        public G_Qouse GetGhQouse()
         {
             Polyline poly = null;
             // A cancelled or failed pick gives no profile.
@@ -171,7 +171,7 @@ namespace GallaVan
 
         protected override GH_GetterResult Prompt_Singular(ref G_Qouse value)
         {
-            value = getGhQouse();
+            value = GetGhQouse();
             return value == null ? GH_GetterResult.cancel : GH_GetterResult.success;
         }
 

@@ -10,7 +10,7 @@ namespace GallaVan
 {
     public static class SerialHelper
     {
-        public static byte[] concaBytes(IEnumerable<byte[]> listOfByteArrs)
+        public static byte[] ConcatBytes(IEnumerable<byte[]> listOfByteArrs)
         {
             // listOfByteArrs is enumerated twice, once to size the buffer and once to copy, so a
             // lazy sequence must yield the same arrays both times.
@@ -26,7 +26,7 @@ namespace GallaVan
             return buffer;
         }
 
-        public static byte[] concBytes(IEnumerable<byte[]> listOfByteArrs)
+        public static byte[] CopyBytes(IEnumerable<byte[]> listOfByteArrs)
         {
             var res = new byte[listOfByteArrs.Sum(arr => arr.Length)];
             int offset = 0;
@@ -58,10 +58,10 @@ namespace GallaVan
         }
 
         public static byte[] Serialize(IEnumerable<double> a) =>
-            concaBytes(a.Select(i => Serialize(i)));
+            ConcatBytes(a.Select(i => Serialize(i)));
 
         public static byte[] Serialize(Node2List nodes) =>
-            concaBytes(nodes.SelectMany(i => Serialize(i)));
+            ConcatBytes(nodes.SelectMany(i => Serialize(i)));
 
         static string ToBase64(byte[] a) => Convert.ToBase64String(a);
 
@@ -91,12 +91,12 @@ namespace GallaVan
 
         public static byte[] Serialize(IEnumerable<Edge> ee)
         {
-            return concaBytes(ee.Select(i => Serialize(i)));
+            return ConcatBytes(ee.Select(i => Serialize(i)));
         }
 
         public static byte[] Serialize(IEnumerable<RealNode> rnn)
         {
-            return concaBytes(rnn.Select(i => Serialize(i)));
+            return ConcatBytes(rnn.Select(i => Serialize(i)));
         }
 
         public static byte[] Serialize(G_Qouse q)
