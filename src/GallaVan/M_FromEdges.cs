@@ -2,7 +2,6 @@ using MelriTo;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Linq;
 using System.Windows.Forms;
 using Grasshopper.Kernel;
 using Rhino.Collections;
@@ -50,17 +49,17 @@ namespace GallaVan
             var lines = new List<Line>();
             // Used only when input 1 yields no value. The parameter itself defaults to 0.1, so
             // this lower value applies only if that default is removed.
-            double tolorence = 0.01;
+            double tolerance = 0.01;
             DA.GetDataList(0, lines);
-            DA.GetData(1, ref tolorence);
+            DA.GetData(1, ref tolerance);
 
             var q = new G_Qouse();
             // If input 2 supplies nothing, q stays a fresh G_Qouse and its Value is passed on.
             DA.GetData(2, ref q);
             // One tolerance drives both FromLattice and FromTopology, so point matching and the
             // topology build work at the same scale.
-            GraphNet net = GraphNet.FromLattice(lines, tolorence, out var edges, out var points);
-            var result = MuQ.MuQ.FromTopology(points.ToList(), net.Topology, q.Value, tolorence);
+            GraphNet net = GraphNet.FromLattice(lines, tolerance, out var edges, out var points);
+            var result = MuQ.MuQ.FromTopology(points.ToList(), net.Topology, q.Value, tolerance);
             Re_Muq.Update(new GH_MuQ(result));
             return result;
         }
